@@ -1,0 +1,16 @@
+using UnityEngine;
+using UnityEngine.Events;
+
+namespace Assets.modules.code_events.Events {
+  [AddComponentMenu("")]
+  abstract class RandomForceBase : CodeEvent {
+    [SerializeField]
+    Vector2 from;
+    [SerializeField]
+    Vector2 to;
+
+    protected abstract void applyFore();
+    public override void onEvent() { applyFore(); }
+    protected Vector2 randomForceToBody() => new Vector2(Random.Range(from.x, to.x), Random.Range(from.y, to.y));
+  }
+}

@@ -1,0 +1,5 @@
+namespace com.beltelor.GoogleAnalytics {
+  public interface IIndexed {
+    uint index { get; }
+  }
+}

@@ -1,0 +1,6 @@
+namespace com.beltelor.InfoOverlay {
+  public interface IInfoOverlay {
+    void showInfo(string text);
+    void hideInfo();
+  }
+}

@@ -1,0 +1,7 @@
+using System;
+
+namespace com.beltelor.LORVARELGame.AdNetworks {
+  public interface IAppNextRewardedVideoAdListener : IAppNextInterstitialAdListener {
+    event Action onVideoEnded;
+  }
+}

@@ -1,0 +1,7 @@
+using com.beltelor.GoogleAnalytics;
+
+namespace com.beltelor.LORVARELGame.Analytics {
+  public interface IConvertableToGAAppView : IConvertableToGA, INamedAnalyticsEvent {
+    GAAppView toGA();
+  }
+}

@@ -1,0 +1,5 @@
+namespace com.beltelor.LORVARELGame.Analytics {
+  public interface INamedAnalyticsEvent : IAnalyticsEvent {
+    string eventName { get; }
+  }
+}

@@ -1,0 +1,15 @@
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Implicits.FutureC;
+using com.beltelor.LORVARELLib.Implicits.SystemC;
+using UnityEngine;
+using UnityEngine.Android;
+using static com.beltelor.LORVARELLib.Failable;
+
+namespace com.beltelor.LORVARELGame.Android {
+  public interface IAndroidPermissionAsker {
+    Future<Unit> askForDangerousPermissions(string bundleIdentifier, AndroidPermissionAskerSettings settings);
+    bool checkForPermission(string permission);
+    Future<Unit> askForSubscriptionPermission(AndroidSubscriptionsPermissionAskerExplanation explanations);
+  }
+}

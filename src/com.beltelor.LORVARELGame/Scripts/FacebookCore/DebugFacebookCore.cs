@@ -1,0 +1,17 @@
+using System.Collections.Immutable;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Functional.Gens;
+
+namespace com.beltelor.LORVARELGame.FacebookCore {
+  public interface FacebokAnalytics {
+    void logEvent(string eventName, Option<double> valueToSum, Option<ImmutableArray<FacebookEventParameter>> parameters);
+    void logPurchase(double purchaseAmount, string currency, ImmutableArray<FacebookEventParameter> parameters);
+  }
+
+  public interface IFacebookCoreWrapper {
+    Option<FacebokAnalytics> activateApp();
+    void setIsDebugEnabled(bool enabled);
+    void setLimitEventAndDataUsage(bool limitEventUsage);
+  }
+}
