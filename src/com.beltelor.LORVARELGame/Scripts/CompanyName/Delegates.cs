@@ -1,6 +1,7 @@
 using com.beltelor.GoogleAnalytics;
 
 namespace System {
+  public delegate void Act<in P1>(P1 p1);
   public delegate void Act<in P1, in P2>(P1 p1, P2 p2);
   public delegate void Act<in P1, in P2, in P3>(P1 p1, P2 p2, P3 p3);
 

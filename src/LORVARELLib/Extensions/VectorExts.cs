@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace com.beltelor.LORVARELLib.Extensions {
+  public static class VectorExts {
+    public static Vector3 withZ(this Vector3 v, float z) => new Vector3(v.x, v.y, z);
+  }
+}

@@ -1,0 +1,22 @@
+// Stand-in for the AdvancedInspector Unity asset: its inspector attributes (markers only) and ComponentMonoBehaviour.
+using System;
+using UnityEngine;
+
+namespace AdvancedInspector {
+  public enum HelpType { None, Info, Warning, Error }
+
+  public class AdvancedInspectorAttribute : Attribute { public AdvancedInspectorAttribute(bool inspectDefaultItems = false) {} }
+  public class CreateDerivedAttribute : Attribute {}
+  public class ReadOnlyAttribute : Attribute {}
+  public class HelpAttribute : Attribute {
+    public HelpAttribute(HelpType type, string message) {}
+    public HelpAttribute(string method) {}
+  }
+  public class InspectAttribute : Attribute { public InspectAttribute(string condition = null) {} }
+  public class GroupAttribute : Attribute { public GroupAttribute(string name) {} }
+
+  /// A MonoBehaviour that lives as a sub-component edited inline in its owner's inspector.
+  public class ComponentMonoBehaviour : MonoBehaviour {
+    protected virtual void Reset() {}
+  }
+}

@@ -1,0 +1,37 @@
+// Stand-in for Unity's Debug, Application and Time.
+using System;
+using System.IO;
+
+namespace UnityEngine {
+  public static class Debug {
+    public static void Log(object message, Object context = null) => write("", message);
+    public static void LogWarning(object message, Object context = null) => write("Warning: ", message);
+    public static void LogError(object message, Object context = null) => write("Error: ", message);
+    public static void LogException(Exception exception, Object context = null) => write("Exception: ", exception);
+
+    static void write(string prefix, object message) => Console.WriteLine(prefix + message);
+  }
+
+  public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+
+  public static class Application {
+    /// A desktop value by default; a test may set Android.
+    public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+    public static bool isEditor => platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
+    public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
+
+    /// A temp folder that a test can set.
+    public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "LORVARELGame");
+  }
+
+  public static class Time {
+    public static float time { get; internal set; }
+    public static float deltaTime { get; internal set; }
+    public static float unscaledTime { get; internal set; }
+    public static float unscaledDeltaTime { get; internal set; }
+    public static float realtimeSinceStartup { get; internal set; }
+    public static float fixedDeltaTime { get; set; } = 0.02f;
+    public static float timeScale { get; set; } = 1;
+    public static int frameCount { get; internal set; }
+  }
+}
