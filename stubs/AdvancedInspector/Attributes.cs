@@ -13,6 +13,13 @@ namespace AdvancedInspector {
     public HelpAttribute(string method) {}
   }
   public class InspectAttribute : Attribute { public InspectAttribute(string condition = null) {} }
+  public enum TextFieldType { Standard, Tag }
+  public class TextFieldAttribute : Attribute { public TextFieldAttribute(TextFieldType type) {} }
+  public class RestrictAttribute : Attribute { public RestrictAttribute(string method) {} }
+  public class ExpandableAttribute : Attribute {
+    public ExpandableAttribute(bool expandable = true) {}
+    public bool AlwaysExpanded { get; set; }
+  }
   public class GroupAttribute : Attribute { public GroupAttribute(string name) {} }
 
   /// A MonoBehaviour that lives as a sub-component edited inline in its owner's inspector.

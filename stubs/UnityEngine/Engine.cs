@@ -18,6 +18,7 @@ namespace UnityEngine {
     /// A desktop value by default; a test may set Android.
     public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
     public static bool isEditor => platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
+    public static bool isPlaying => true;
     public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
     /// A temp folder that a test can set.
@@ -31,6 +32,7 @@ namespace UnityEngine {
     public static float unscaledDeltaTime { get; internal set; }
     public static float realtimeSinceStartup { get; internal set; }
     public static float fixedDeltaTime { get; set; } = 0.02f;
+    public static float fixedTime { get; internal set; }
     public static float timeScale { get; set; } = 1;
     public static int frameCount { get; internal set; }
   }

@@ -48,6 +48,12 @@ namespace UnityEngine {
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
+    public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta) {
+      var diff = target - current;
+      var dist = diff.magnitude;
+      return dist <= maxDistanceDelta || dist == 0 ? target : current + diff / dist * maxDistanceDelta;
+    }
+
     public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
     public static Vector3 ClampMagnitude(Vector3 v, float maxLength) =>
@@ -110,6 +116,26 @@ namespace UnityEngine {
 
     public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
+    static Quaternion axis(float degrees, int i) {
+      var half = degrees * Mathf.Deg2Rad / 2;
+      var s = (float) Math.Sin(half);
+      return new Quaternion(i == 0 ? s : 0, i == 1 ? s : 0, i == 2 ? s : 0, (float) Math.Cos(half));
+    }
+
+    /// Rotates z degrees around z, then x around x, then y around y, as Unity does.
+    public static Quaternion Euler(float x, float y, float z) => axis(y, 1) * axis(x, 0) * axis(z, 2);
+    public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
+
+    public Vector3 eulerAngles { get {
+      var sinX = Mathf.Clamp(-2 * (y * z - w * x), -1, 1);
+      float deg(double rad) { var d = (float) (rad * Mathf.Rad2Deg) % 360; return d < 0 ? d + 360 : d; }
+      return new Vector3(
+        deg(Math.Asin(sinX)),
+        deg(Math.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y))),
+        deg(Math.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z)))
+      );
+    } }
+
     public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
     public override bool Equals(object obj) => obj is Quaternion && Equals((Quaternion) obj);
     public override int GetHashCode() => x.GetHashCode() ^ y.GetHashCode() << 2 ^ z.GetHashCode() >> 2 ^ w.GetHashCode();
@@ -135,6 +161,10 @@ namespace UnityEngine {
 
   public static class Mathf {
     public const float PI = (float) Math.PI;
+    public const float Deg2Rad = PI / 180;
+    public const float Rad2Deg = 180 / PI;
+    public static float Sin(float f) => (float) Math.Sin(f);
+    public static float Cos(float f) => (float) Math.Cos(f);
     public static float Clamp01(float v) => v < 0 ? 0 : v > 1 ? 1 : v;
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;

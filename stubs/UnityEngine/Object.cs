@@ -7,9 +7,14 @@ using System.Reflection;
 
 namespace UnityEngine {
   public class Object {
-    internal bool destroyed;
-    public string name { get; set; } = "";
-    public HideFlags hideFlags { get; set; }
+    [NonSerialized] internal bool destroyed;
+    [SerializeField] string _name = "";
+    /// A component's name is its game object's.
+    public string name {
+      get => this is Component c && c.gameObject != null ? c.gameObject.name : _name;
+      set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value; }
+    }
+    public HideFlags hideFlags;
 
     public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
     public static bool operator ==(Object a, Object b) {
@@ -32,18 +37,27 @@ namespace UnityEngine {
     }
 
     public static void DontDestroyOnLoad(Object target) {}
+
+    public static T Instantiate<T>(T original) where T : Object => Cloning.instantiate(original, null);
+    public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloning.instantiate(original, parent);
+
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
+      var clone = Cloning.instantiate(original, null, (Action<Transform>) (t => { t.position = position; t.rotation = rotation; }));
+      return clone;
+    }
   }
 
   [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
 
   public class GameObject : Object {
-    internal readonly List<Component> components = new List<Component>();
-    bool _activeSelf = true;
+    [NonSerialized] internal readonly List<Component> components = new List<Component>();
+    [NonSerialized] internal bool _activeSelf = true;
 
     public GameObject() : this("New Game Object") {}
 
     public GameObject(string name, params Type[] components) {
       this.name = name;
+      EngineHost.sceneObjects.Add(this);
       var t = new Transform();
       t.gameObject = this;
       this.components.Add(t);
@@ -54,8 +68,8 @@ namespace UnityEngine {
     public GameObject gameObject => this;
     public bool activeSelf => _activeSelf;
     public bool activeInHierarchy => _activeSelf && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
-    public string tag { get; set; } = "Untagged";
-    public int layer { get; set; }
+    public string tag = "Untagged";
+    public int layer;
 
     public void SetActive(bool value) {
       if (_activeSelf == value) return;
@@ -69,7 +83,7 @@ namespace UnityEngine {
       var c = (Component) Activator.CreateInstance(type, true);
       c.gameObject = this;
       components.Add(c);
-      c.name = name;
+      Cloning.initSerialized(c);
       c.afterCreated();
       return c;
     }
@@ -87,13 +101,15 @@ namespace UnityEngine {
       foreach (var child in transform.children.ToList()) child.gameObject.destroy();
       foreach (var c in components.Skip(1).Reverse().ToList()) c.destroyComponent();
       destroyed = true;
+      EngineHost.sceneObjects.Remove(this);
       transform.destroyed = true;
       transform.SetParent(null);
     }
   }
 
   public class Component : Object {
-    public GameObject gameObject { get; internal set; }
+    [NonSerialized] internal GameObject _gameObject;
+    public GameObject gameObject { get => _gameObject; internal set => _gameObject = value; }
     public Transform transform => gameObject.transform;
     public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
@@ -104,6 +120,10 @@ namespace UnityEngine {
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
       transform.selfAndDescendants().Where(t => includeInactive || t.gameObject.activeInHierarchy)
         .SelectMany(t => t.gameObject.GetComponents<T>()).ToArray();
+    public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) {
+      result.Clear();
+      result.AddRange(GetComponentsInChildren<T>(includeInactive));
+    }
     public bool CompareTag(string t) => gameObject.CompareTag(t);
 
     internal virtual void afterCreated() {}
@@ -116,7 +136,9 @@ namespace UnityEngine {
     /// Calls a lifecycle message by name, public or private, as Unity does.
     internal void message(string method, params object[] args) {
       var m = Messages.find(GetType(), method, args.Length);
-      if (m != null) m.Invoke(this, args.Length == m.GetParameters().Length ? args : new object[0]);
+      if (m == null) return;
+      try { m.Invoke(this, args.Length == m.GetParameters().Length ? args : new object[0]); }
+      catch (TargetInvocationException e) { Debug.LogException(e.InnerException, this); }
     }
   }
 
@@ -138,8 +160,8 @@ namespace UnityEngine {
   }
 
   public class Behaviour : Component {
-    bool _enabled = true;
-    internal bool wasActiveAndEnabled;
+    [SerializeField] bool _enabled = true;
+    [NonSerialized] internal bool wasActiveAndEnabled;
 
     public bool enabled {
       get => _enabled;
@@ -170,9 +192,12 @@ namespace UnityEngine {
   }
 
   public class MonoBehaviour : Behaviour {
-    bool awoken;
+    [NonSerialized] bool awoken;
+    [NonSerialized] internal bool started;
+    [NonSerialized] internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
     internal override void afterCreated() {
+      EngineHost.behaviours.Add(this);
       if (gameObject.activeInHierarchy) awake();
       base.afterCreated();
     }
@@ -185,15 +210,41 @@ namespace UnityEngine {
 
     internal override void onActiveChanged(bool active) {
       if (active) { awake(); message("OnEnable"); }
-      else message("OnDisable");
+      else {
+        if (!gameObject.activeInHierarchy || destroyed) StopAllCoroutines();
+        message("OnDisable");
+      }
     }
 
     internal override void destroyComponent() {
       base.destroyComponent();
+      StopAllCoroutines();
+      EngineHost.behaviours.Remove(this);
       if (awoken) message("OnDestroy");
     }
 
-    public void Invoke(string methodName, float time) => message(methodName);
+    internal void send(string method, params object[] args) {
+      if (isActiveAndEnabled) message(method, args);
+    }
+
+    /// Runs the coroutine at once up to its first yield, then on the frame loop.
+    public Coroutine StartCoroutine(System.Collections.IEnumerator routine) {
+      var c = new Coroutine(this, routine);
+      coroutines.Add(c);
+      c.step();
+      return c;
+    }
+
+    public void StopCoroutine(Coroutine routine) {
+      if (routine == null) return;
+      routine.stop();
+      coroutines.Remove(routine);
+    }
+
+    public void StopAllCoroutines() {
+      foreach (var c in coroutines.ToList()) c.stop();
+      coroutines.Clear();
+    }
   }
 
   public class ScriptableObject : Object {
@@ -201,13 +252,23 @@ namespace UnityEngine {
     public static ScriptableObject CreateInstance(Type type) => (ScriptableObject) Activator.CreateInstance(type, true);
   }
 
-  public class Transform : Component, IEnumerable<Transform> {
-    internal readonly List<Transform> children = new List<Transform>();
-    Transform _parent;
+  public enum Space { World, Self }
 
-    public Vector3 localPosition { get; set; }
-    public Quaternion localRotation { get; set; } = Quaternion.identity;
-    public Vector3 localScale { get; set; } = Vector3.one;
+  public class Transform : Component, IEnumerable<Transform> {
+    [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
+    [NonSerialized] Transform _parent;
+
+    public Vector3 localPosition;
+    public Quaternion localRotation = Quaternion.identity;
+    public Vector3 localScale = Vector3.one;
+
+    public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+    public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+
+    public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) {
+      if (relativeTo == Space.Self) localRotation = localRotation * Quaternion.Euler(eulers);
+      else rotation = Quaternion.Euler(eulers) * rotation;
+    }
 
     public Transform parent { get => _parent; set => SetParent(value); }
     public int childCount => children.Count;

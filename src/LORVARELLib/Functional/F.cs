@@ -16,9 +16,11 @@ namespace com.beltelor.LORVARELLib.Functional {
 
     public static LazyVal<A> lazy<A>(Fn<A> func) => new LazyValImpl<A>(func);
     public static LazyVal<A> lazyLift<A>(A value) => new StrictLazyVal<A>(value);
+    public static readonly IDisposable emptyDisposable = new EmptyDisposable();
     public static A[] emptyArray<A>() => EmptyArray<A>._;
 
 
+    class EmptyDisposable : IDisposable { public void Dispose() {} }
     static class EmptyArray<A> { public static readonly A[] _ = new A[0]; }
   }
 }

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using JetBrains.Annotations;
 using Smooth.Pools;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Serialization;
 
 namespace Assets.modules.code_events.Events {

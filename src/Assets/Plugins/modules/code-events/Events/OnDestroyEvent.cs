@@ -1,3 +1,4 @@
+using AdvancedInspector;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -1,10 +1,10 @@
+using AdvancedInspector;
 using System;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.validations;
 using JetBrains.Annotations;
 using UnityEngine;
-using RangeExts = com.beltelor.LORVARELLib.Data.RangeExts;
 
 namespace Assets.modules.code_events.Events {
   [AddComponentMenu("")]

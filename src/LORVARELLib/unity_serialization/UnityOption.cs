@@ -1,0 +1,30 @@
+using System;
+using com.beltelor.LORVARELLib.Functional;
+using UnityEngine;
+
+namespace com.beltelor.LORVARELLib.unity_serialization {
+  /// An Option that Unity can serialize and the inspector can edit.
+  [Serializable]
+  public class UnityOption<A> {
+    [SerializeField] bool _isSome;
+    [SerializeField] A _value;
+
+    public bool isSome => _isSome;
+    public A __unsafeGetValue => _value;
+    public Option<A> value => _isSome ? _value.some() : Option<A>.None;
+  }
+
+  [Serializable] public class UnityOptionFloat : UnityOption<float> {}
+  [Serializable] public class UnityOptionVector2 : UnityOption<Vector2> {}
+  [Serializable] public class UnityOptionVector3 : UnityOption<Vector3> {}
+
+  /// An Either that Unity can serialize and the inspector can edit.
+  [Serializable]
+  public class UnityEither<A, B> {
+    [SerializeField] bool _isB;
+    [SerializeField] A _a;
+    [SerializeField] B _b;
+
+    public Either<A, B> value => _isB ? Either<A, B>.Right(_b) : Either<A, B>.Left(_a);
+  }
+}
