@@ -23,6 +23,7 @@ namespace UnityEngine {
 
     /// A temp folder that a test can set.
     public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "LORVARELGame");
+    public static string temporaryCachePath => Path.Combine(persistentDataPath, "temp");
   }
 
   public static class Time {

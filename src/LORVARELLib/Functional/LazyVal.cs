@@ -3,6 +3,8 @@ using System;
 namespace com.beltelor.LORVARELLib.Functional {
   public interface LazyVal<out A> : Val<A> {
     bool isCompleted { get; }
+    /// The value, computed now if it was not yet.
+    A strict { get; }
     Option<object> valueObjOpt { get; }
   }
 
@@ -24,6 +26,8 @@ namespace com.beltelor.LORVARELLib.Functional {
       return obj;
     } }
 
+    public A strict => value;
+
     public static implicit operator Fn<A>(LazyValImpl<A> lazy) => () => lazy.value;
   }
 
@@ -31,6 +35,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public A value { get; }
     public StrictLazyVal(A value) { this.value = value; }
     public bool isCompleted => true;
+    public A strict => value;
     public Option<object> valueObjOpt => new Option<object>(value);
   }
 

@@ -1,4 +1,5 @@
 using System;
+using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 
@@ -11,6 +12,12 @@ namespace com.beltelor.LORVARELLib.Logger {
 
   public static class Log {
     public enum Level : byte { NONE = 10, ERROR = 20, WARN = 30, INFO = 40, DEBUG = 50, VERBOSE = 60 }
+
+    public static class Level_ {
+      public static readonly ISerializedRW<Option<Level>> optRw = SerializedRW.opt(SerializedRW.byte_.map(
+        b => Enum.IsDefined(typeof(Level), b) ? ((Level) b).some() : Option<Level>.None, l => (byte) l
+      ));
+    }
 
     /// The default logger, writing to Unity's console.
     public static readonly ILog @default = new UnityLog();
