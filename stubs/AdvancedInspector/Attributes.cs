@@ -18,6 +18,7 @@ namespace AdvancedInspector {
   public class RestrictAttribute : Attribute { public RestrictAttribute(string method) {} }
   public class ExpandableAttribute : Attribute {
     public ExpandableAttribute(bool expandable = true) {}
+    public ExpandableAttribute(bool expandable, bool alwaysExpanded) { AlwaysExpanded = alwaysExpanded; }
     public bool AlwaysExpanded { get; set; }
   }
   public class GroupAttribute : Attribute { public GroupAttribute(string name) {} }

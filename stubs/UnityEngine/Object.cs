@@ -15,6 +15,9 @@ namespace UnityEngine {
       set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value; }
     }
     public HideFlags hideFlags;
+    static int lastInstanceId;
+    [NonSerialized] readonly int instanceId = ++lastInstanceId;
+    public int GetInstanceID() => instanceId;
 
     public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
     public static bool operator ==(Object a, Object b) {

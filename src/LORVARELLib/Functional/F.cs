@@ -8,7 +8,8 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static Option<A> opt<A>(A value) where A : class => value == null ? Option<A>.None : new Option<A>(value);
     public static Option<A> some<A>(A value) => new Option<A>(value);
     public static Option<A> none<A>() => Option<A>.None;
-    public static Option<A> none_<A>(A _) => Option<A>.None;
+    /// None of any type.
+    public static OptionNone none_ => new OptionNone();
 
     public static Tpl<P1, P2> t<P1, P2>(P1 p1, P2 p2) => new Tpl<P1, P2>(p1, p2);
     public static Tpl<P1, P2, P3> t<P1, P2, P3>(P1 p1, P2 p2, P3 p3) => new Tpl<P1, P2, P3>(p1, p2, p3);

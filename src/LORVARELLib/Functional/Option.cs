@@ -19,6 +19,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     }
 
     public bool isNone => !isSome;
+    public Option<A> none => None;
 
     public A get { get {
       if (isSome) return value;
@@ -50,6 +51,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public Either<A, B> toLeft<B>(B right) => isSome ? Either<A, B>.Left(value) : Either<A, B>.Right(right);
     public Either<B, A> toRight<B>(B left) => isSome ? Either<B, A>.Right(value) : Either<B, A>.Left(left);
 
+    public static implicit operator Option<A>(OptionNone _) => None;
     public static bool operator true(Option<A> opt) => opt.isSome;
     public static bool operator false(Option<A> opt) => opt.isNone;
     public static Option<A> operator |(Option<A> o1, Option<A> o2) => o1.isSome ? o1 : o2;
@@ -67,6 +69,9 @@ namespace com.beltelor.LORVARELLib.Functional {
     }
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
+
+  /// `F.none_`: turns into None of the type that is wanted.
+  public struct OptionNone {}
 
   public static class OptionExts {
     public static Option<A> some<A>(this A a) => new Option<A>(a);

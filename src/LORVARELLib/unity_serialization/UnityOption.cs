@@ -9,6 +9,12 @@ namespace com.beltelor.LORVARELLib.unity_serialization {
     [SerializeField] bool _isSome;
     [SerializeField] A _value;
 
+    public UnityOption() {}
+    public UnityOption(Option<A> value) {
+      _isSome = value.isSome;
+      _value = value.__unsafeGetValue;
+    }
+
     public bool isSome => _isSome;
     public A __unsafeGetValue => _value;
     public Option<A> value => _isSome ? _value.some() : Option<A>.None;

@@ -3,6 +3,7 @@ using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 
 namespace Assets.modules.module_sounds {
@@ -51,6 +52,7 @@ namespace Assets.modules.module_sounds {
         yield return null;
       }
       volumeMultiplier = 0;
+      stop();
     }
 
     public static ContinuousSoundHelper playWithVolume(

@@ -11,7 +11,6 @@ using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Audio;
-using static com.beltelor.LORVARELLib.Extensions.AnyExts;
 
 namespace Assets.modules.module_sounds {
   [CreateAssetMenu, AdvancedInspector(true)]
