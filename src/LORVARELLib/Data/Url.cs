@@ -13,7 +13,7 @@ namespace com.beltelor.LORVARELLib.Data {
     public static Url operator /(Url url, string part) => new Url(url.url.TrimEnd('/') + "/" + part.TrimStart('/'));
     /// Appends as is.
     public static Url operator +(Url url, string s) => new Url(url.url + s);
-    public static explicit operator string(Url url) => url.url;
+    public static implicit operator string(Url url) => url.url;
 
     public string asString() => url;
     public bool Equals(Url other) => string.Equals(url, other.url);
