@@ -28,7 +28,7 @@ namespace UnityEngine {
     }
 
     static GameObject cloneTree(GameObject go, Dictionary<Object, Object> map) {
-      var clone = new GameObject(go.name);
+      var clone = new GameObject(go.name, go.transform.GetType());
       clone._activeSelf = go.activeSelf;
       map[go] = clone;
       map[go.transform] = clone.transform;

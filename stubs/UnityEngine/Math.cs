@@ -169,6 +169,9 @@ namespace UnityEngine {
     public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
     public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
+    public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = t * t * (3 - 2 * t); return from + (to - from) * t; }
+    public static float Floor(float v) => (float) Math.Floor(v);
+    public static int CeilToInt(float v) => (int) Math.Ceiling(v);
     public static float Abs(float v) => Math.Abs(v);
     public static float Min(float a, float b) => Math.Min(a, b);
     public static float Max(float a, float b) => Math.Max(a, b);

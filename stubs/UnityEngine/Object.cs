@@ -58,10 +58,12 @@ namespace UnityEngine {
     public GameObject(string name, params Type[] components) {
       this.name = name;
       EngineHost.sceneObjects.Add(this);
-      var t = new Transform();
+      // A RectTransform named here takes the place of the Transform.
+      var tType = components.FirstOrDefault(typeof(Transform).IsAssignableFrom) ?? typeof(Transform);
+      var t = (Transform) Activator.CreateInstance(tType);
       t.gameObject = this;
       this.components.Add(t);
-      foreach (var c in components) AddComponent(c);
+      foreach (var c in components) if (c != tType) AddComponent(c);
     }
 
     public Transform transform => (Transform) components[0];

@@ -14,6 +14,8 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static Tpl<P1, P2, P3> t<P1, P2, P3>(P1 p1, P2 p2, P3 p3) => new Tpl<P1, P2, P3>(p1, p2, p3);
     public static KeyValuePair<K, V> kv<K, V>(K key, V value) => new KeyValuePair<K, V>(key, value);
 
+    public static bool and2(bool a, bool b) => a && b;
+
     public static LazyVal<A> lazy<A>(Fn<A> func) => new LazyValImpl<A>(func);
     public static LazyVal<A> lazyLift<A>(A value) => new StrictLazyVal<A>(value);
     public static readonly IDisposable emptyDisposable = new EmptyDisposable();

@@ -4,6 +4,8 @@ namespace com.beltelor.LORVARELLib.Functional {
   public interface LazyVal<out A> : Val<A> {
     bool isCompleted { get; }
     Option<object> valueObjOpt { get; }
+    /// The value, computed now if it was not yet.
+    A strict { get; }
   }
 
   public class LazyValImpl<A> : LazyVal<A> {
@@ -15,6 +17,7 @@ namespace com.beltelor.LORVARELLib.Functional {
 
     public bool isCompleted => _isCompleted;
     public Option<object> valueObjOpt => _isCompleted ? new Option<object>(obj) : Option<object>.None;
+    public A strict => value;
 
     public A value { get {
       if (!_isCompleted) {
@@ -32,6 +35,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public StrictLazyVal(A value) { this.value = value; }
     public bool isCompleted => true;
     public Option<object> valueObjOpt => new Option<object>(value);
+    public A strict => value;
   }
 
   public static class LazyValExts {

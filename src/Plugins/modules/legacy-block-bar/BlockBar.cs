@@ -42,7 +42,7 @@ namespace Assets.modules.legacy_block_bar {
     readonly Subject<int> _click = new Subject<int>();
 
     /// <summary>Push int of a bar that was clicked.</summary>
-    public IObservable<int> click => _click;
+    public com.beltelor.LORVARELLib.Reactive.IObservable<int> click => _click;
 
     public float activeActions {
       get { return _activeActions; }

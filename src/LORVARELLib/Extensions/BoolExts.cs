@@ -1,0 +1,8 @@
+using com.beltelor.LORVARELLib.Functional;
+
+namespace com.beltelor.LORVARELLib.Extensions {
+  public static class BoolExts {
+    /// `a` if the condition holds, else None.
+    public static Option<A> opt<A>(this bool condition, A a) => condition ? a.some() : Option<A>.None;
+  }
+}

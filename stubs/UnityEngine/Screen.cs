@@ -1,0 +1,7 @@
+// Stand-in for Unity's Screen: a fixed resolution, in pixels, that the host may set.
+namespace UnityEngine {
+  public static class Screen {
+    public static int width { get; set; } = 1920;
+    public static int height { get; set; } = 1080;
+  }
+}
