@@ -171,6 +171,9 @@ namespace UnityEngine {
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     public static float MoveTowards(float current, float target, float maxDelta) =>
       Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
+    public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = t * t * (3 - 2 * t); return from + (to - from) * t; }
+    public static float Floor(float v) => (float) Math.Floor(v);
+    public static int CeilToInt(float v) => (int) Math.Ceiling(v);
     public static float Abs(float v) => Math.Abs(v);
     public static float Min(float a, float b) => Math.Min(a, b);
     public static float Max(float a, float b) => Math.Max(a, b);
