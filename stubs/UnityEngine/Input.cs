@@ -1,0 +1,23 @@
+// Stand-in for Unity's mouse input: the host presses buttons at a position, as a player's clicks would.
+using System.Collections.Generic;
+
+namespace UnityEngine {
+  public static class Input {
+    static readonly Dictionary<int, int> downOnFrame = new Dictionary<int, int>();
+    static readonly HashSet<int> held = new HashSet<int>();
+
+    public static Vector3 mousePosition { get; set; }
+
+    /// The button goes down at `position` on the next frame.
+    public static void pressMouse(int button, Vector2 position) {
+      mousePosition = position;
+      downOnFrame[button] = Time.frameCount + 1;
+      held.Add(button);
+    }
+
+    public static void releaseMouse(int button) => held.Remove(button);
+
+    public static bool GetMouseButtonDown(int button) => downOnFrame.TryGetValue(button, out var f) && f == Time.frameCount;
+    public static bool GetMouseButton(int button) => held.Contains(button);
+  }
+}
