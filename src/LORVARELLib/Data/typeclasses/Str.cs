@@ -5,7 +5,7 @@ using com.beltelor.LORVARELLib.Data.typeclasses;
 namespace com.beltelor.LORVARELLib.Data.typeclasses {
   /// Turns a value into a string for humans or servers (the Show typeclass).
   public interface Str<in A> {
-    string s(A a);
+    string asString(A a);
   }
 
   /// A value that knows its own string form.
@@ -17,7 +17,7 @@ namespace com.beltelor.LORVARELLib.Data.typeclasses {
     public class LambdaStr<A> : Str<A> {
       readonly Fn<A, string> f;
       public LambdaStr(Fn<A, string> f) { this.f = f; }
-      public string s(A a) => f(a);
+      public string asString(A a) => f(a);
     }
 
     public static string s(string v) => v;
@@ -29,7 +29,7 @@ namespace com.beltelor.LORVARELLib.Data.typeclasses {
     public static string s(float v) => v.ToString(CultureInfo.InvariantCulture);
     public static string s(double v) => v.ToString(CultureInfo.InvariantCulture);
     public static string s(IStr v) => v.asString();
-    public static string s<A>(A a, Str<A> str) => str.s(a);
+    public static string s<A>(A a, Str<A> str) => str.asString(a);
   }
 }
 
@@ -44,6 +44,6 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static string s(this float v) => Str.s(v);
     public static string s(this double v) => Str.s(v);
     public static string s<A>(this A v) where A : IStr => v.asString();
-    public static string s<A>(this A a, Str<A> str) => str.s(a);
+    public static string s<A>(this A a, Str<A> str) => str.asString(a);
   }
 }
