@@ -1,0 +1,25 @@
+using com.beltelor.LORVARELLib.Android.Bindings.android.content;
+using UnityEngine;
+
+namespace com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics {
+  public interface IFirebaseAnalytics {
+    void logEvent(FirebaseEvent evt);
+  }
+
+  /// Firebase Analytics' Android SDK (com.google.firebase.analytics.FirebaseAnalytics).
+  public class FirebaseAnalytics : Binding, IFirebaseAnalytics {
+    public FirebaseAnalytics(Context context) : base(
+      Droid.jc("com.google.firebase.analytics.FirebaseAnalytics").csjo("getInstance", context.java)
+    ) { }
+
+    public void logEvent(FirebaseEvent evt) {
+      var bundle = new AndroidJavaObject("android.os.Bundle");
+      foreach (var kv in evt.parameters) kv.Value.voidFold(
+        s => bundle.Call("putString", kv.Key, s),
+        l => bundle.Call("putLong", kv.Key, l),
+        d => bundle.Call("putDouble", kv.Key, d)
+      );
+      java.Call("logEvent", evt.name, bundle);
+    }
+  }
+}

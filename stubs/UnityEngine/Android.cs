@@ -1,0 +1,108 @@
+// Stand-in for Unity's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy, AndroidJavaRunnable) and
+// the Android device behind it: every call is recorded in `AndroidDevice.calls` and answers with a default value
+// (a new stand-in object for object results) unless a test has set, with `AndroidDevice.answer`, what the device
+// answers for that class and method. A test plays Java calling back by calling a proxy's `Invoke`.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine {
+  public delegate void AndroidJavaRunnable();
+
+  public static class AndroidDevice {
+    public class JavaCall {
+      public readonly AndroidJavaObject target;
+      public readonly string className, member;
+      public readonly object[] args;
+
+      public JavaCall(AndroidJavaObject target, string className, string member, object[] args) {
+        this.target = target;
+        this.className = className;
+        this.member = member;
+        this.args = args;
+      }
+
+      public override string ToString() => $"{className}.{member}({string.Join(", ", args)})";
+    }
+
+    /// Every constructor ("<init>"), method call and field read made on the Java side, in order.
+    public static readonly List<JavaCall> calls = new List<JavaCall>();
+    static readonly Dictionary<string, Func<JavaCall, object>> answers = new Dictionary<string, Func<JavaCall, object>>();
+
+    /// What the device answers when `member` (a method or a field) of `className` is called or read.
+    public static void answer(string className, string member, Func<JavaCall, object> answer) =>
+      answers[className + "#" + member] = answer;
+    public static void answer(string className, string member, object value) => answer(className, member, _ => value);
+
+    public static IEnumerable<JavaCall> callsTo(string className, string member) =>
+      calls.Where(c => c.className == className && c.member == member);
+
+    public static void reset() {
+      calls.Clear();
+      answers.Clear();
+    }
+
+    internal static T call<T>(AndroidJavaObject target, string member, object[] args) {
+      var call = new JavaCall(target, target.className, member, args ?? new object[0]);
+      calls.Add(call);
+      Func<JavaCall, object> f;
+      if (answers.TryGetValue(call.className + "#" + member, out f)) return convert<T>(f(call));
+      if (typeof(T) == typeof(AndroidJavaObject)) return (T) (object) new AndroidJavaObject();
+      return default(T);
+    }
+
+    static T convert<T>(object value) {
+      if (value == null) return default(T);
+      if (value is T) return (T) value;
+      return (T) Convert.ChangeType(value, typeof(T));
+    }
+  }
+
+  public class AndroidJavaObject : IDisposable {
+    public readonly string className;
+
+    /// An object that Java handed back, of a class the stand-in does not know.
+    internal AndroidJavaObject() { className = "java.lang.Object"; }
+
+    protected AndroidJavaObject(string className, bool _) { this.className = className; }
+
+    public AndroidJavaObject(string className, params object[] args) {
+      this.className = className;
+      AndroidDevice.call<object>(this, "<init>", args);
+    }
+
+    public void Call(string methodName, params object[] args) => AndroidDevice.call<object>(this, methodName, args);
+    public T Call<T>(string methodName, params object[] args) => AndroidDevice.call<T>(this, methodName, args);
+    public void CallStatic(string methodName, params object[] args) => AndroidDevice.call<object>(this, methodName, args);
+    public T CallStatic<T>(string methodName, params object[] args) => AndroidDevice.call<T>(this, methodName, args);
+    public T Get<T>(string fieldName) => AndroidDevice.call<T>(this, fieldName, null);
+    public T GetStatic<T>(string fieldName) => AndroidDevice.call<T>(this, fieldName, null);
+
+    public void Dispose() { }
+
+    public override string ToString() => $"AndroidJavaObject({className})";
+  }
+
+  public class AndroidJavaClass : AndroidJavaObject {
+    public AndroidJavaClass(string className) : base(className, true) { }
+  }
+
+  public class AndroidJavaProxy {
+    public readonly AndroidJavaClass javaInterface;
+
+    public AndroidJavaProxy(string javaInterface) { this.javaInterface = new AndroidJavaClass(javaInterface); }
+
+    /// Java calls `methodName` of the interface: by default the C# method of that name (public or not) runs.
+    public virtual AndroidJavaObject Invoke(string methodName, object[] args) {
+      var method = GetType()
+        .GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+        .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+      if (method == null) throw new Exception($"No such proxy method: {GetType().Name}.{methodName}");
+      return method.Invoke(this, args) as AndroidJavaObject;
+    }
+
+    public virtual AndroidJavaObject Invoke(string methodName, AndroidJavaObject[] javaArgs) =>
+      Invoke(methodName, javaArgs.Cast<object>().ToArray());
+  }
+}
