@@ -45,8 +45,13 @@ namespace com.beltelor.LORVARELLib.Logger {
     public Log.Level level { get; set; } = Log.Level.INFO;
     public bool willLog(Log.Level l) => l <= level;
 
+    /// Every entry this logger writes, for error reporters.
+    public event Act<Log.Level, LogEntry> logged;
+
     public void log(Log.Level l, LogEntry entry) {
-      if (willLog(l)) logInner(l, entry);
+      if (!willLog(l)) return;
+      logInner(l, entry);
+      logged?.Invoke(l, entry);
     }
 
     protected abstract void logInner(Log.Level l, LogEntry entry);
