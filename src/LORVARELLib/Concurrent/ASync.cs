@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
+using System.Threading;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
@@ -9,6 +11,9 @@ namespace com.beltelor.LORVARELLib.Concurrent {
   /// Runs code later on the main thread, through coroutines.
   public static class ASync {
     static ASyncHelperBehaviour _behaviour;
+    /// The thread that made the helper behaviour: the one that runs the frame loop.
+    static Thread mainThread;
+    internal static readonly ConcurrentQueue<Action> mainThreadActions = new ConcurrentQueue<Action>();
 
     /// A behaviour that lives through scene changes, for coroutines that have no owner.
     static ASyncHelperBehaviour behaviour { get {
@@ -16,11 +21,32 @@ namespace com.beltelor.LORVARELLib.Concurrent {
         var go = new GameObject("ASync helper");
         UnityEngine.Object.DontDestroyOnLoad(go);
         _behaviour = go.AddComponent<ASyncHelperBehaviour>();
+        mainThread = Thread.CurrentThread;
       }
       return _behaviour;
     } }
 
-    public static Coroutine StartCoroutine(IEnumerator coroutine) => behaviour.StartCoroutine(coroutine);
+    public static Coroutine StartCoroutine(IEnumerator coroutine) => new Coroutine(behaviour, coroutine);
+
+    /// Runs `action` at once on the main thread; from another thread (SDK callbacks), queues it for the next frame.
+    public static void OnMainThread(Action action) {
+      if (Thread.CurrentThread == mainThread) action();
+      else mainThreadActions.Enqueue(action);
+    }
+
+    public static Coroutine NextFrame(Action action) => StartCoroutine(nextFrameEnumerator(action));
+
+    static IEnumerator nextFrameEnumerator(Action action) {
+      yield return null;
+      action();
+    }
+
+    /// Runs `f` every `seconds` of game time, first after `seconds`, while it returns true.
+    public static Coroutine EveryXSeconds(float seconds, Fn<bool> f) => StartCoroutine(everyXSecondsEnumerator(seconds, f));
+
+    static IEnumerator everyXSecondsEnumerator(float seconds, Fn<bool> f) {
+      do yield return new WaitForSeconds(seconds); while (f());
+    }
 
     static ISubscription start(MonoBehaviour owner, IEnumerator coroutine) {
       var b = owner ? owner : behaviour;
@@ -68,6 +94,10 @@ namespace com.beltelor.LORVARELLib.Concurrent {
 
   public class ASyncHelperBehaviour : MonoBehaviour {
     internal readonly System.Collections.Generic.List<Fn<bool>> fixedUpdates = new System.Collections.Generic.List<Fn<bool>>();
+
+    void Update() {
+      while (ASync.mainThreadActions.TryDequeue(out var action)) action();
+    }
 
     void FixedUpdate() {
       foreach (var f in fixedUpdates.ToArray())

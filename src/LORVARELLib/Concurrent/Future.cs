@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELLib.Concurrent {
@@ -80,5 +81,12 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     public static Future<A> successful<A>(A value) => Future<A>.successful(value);
     public static Future<A> unfulfilled<A>() => Future<A>.unfulfilled;
     public static Future<A> async<A>(out Promise<A> promise) => Future<A>.async(out promise);
+
+    /// Completes with `value` once `duration` of `tc` has passed.
+    public static Future<A> delay<A>(Duration duration, A value, ITimeContext tc = null) {
+      var f = async<A>(out var p);
+      tc.orDefault().after(duration, () => p.complete(value));
+      return f;
+    }
   }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace com.beltelor.LORVARELLib.Functional {
   public interface LazyVal<out A> : Val<A> {
@@ -6,12 +7,15 @@ namespace com.beltelor.LORVARELLib.Functional {
     /// The value, computed now if it was not yet.
     A strict { get; }
     Option<object> valueObjOpt { get; }
+    /// Runs `action` with the value once it is computed (at once if it is).
+    void onComplete(Act<A> action);
   }
 
   public class LazyValImpl<A> : LazyVal<A> {
     readonly Fn<A> initializer;
     bool _isCompleted;
     A obj;
+    List<Act<A>> onCompleteActions;
 
     public LazyValImpl(Fn<A> initializer) { this.initializer = initializer; }
 
@@ -22,9 +26,17 @@ namespace com.beltelor.LORVARELLib.Functional {
       if (!_isCompleted) {
         obj = initializer();
         _isCompleted = true;
+        var actions = onCompleteActions;
+        onCompleteActions = null;
+        if (actions != null) foreach (var action in actions) action(obj);
       }
       return obj;
     } }
+
+    public void onComplete(Act<A> action) {
+      if (_isCompleted) action(obj);
+      else (onCompleteActions ?? (onCompleteActions = new List<Act<A>>())).Add(action);
+    }
 
     public A strict => value;
 
@@ -37,6 +49,7 @@ namespace com.beltelor.LORVARELLib.Functional {
     public bool isCompleted => true;
     public A strict => value;
     public Option<object> valueObjOpt => new Option<object>(value);
+    public void onComplete(Act<A> action) => action(value);
   }
 
   public static class LazyValExts {

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 namespace com.beltelor.LORVARELLib.Functional {
   public static class Option {
     public static Option<A> a<A>(A value) => new Option<A>(value);
+    public static A getOrElse<A>(Option<A> opt, A orElse) => opt.getOrElse(orElse);
   }
 
   public struct Option<A> : IEquatable<Option<A>>, IEnumerable<A> {

@@ -44,7 +44,11 @@ namespace com.beltelor.LORVARELLib.Reactive {
     }
   }
 
-  public class Subject<A> : Observable<A> {
+  public interface IObserver<in A> {
+    void push(A a);
+  }
+
+  public class Subject<A> : Observable<A>, IObserver<A> {
     public void push(A a) => submit(a);
   }
 }
