@@ -2,7 +2,6 @@ using System;
 using com.beltelor.GoogleAnalytics;
 using com.beltelor.LORVARELGame.FlurryAnalytics.com.flurry.android;
 using com.beltelor.LORVARELLib.Functional;
-using Rackspace.Collections.Immutable;
 
 namespace com.beltelor.LORVARELGame.Analytics {
   public class LORVARELAnalyticsDependencies : IEquatable<LORVARELAnalyticsDependencies> {

@@ -1,4 +1,3 @@
-using com.google.firebase;
 using com.beltelor.GoogleAnalytics;
 using com.beltelor.LORVARELGame.FacebookCore;
 using com.beltelor.LORVARELGame.FlurryAnalytics.com.flurry.android;

@@ -2,9 +2,6 @@ using com.beltelor.LORVARELLib.Functional;
 using System.Collections.Immutable;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
-using com.beltelor.LORVARELLib.Functional.Gens;
-using com.beltelor.LORVARELLib.Implicits.FunctionalC;
-using com.beltelor.LORVARELLib.Implicits.SystemC;
 using com.beltelor.LORVARELLib.Logger;
 
 namespace com.beltelor.LORVARELGame.Analytics {

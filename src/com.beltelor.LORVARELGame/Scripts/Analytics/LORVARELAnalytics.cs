@@ -1,11 +1,8 @@
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Implicits.FunctionalC;
-using com.beltelor.LORVARELLib.Implicits.ReactiveC;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
-using static com.beltelor.LORVARELLib.Implicits.FutureC.FutureExts;
 
 namespace com.beltelor.LORVARELGame.Analytics {
   public interface LORVARELAnalytics {

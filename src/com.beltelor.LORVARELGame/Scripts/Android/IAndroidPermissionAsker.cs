@@ -1,7 +1,5 @@
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Implicits.FutureC;
-using com.beltelor.LORVARELLib.Implicits.SystemC;
 using UnityEngine;
 using UnityEngine.Android;
 using static com.beltelor.LORVARELLib.Failable;

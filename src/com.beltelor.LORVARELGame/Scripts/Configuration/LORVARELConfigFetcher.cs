@@ -7,14 +7,9 @@ using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Functional.Gens;
-using com.beltelor.LORVARELLib.Implicits.FunctionalC;
-using com.beltelor.LORVARELLib.Implicits.SystemC;
 using com.beltelor.LORVARELLib.Logger;
 using UnityEngine;
 using com.beltelor.LORVARELGame.data_monetization.area_metrics;
-using static com.beltelor.LORVARELLib.Concurrent.FutureMatchWithTimeout;
-using static com.beltelor.LORVARELLib.Implicits.FutureC.FutureExts;
 
 namespace com.beltelor.LORVARELGame.Configuration {
   public interface ApplyError {

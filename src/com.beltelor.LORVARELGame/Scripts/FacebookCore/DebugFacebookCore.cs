@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
-using com.beltelor.LORVARELLib.Functional.Gens;
 
 namespace com.beltelor.LORVARELGame.FacebookCore {
   public interface FacebokAnalytics {

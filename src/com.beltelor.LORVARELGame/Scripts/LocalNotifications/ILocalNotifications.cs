@@ -1,6 +1,5 @@
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.LORVARELLib.Implicits.GoogleC.Gson;
 
 namespace com.beltelor.LORVARELGame.LocalNotifications {
   public interface ILocalNotifications {

@@ -2,7 +2,6 @@ using System;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Reactive;
-using Rackspace.Threading;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELGame.tlpiab {

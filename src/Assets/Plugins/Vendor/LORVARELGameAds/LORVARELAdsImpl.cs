@@ -18,7 +18,6 @@ using com.beltelor.LORVARELLib.Threads;
 using com.beltelor.LORVARELLib.Utilities;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.dispose;
-using com.beltelor.LORVARELLib.reactive;
 using GenerationAttributes;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using com.beltelor.LORVARELGame.AdNetworks.data;
 using com.beltelor.LORVARELGame.AdNetworks.waterfall_controller;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Implicits.FunctionalC;
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
   public interface IAdNetworkProvider {

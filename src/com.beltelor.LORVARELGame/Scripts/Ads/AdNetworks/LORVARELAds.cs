@@ -5,8 +5,6 @@ using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Implicits.FunctionalC;
-using com.beltelor.LORVARELLib.Implicits.ReactiveC;
 using com.beltelor.LORVARELLib.Reactive;
 
 namespace com.beltelor.LORVARELGame.AdNetworks {

@@ -1,10 +1,8 @@
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Implicits.ReactiveC;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine.Assertions;
-using static com.beltelor.LORVARELLib.Implicits.FutureC.FutureExts;
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
   public interface RewardedAds {

@@ -7,15 +7,12 @@ using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Data.typeclasses;
 using com.beltelor.LORVARELLib.Extensions;
-using com.beltelor.LORVARELGame.Locales;
-using com.beltelor.LORVARELGame.Unity.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Net;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using static com.beltelor.LORVARELGame.LORVARELGame;
-using static com.beltelor.LORVARELLib.Data.Platform;
 using static com.beltelor.LORVARELLib.LORVARELLib;
 using Str = com.beltelor.LORVARELLib.Data.typeclasses.Str;
 

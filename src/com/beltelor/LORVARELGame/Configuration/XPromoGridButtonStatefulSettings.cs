@@ -3,7 +3,6 @@ using com.beltelor.LORVARELGame.Data;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
-using com.beltelor.LORVARELLib.Unity;
 using UnityEngine;
 
 namespace com.beltelor.LORVARELGame.Configuration {

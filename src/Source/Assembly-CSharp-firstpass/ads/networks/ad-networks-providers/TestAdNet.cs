@@ -1,5 +1,4 @@
 using com.beltelor.LORVARELLib.Concurrent;
-using com.beltelor.LORVARELLib.devel_utils;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Platform;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using JetBrains.Annotations;
-using Rackspace.Collections.Immutable;
 using UnityEngine;
 using com.beltelor.LORVARELLib.Components;
 using com.beltelor.LORVARELLib.Components.Forwarders;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
-using com.beltelor.LORVARELLib.Implicits.ReactiveC;
 using com.beltelor.LORVARELLib.Reactive;
 
 namespace com.beltelor.LORVARELGame.AdNetworks.waterfall_controller {

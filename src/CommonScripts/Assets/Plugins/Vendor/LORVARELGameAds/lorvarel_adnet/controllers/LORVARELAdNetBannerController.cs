@@ -9,12 +9,8 @@ using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Tween.fun_tween;
-using com.beltelor.LORVARELLib.auto_transforms;
-using com.beltelor.LORVARELLib.reactive;
-using com.beltelor.LORVARELLib.screen;
 using UnityEngine;
 using com.beltelor.LORVARELLib.Data;
-using com.beltelor.LORVARELLib.func;
 using Smooth.Dispose;
 
 namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
