@@ -3,7 +3,11 @@ using System;
 using System.IO;
 
 namespace UnityEngine {
+  public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+
   public static class Debug {
+    /// The stand-in runs as a development build.
+    public static bool isDebugBuild => true;
     public static void Log(object message, Object context = null) => write("", message);
     public static void LogWarning(object message, Object context = null) => write("Warning: ", message);
     public static void LogError(object message, Object context = null) => write("Error: ", message);
@@ -19,6 +23,8 @@ namespace UnityEngine {
     public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
     public static bool isEditor => platform == RuntimePlatform.LinuxEditor || platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
     public static bool isPlaying => true;
+    public static string unityVersion => "stand-in";
+    public static string version { get; set; } = "1.0";
     public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
     /// A temp folder that a test can set.
@@ -36,5 +42,17 @@ namespace UnityEngine {
     public static float fixedTime { get; internal set; }
     public static float timeScale { get; set; } = 1;
     public static int frameCount { get; internal set; }
+  }
+}
+
+namespace UnityEngine {
+  public static class AudioListener {
+    /// The volume of all sound, 0 to 1.
+    public static float volume { get; set; } = 1;
+  }
+
+  /// Shaders are not rendered: every one asked for is found.
+  public class Shader : Object {
+    public static Shader Find(string name) => new Shader { name = name };
   }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Immutable;
 using System.Linq;
+using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELLib.Logger {
@@ -55,8 +56,39 @@ namespace com.beltelor.LORVARELLib.Logger {
 
   /// The call stack where a log entry was made.
   public class Backtrace {
-    public readonly string stackTrace;
-    public Backtrace(string stackTrace) { this.stackTrace = stackTrace; }
-    public override string ToString() => stackTrace;
+    public readonly NonEmpty<ImmutableArray<BacktraceElem>> elements;
+
+    public Backtrace(NonEmpty<ImmutableArray<BacktraceElem>> elements) { this.elements = elements; }
+
+    /// The stack of the caller; None when it can't be read.
+    public static Option<Backtrace> generateFromHere() =>
+      new System.Diagnostics.StackTrace(1, true).GetFrames()
+        .Where(f => f.GetMethod() != null)
+        .Select(f => new BacktraceElem(
+          $"{f.GetMethod().DeclaringType}.{f.GetMethod().Name}",
+          f.GetFileName() == null ? Option<BacktraceElem.FileInfo>.None
+            : new BacktraceElem.FileInfo(f.GetFileName(), f.GetFileLineNumber()).some()
+        ))
+        .ToImmutableArray().toNonEmpty().map(e => new Backtrace(e));
+
+    public override string ToString() => string.Join("\n", elements.a);
+  }
+
+  public struct BacktraceElem {
+    public struct FileInfo {
+      public readonly string file;
+      public readonly int lineNo;
+      public FileInfo(string file, int lineNo) { this.file = file; this.lineNo = lineNo; }
+    }
+
+    public readonly string method;
+    public readonly Option<FileInfo> fileInfo;
+
+    public BacktraceElem(string method, Option<FileInfo> fileInfo) {
+      this.method = method;
+      this.fileInfo = fileInfo;
+    }
+
+    public override string ToString() => method + fileInfo.fold("", fi => $" ({fi.file}:{fi.lineNo})");
   }
 }

@@ -133,7 +133,7 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
       foreach (var e in entry.extras) extras[e._1] = e._2;
       data.extraData.addTags?.Invoke((k, v) => tags[k] = v);
       data.extraData.addExtras?.Invoke((k, v) => extras[k] = v);
-      foreach (var bt in entry.backtrace) extras["backtrace"] = bt.stackTrace;
+      foreach (var bt in entry.backtrace) extras["backtrace"] = bt.ToString();
 
       var json = new Dictionary<string, object> {
         { "event_id", Guid.NewGuid().ToString("N") },
