@@ -1,5 +1,5 @@
 // Stand-in for the company's servers (config server, ad-net server, Crunchy collector, subscription server,
-// Sentry store, post-install tracking): one HTTP program on 127.0.0.1 that serves the data of the folder it is given
+// Sentry store at /api/{project}/store/, post-install tracking): one HTTP program on 127.0.0.1 that serves the data of the folder it is given
 // and records every request it gets, so that a test can read them back (GET /_recorded/{route}).
 using System;
 using System.Collections.Concurrent;
@@ -83,7 +83,7 @@ namespace StandInServer {
           case "crunchy":
           case "postinstall":
           case "track": text(resp, "OK"); break;
-          case "sentry": json(resp, JsonSerializer.Serialize(new { id = Guid.NewGuid().ToString("N") })); break;
+          case "api": json(resp, JsonSerializer.Serialize(new { id = Guid.NewGuid().ToString("N") })); break;
           default: notFound(resp); break;
         }
       }

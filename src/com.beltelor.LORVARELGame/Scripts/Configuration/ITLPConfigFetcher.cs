@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using com.beltelor.LORVARELGame.AdNetworks.provider_createris;
 using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.Data;
 using com.beltelor.LORVARELGame.data_monetization.area_metrics;

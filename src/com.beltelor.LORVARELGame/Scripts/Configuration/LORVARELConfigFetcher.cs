@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Immutable;
 using com.beltelor.LORVARELGame.AdNetworks;
 using com.beltelor.LORVARELGame.Analytics;

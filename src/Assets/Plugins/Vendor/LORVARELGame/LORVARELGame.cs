@@ -312,7 +312,7 @@ namespace com.beltelor.LORVARELGame {
 
     public static void disableGameSound(
       IDisposableTracker tracker,
-      IObservable<bool> disabledObs,
+      LORVARELLib.Reactive.IObservable<bool> disabledObs,
       ILog log
     ) {
       IDisposable previous = F.emptyDisposable;
@@ -333,7 +333,7 @@ namespace com.beltelor.LORVARELGame {
       AudioListener.volume = targetLevel;
     }
 
-    public static void disableUIInput(IDisposableTracker tracker, IObservable<Option<BlockUI>> disabledObs, ILog log) {
+    public static void disableUIInput(IDisposableTracker tracker, LORVARELLib.Reactive.IObservable<Option<BlockUI>> disabledObs, ILog log) {
       var blockUI = UnityEngine.Object.Instantiate(Resources.Load<LORVARELGameBlockUI>("LORVARELGame BlockUI"));
       UnityEngine.Object.DontDestroyOnLoad(blockUI.gameObject);
       blockUI.gameObject.SetActive(false);

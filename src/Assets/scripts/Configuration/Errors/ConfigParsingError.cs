@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Immutable;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Functional;

@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
-using com.beltelor.LORVARELLib.Configuration.Config;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELGame.Data;

@@ -1,6 +1,5 @@
 using com.beltelor.LORVARELGame.Data;
 using com.beltelor.LORVARELLib.Configuration;
-using com.beltelor.LORVARELLib.Configuration.Config;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Data.typeclasses;
 using com.beltelor.LORVARELLib.Functional;

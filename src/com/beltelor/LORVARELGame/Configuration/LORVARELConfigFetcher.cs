@@ -13,7 +13,6 @@ using com.beltelor.LORVARELLib.Net;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using static com.beltelor.LORVARELGame.LORVARELGame;
-using static com.beltelor.LORVARELLib.LORVARELLib;
 using Str = com.beltelor.LORVARELLib.Data.typeclasses.Str;
 
 namespace com.beltelor.LORVARELGame.Configuration {

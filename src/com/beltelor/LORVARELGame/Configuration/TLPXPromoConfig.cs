@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using com.beltelor.LORVARELGame.Data;
 using com.beltelor.LORVARELLib.Configuration;
-using com.beltelor.LORVARELLib.Configuration.Config;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
