@@ -119,7 +119,7 @@ namespace StandInServer {
       if (File.Exists(headersFile))
         foreach (var h in JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(headersFile)))
           resp.Headers[h.Key] = h.Value;
-      json(resp, File.ReadAllText(path));
+      json(resp, File.ReadAllText(path).Replace("{base}", baseUrl));
     }
 
     /// The own ad net: GET apps (the package → app id mapping), POST ad (the first ad of data/adnet/ads.json in a
