@@ -28,3 +28,13 @@ namespace AdvancedInspector {
     protected virtual void Reset() {}
   }
 }
+
+namespace AdvancedInspector {
+  /// A help box the inspector shows beside a field.
+  public class HelpItem {
+    public readonly HelpType Type;
+    public readonly string Message;
+    public HelpItem(HelpType type, string message) { Type = type; Message = message; }
+    public override string ToString() => $"{nameof(HelpItem)}({Type}: {Message})";
+  }
+}

@@ -106,3 +106,41 @@ namespace UnityEngine {
       Invoke(methodName, javaArgs.Cast<object>().ToArray());
   }
 }
+
+namespace UnityEngine.Android {
+  /// Stand-in for Unity's runtime permission callbacks: the device calls the events when the player answers.
+  public class PermissionCallbacks : AndroidJavaProxy {
+    public event Action<string> PermissionGranted, PermissionDenied, PermissionDeniedAndDontAskAgain;
+
+    public PermissionCallbacks() : base("com.unity3d.player.IPermissionRequestCallbacks") {}
+
+    internal void answer(string permission, bool granted, bool dontAskAgain) {
+      if (granted) PermissionGranted?.Invoke(permission);
+      else if (dontAskAgain) PermissionDeniedAndDontAskAgain?.Invoke(permission);
+      else PermissionDenied?.Invoke(permission);
+    }
+  }
+
+  /// Stand-in for Unity's Android runtime permissions: `granted` is the device's granted set (a test changes it); a
+  /// request waits in `pending` until a test answers it as the player would in the system dialog.
+  public struct Permission {
+    public static readonly HashSet<string> granted = new HashSet<string>();
+    public static readonly List<KeyValuePair<string, PermissionCallbacks>> pending = new List<KeyValuePair<string, PermissionCallbacks>>();
+
+    public static bool HasUserAuthorizedPermission(string permission) => granted.Contains(permission);
+
+    public static void RequestUserPermissions(string[] permissions, PermissionCallbacks callbacks) {
+      foreach (var p in permissions) pending.Add(new KeyValuePair<string, PermissionCallbacks>(p, callbacks));
+    }
+
+    /// The player answers every pending request.
+    public static void answerAll(bool grant, bool dontAskAgain = false) {
+      var requests = pending.ToList();
+      pending.Clear();
+      foreach (var r in requests) {
+        if (grant) granted.Add(r.Key);
+        r.Value?.answer(r.Key, grant, dontAskAgain);
+      }
+    }
+  }
+}

@@ -25,6 +25,11 @@ namespace UnityEngine {
     public static bool isPlaying => true;
     public static string unityVersion => "stand-in";
     public static string version { get; set; } = "1.0";
+    /// The bundle identifier (package name): a test may set it.
+    public static string identifier { get; set; } = "com.example.game";
+    /// The URLs opened (in the browser on a device), in order.
+    public static readonly System.Collections.Generic.List<string> openedURLs = new System.Collections.Generic.List<string>();
+    public static void OpenURL(string url) => openedURLs.Add(url);
     public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
     /// A temp folder that a test can set.

@@ -9,6 +9,8 @@ namespace UnityEngine.EventSystems {
   public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
   public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
   public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+  public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+  public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 
   public class BaseEventData {
     public readonly EventSystem eventSystem;
@@ -18,6 +20,8 @@ namespace UnityEngine.EventSystems {
   public class PointerEventData : BaseEventData {
     public enum InputButton { Left = 0, Right = 1, Middle = 2 }
     public Vector2 position;
+    /// How far the pointer moved since the last drag event.
+    public Vector2 delta;
     public InputButton button;
     public PointerEventData(EventSystem eventSystem) : base(eventSystem) {}
   }

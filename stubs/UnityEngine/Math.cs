@@ -190,3 +190,15 @@ namespace UnityEngine {
     public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
   }
 }
+
+namespace UnityEngine {
+  public struct Vector2Int : IEquatable<Vector2Int> {
+    public int x, y;
+    public Vector2Int(int x, int y) { this.x = x; this.y = y; }
+
+    public bool Equals(Vector2Int other) => x == other.x && y == other.y;
+    public override bool Equals(object obj) => obj is Vector2Int && Equals((Vector2Int) obj);
+    public override int GetHashCode() => x ^ y << 2;
+    public override string ToString() => $"({x}, {y})";
+  }
+}

@@ -35,3 +35,10 @@ namespace UnityEngine.UI {
     public float fillAmount = 1;
   }
 }
+
+namespace UnityEngine.UI {
+  /// A label: holds its text.
+  public class Text : Behaviour {
+    public string text = "";
+  }
+}

@@ -157,11 +157,9 @@ namespace StandInServer {
         return;
       }
       if (rest == "check-v2") {
+        // By account only: the client sends purchase tokens just while it holds unchecked ones.
         var emails = values(rec.form, "hashedEmails");
-        var skus = values(rec.form, "purchaseSku");
-        var found = subscriptions.FirstOrDefault(s =>
-          emails.Contains(s.GetProperty("hashedEmail").GetString()) && skus.Contains(s.GetProperty("purchaseSku").GetString())
-        );
+        var found = subscriptions.FirstOrDefault(s => emails.Contains(s.GetProperty("hashedEmail").GetString()));
         var state = found.ValueKind == JsonValueKind.Undefined ? "null" : JsonSerializer.Serialize(new {
           until = found.GetProperty("until").GetInt64(), freeTrial = found.GetProperty("freeTrial").GetBoolean(),
           purchaseSku = found.GetProperty("purchaseSku").GetString(),

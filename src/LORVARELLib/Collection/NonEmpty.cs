@@ -11,6 +11,7 @@ namespace com.beltelor.LORVARELLib.Collection {
     internal NonEmpty(A a) { this.a = a; }
 
     public A value => a;
+    public static implicit operator A(NonEmpty<A> ne) => ne.a;
 
     public bool Equals(NonEmpty<A> other) => EqualityComparer<A>.Default.Equals(a, other.a);
     public override bool Equals(object obj) => obj is NonEmpty<A> && Equals((NonEmpty<A>) obj);

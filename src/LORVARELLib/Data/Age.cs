@@ -17,6 +17,7 @@ namespace com.beltelor.LORVARELLib.Data {
       return Either<string, Age>.Right(new Age((uint) years));
     }
 
+    public static explicit operator uint(Age age) => age.value;
     public string asString() => Str.s(value);
     public bool Equals(Age other) => value == other.value;
     public override bool Equals(object obj) => obj is Age && Equals((Age) obj);

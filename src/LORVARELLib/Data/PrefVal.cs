@@ -77,6 +77,8 @@ namespace com.beltelor.LORVARELLib.Data {
     }
 
     public ISubscription subscribe(IDisposableTracker tracker, Act<A> onEvent) => rx.subscribe(tracker, onEvent);
+    /// Writes the prefs to disk now (they are written on every change anyway).
+    public void save() => PlayerPrefs.Save();
     public override string ToString() => $"{nameof(PrefVal<A>)}({key}: {value})";
   }
 

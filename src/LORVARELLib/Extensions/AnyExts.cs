@@ -1,6 +1,11 @@
+using System;
+
 namespace com.beltelor.LORVARELLib.Extensions {
   public static class AnyExts {
     /// Discards a value that was computed for its side effects.
     public static void forSideEffects<A>(this A a) {}
+
+    /// Applies `f` to the value: `a.mapVal(f)` is `f(a)`.
+    public static B mapVal<A, B>(this A a, Fn<A, B> f) => f(a);
   }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 
@@ -37,5 +39,23 @@ namespace com.beltelor.LORVARELLib.Extensions {
         foreach (var a in copy) yield return a;
       }
     }
+
+    public static ImmutableArray<B> map<A, B>(this ImmutableArray<A> arr, Fn<A, B> mapper) => arr.Select(a => mapper(a)).ToImmutableArray();
+    public static bool contains<A>(this A[] arr, A a) => Array.IndexOf(arr, a) != -1;
+
+    /// The first element that matches.
+    public static Option<A> find<A>(this IEnumerable<A> e, Fn<A, bool> predicate) {
+      foreach (var a in e) if (predicate(a)) return a.some();
+      return Option<A>.None;
+    }
+
+    /// The Some results of `f`.
+    public static IEnumerable<B> collect<A, B>(this IEnumerable<A> e, Fn<A, Option<B>> f) => e.Select(a => f(a)).flatten();
+    public static IEnumerable<A> flatten<A>(this IEnumerable<IEnumerable<A>> e) => e.SelectMany(_ => _);
+    public static IEnumerable<A> Yield<A>(this A a) { yield return a; }
+
+    public static string mkString<A>(this IEnumerable<A> e, string separator) => string.Join(separator, e);
+    /// The elements for a log line.
+    public static string mkStringEnum<A>(this IEnumerable<A> e, string separator = ", ") => e.mkString(separator);
   }
 }

@@ -19,5 +19,8 @@ namespace com.beltelor.LORVARELLib.Functional {
     public static IEnumerable<A> flatten<A>(this IEnumerable<Option<A>> opts) {
       foreach (var opt in opts) if (opt.isSome) yield return opt.__unsafeGetValue;
     }
+
+    /// The option when `keep` holds, else None.
+    public static Option<A> filter<A>(this Option<A> opt, bool keep) => keep ? opt : Option<A>.None;
   }
 }

@@ -12,7 +12,7 @@ namespace com.beltelor.LORVARELGame.Android {
     public static readonly PathStr BUILD_PATH = BuildPaths.GENERATED_RESOURCES_DIR / PathStr.a((string) RESOURCE_PATH + ".asset");
 
     public static Either<ErrorMsg, AndroidPermissionAskerSettings> loadFromResource() => 
-      opt(Resources.Load<AndroidPermissionAskerSettings>(RESOURCE_PATH))
+      opt(Resources.Load<AndroidPermissionAskerSettings>((string) RESOURCE_PATH))
        .toRight(new ErrorMsg($"Can't load {nameof(AndroidPermissionAskerSettings)} from resource '{RESOURCE_PATH}'!"));
 
 #pragma warning disable 649 // Field is never assigned

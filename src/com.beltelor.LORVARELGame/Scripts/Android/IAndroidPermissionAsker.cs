@@ -2,7 +2,6 @@ using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 using UnityEngine.Android;
-using static com.beltelor.LORVARELLib.Failable;
 
 namespace com.beltelor.LORVARELGame.Android {
   public interface IAndroidPermissionAsker {

@@ -23,7 +23,12 @@ namespace com.beltelor.LORVARELGame.tlpiab.subscriptions {
     private const string LORVAREL_SUBSCRIPTIONS_SERVER =
       "https://subscriptions-server.example/";
 
-    private const string CHECK_URL = LORVAREL_SUBSCRIPTIONS_SERVER + "check-v2";
+    /// The "subscriptions" route of the settings' server (LORVARELSettings.serverUrl) when the settings name one.
+    static string subscriptionsServer =>
+      GeneratedBuildInfo.settings.optGet("serverUrl", Config.stringParser)
+        .fold(LORVAREL_SUBSCRIPTIONS_SERVER, _ => $"{LORVARELSettings.serverUrl}/subscriptions/");
+
+    static string CHECK_URL => subscriptionsServer + "check-v2";
 
     public static Future<OneOf<LogEntry, NoInternetError, CheckResponse>>
       validateSubscription(
@@ -88,18 +93,44 @@ namespace com.beltelor.LORVARELGame.tlpiab.subscriptions {
       );
 
     [Record]
-    public partial struct ValidSubscription { public readonly DateTime until; public readonly bool freeTrial; public readonly string purchaseSku; }
+    public partial struct ValidSubscription { public readonly DateTime until; public readonly bool freeTrial; public readonly string purchaseSku;
+      public ValidSubscription(DateTime until, bool freeTrial, string purchaseSku) {
+        this.until = until;
+        this.freeTrial = freeTrial;
+        this.purchaseSku = purchaseSku;
+      }
+      public override string ToString() => $"{nameof(ValidSubscription)}({until}, {nameof(freeTrial)}: {freeTrial}, {purchaseSku})";
+    }
     [Record]
     public partial struct ServerResponseData {
       public readonly ValidSubscription validSubscription;
       public readonly ImmutableArray<string> purchaseSkusThatAreNew;
       public readonly ImmutableArray<NewSubscriptionPayment> newPayments;
 
+      public ServerResponseData(
+        ValidSubscription validSubscription, ImmutableArray<string> purchaseSkusThatAreNew,
+        ImmutableArray<NewSubscriptionPayment> newPayments
+      ) {
+        this.validSubscription = validSubscription;
+        this.purchaseSkusThatAreNew = purchaseSkusThatAreNew;
+        this.newPayments = newPayments;
+      }
+      public override string ToString() =>
+        $"{nameof(ServerResponseData)}({validSubscription}, new: [{string.Join(", ", purchaseSkusThatAreNew)}], " +
+        $"payments: [{string.Join(", ", newPayments)}])";
+
       [Record]
       public partial struct NewSubscriptionPayment {
         public readonly long priceAmountMicros;
         public readonly string priceCurrencyCode;
         public readonly string sku;
+
+        public NewSubscriptionPayment(long priceAmountMicros, string priceCurrencyCode, string sku) {
+          this.priceAmountMicros = priceAmountMicros;
+          this.priceCurrencyCode = priceCurrencyCode;
+          this.sku = sku;
+        }
+        public override string ToString() => $"{nameof(NewSubscriptionPayment)}({priceAmountMicros}, {priceCurrencyCode}, {sku})";
 
         public static readonly Config.Parser<object, NewSubscriptionPayment> parser = Config.configParser.flatMapTry(
             (_, cfg) => new NewSubscriptionPayment(

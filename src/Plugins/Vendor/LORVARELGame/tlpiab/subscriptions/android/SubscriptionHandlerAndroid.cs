@@ -66,7 +66,7 @@ namespace com.beltelor.LORVARELGame.tlpiab.subscriptions.android {
       foreach (var accounts in accountsOpt) {
         state.subscribe(tracker, _state => {
           foreach (var stateHasDate in _state.s.cValue) {
-            var data = ServerSubscriptionValidator.AndroidSharedSubscriptionData.a(accounts, stateHasDate.date);
+            var data = ServerSubscriptionValidator.AndroidSharedSubscriptionData.fromRawEmails(accounts, stateHasDate.date);
             ServerSubscriptionValidator.SerializationToFile.saveToFile(subsDataBlob, data);
           }
         }); 
@@ -95,7 +95,7 @@ namespace com.beltelor.LORVARELGame.tlpiab.subscriptions.android {
             purchaseDetailsOpt => purchaseDetailsOpt.fold(
               () => RxVal.a(ServerSubscriptionValidator.SerializationToFile.readFromFile(tokenBlob)),
               f => f.collect(d => {
-                var tokenOrError = ServerSubscriptionValidator.AndroidSubscriptionToken.a(
+                var tokenOrError = ServerSubscriptionValidator.AndroidSubscriptionToken.createTokenAndroid(
                   GeneratedBuildInfo.bundleIdentifier, d.sku, d.token
                 );
                 // This should never happen
