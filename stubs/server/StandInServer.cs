@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -80,7 +81,7 @@ namespace StandInServer {
           case "config": config(resp, rest); break;
           case "adnet": adnet(resp, rest, rec); break;
           case "subscriptions": subscription(resp, rest, rec); break;
-          case "crunchy":
+          case "crunchy": crunchy(resp, req, rec); break;
           case "postinstall":
           case "track": text(resp, "OK"); break;
           case "sentry": json(resp, JsonSerializer.Serialize(new { id = Guid.NewGuid().ToString("N") })); break;
@@ -146,6 +147,16 @@ namespace StandInServer {
         return;
       }
       notFound(resp);
+    }
+
+    /// The Crunchy collector: OK when the X-Crunchy-Auth header is the SHA-256 (hex) of the base64 of
+    /// "{crunchy_ver};{query};salt={app}", as the request's own query gives them; else 403.
+    static void crunchy(HttpListenerResponse resp, HttpListenerRequest req, Recorded rec) {
+      var salted = $"{values(rec.query, "crunchy_ver").FirstOrDefault()};{req.Url.Query.TrimStart('?')};" +
+        $"salt={values(rec.query, "app").FirstOrDefault()}";
+      var hash = SHA256.HashData(Encoding.UTF8.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes(salted))));
+      if (req.Headers["X-Crunchy-Auth"] == Convert.ToHexString(hash).ToLowerInvariant()) text(resp, "OK");
+      else { resp.StatusCode = 403; text(resp, "Bad auth"); }
     }
 
     /// POST register (a test's own call: {hashedEmail, purchaseSku, until, freeTrial}) and POST check-v2: the state

@@ -2,5 +2,8 @@ namespace com.beltelor.LORVARELLib.Extensions {
   public static class AnyExts {
     /// Discards a value that was computed for its side effects.
     public static void forSideEffects<A>(this A a) {}
+
+    /// Views a value as one of its base types, where inference needs the wider type.
+    public static B upcast<A, B>(this A a) where A : B => a;
   }
 }

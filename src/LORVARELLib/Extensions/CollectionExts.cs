@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.Linq;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 
@@ -37,5 +39,44 @@ namespace com.beltelor.LORVARELLib.Extensions {
         foreach (var a in copy) yield return a;
       }
     }
+
+    public static ImmutableArray<B> map<A, B>(this ImmutableArray<A> arr, Fn<A, B> mapper) {
+      var builder = ImmutableArray.CreateBuilder<B>(arr.Length);
+      foreach (var a in arr) builder.Add(mapper(a));
+      return builder.MoveToImmutable();
+    }
+
+    // Chaining adds: each returns the collection it was given.
+    public static C addAnd<C, A>(this C c, A a) where C : ICollection<A> {
+      c.Add(a);
+      return c;
+    }
+
+    public static C addOptAnd<C, A>(this C c, Option<A> a) where C : ICollection<A> {
+      foreach (var value in a) c.Add(value);
+      return c;
+    }
+
+    public static C addRangeAnd<C, A>(this C c, IEnumerable<A> elements) where C : ICollection<A> {
+      foreach (var a in elements) c.Add(a);
+      return c;
+    }
+
+    public static IDictionary<K, V> addAnd<K, V>(this IDictionary<K, V> dict, K key, V value) {
+      dict.Add(key, value);
+      return dict;
+    }
+
+    public static IDictionary<K, V> addOptAnd<K, V>(this IDictionary<K, V> dict, K key, Option<V> value) {
+      foreach (var v in value) dict.Add(key, v);
+      return dict;
+    }
+
+    public static string mkString<A>(this IEnumerable<A> e, string separator, string start = "", string end = "") =>
+      start + string.Join(separator, e) + end;
+
+    public static string mkStringEnum<A>(
+      this IEnumerable<A> e, string separator = ", ", string start = "[", string end = "]"
+    ) => e.mkString(separator, start, end);
   }
 }

@@ -1,5 +1,6 @@
 using com.beltelor.LORVARELGame.FacebookCore;
 using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
 using JetBrains.Annotations;
 using UnityEngine;
 using Unit = com.beltelor.LORVARELLib.Functional.Unit;

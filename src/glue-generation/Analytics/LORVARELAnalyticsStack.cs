@@ -7,7 +7,6 @@ using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
-using EnumerableExts;
 using JetBrains.Annotations;
 
 namespace com.beltelor.LORVARELGame.Analytics {

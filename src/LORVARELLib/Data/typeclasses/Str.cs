@@ -29,11 +29,13 @@ namespace com.beltelor.LORVARELLib.Data.typeclasses {
     public static string s(float v) => v.ToString(CultureInfo.InvariantCulture);
     public static string s(double v) => v.ToString(CultureInfo.InvariantCulture);
     public static string s(IStr v) => v.asString();
+    /// For `IStr` values that also convert to string (e.g. `Url`).
+    public static string s<A>(A v) where A : IStr => v.asString();
     public static string s<A>(A a, Str<A> str) => str.asString(a);
   }
 }
 
-namespace com.beltelor.LORVARELLib.Extensions {
+namespace com.beltelor.LORVARELLib.Data.typeclasses {
   public static class StrExts {
     public static string s(this string v) => v;
     public static string s(this bool v) => Str.s(v);

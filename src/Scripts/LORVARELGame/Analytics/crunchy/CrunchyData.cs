@@ -26,7 +26,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
     public CrunchyData(string type, IDictionary<string, string> dict) 
       : this(type, ImmutableArray.CreateRange(dict)) { }
 
-    public CrunchyData(string type, ImmutableArray<KeyValuePair<string, string>> queryParams) 
-      : this(type, queryParams, emptyParams) { }
+    public CrunchyData(string name, ImmutableArray<KeyValuePair<string, string>> data) 
+      : this(name, data, emptyParams) { }
   }
 }

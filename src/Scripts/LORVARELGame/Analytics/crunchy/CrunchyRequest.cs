@@ -4,6 +4,7 @@ using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Data.typeclasses;
 using com.beltelor.LORVARELLib.Extensions;
+using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Net;
 using UnityEngine;
 

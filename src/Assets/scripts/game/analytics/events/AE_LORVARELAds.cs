@@ -10,7 +10,7 @@ using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELGame.Analytics {
-  public class AE_LORVARELAds_AdNetworkInit : IConvertableToGAEvent {
+  public class AE_LORVARELAds_AdNetworkInit : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent, ICrunchyEvent {
     public readonly AdNetwork network;
     public readonly bool success;
 
@@ -83,7 +83,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
     }
   }
 
-  public class AE_LORVARELAds_TryShowAd : IConvertableToGAEvent, IEquatable<AE_LORVARELAds_TryShowAd> {
+  public class AE_LORVARELAds_TryShowAd : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent, ICrunchyEvent, IEquatable<AE_LORVARELAds_TryShowAd> {
     public readonly AdFormat format;
     public readonly string analyticsScreenName;
     public readonly Option<FilledWith> filledWith;

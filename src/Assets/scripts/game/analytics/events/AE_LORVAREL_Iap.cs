@@ -9,7 +9,7 @@ using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELGame.Analytics {
-  public class AE_TLPIAB_Purchase : IConvertableToGAEvent {
+  public class AE_TLPIAB_Purchase : IConvertableToGAEvent, IFirebaseEvent, IFlurryEvent, ICrunchyEvent {
     public readonly string sku;
     public readonly Option<Error> error;
     
