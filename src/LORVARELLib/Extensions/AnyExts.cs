@@ -7,5 +7,8 @@ namespace com.beltelor.LORVARELLib.Extensions {
 
     /// Applies `f` to the value: `a.mapVal(f)` is `f(a)`.
     public static B mapVal<A, B>(this A a, Fn<A, B> f) => f(a);
+
+    /// Views a value as one of its base types, where inference needs the wider type.
+    public static B upcast<A, B>(this A a) where A : B => a;
   }
 }

@@ -5,5 +5,8 @@ namespace com.beltelor.LORVARELLib.Extensions {
     /// The UTC time `milliseconds` after the Unix epoch.
     public static DateTime fromUnixTimestampInMilliseconds(this long milliseconds) =>
       DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).UtcDateTime;
+
+    /// Whole seconds from `time` until now (positive for a time in the past).
+    public static long secondsFromNow(this DateTime time) => (long) (DateTime.Now - time).TotalSeconds;
   }
 }
