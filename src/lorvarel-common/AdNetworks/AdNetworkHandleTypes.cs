@@ -131,7 +131,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             e
           );
           return 
-            new AdShowResult<Future<bool>>(AdShowFailure.exception);
+            new AdShowResult<Future<bool>>(AdShowFailure.FailException);
         }
       };
     }

@@ -262,7 +262,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       private static AdNetworkSignals extractSignals(LazyVal<InitializerResult> lazyInit) {
         var initF = lazyInit.asFuture().map(it => it.signals).toRxVal();
         var disableGameSound = initF.flatMap(it => it.fold(RxVal.cached(false), s => s.disableGameSound));
-        return new AdNetworkSignals(initF.flatMap(it => it.fold(RxVal.cached(AdNetworkSignals.DisableUIInput.None), s => s.disableUiInput)), disableGameSound, initF.flatMap(it => it.fold(RxVal.cached(false), s => s.pauseApplication)), initF.flatMap(it => it.fold(RxVal.cached(false), s => s.adRenderedByUnity)));
+        return new AdNetworkSignals(initF.flatMap(it => it.fold(RxVal.cached(AdNetworkSignals.DisableUIInput.False), s => s.disableUiInput)), disableGameSound, initF.flatMap(it => it.fold(RxVal.cached(false), s => s.pauseApplication)), initF.flatMap(it => it.fold(RxVal.cached(false), s => s.adRenderedByUnity)));
       }
 
       private void warnThatSubsystemIsNotSupported(string subsystemName, bool subVersionIsLatest) {
@@ -289,14 +289,14 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
         b.Add(TestAdNet.factory);
         b.Add(LORVARELAdNet.factory);
 
-        b.Add(AdMobAdNet.factory(AdNetwork.Admob, c => c.admobs._1));
-        b.Add(AdMobAdNet.factory(AdNetwork.Admob2, c => c.admobs._2));
-        b.Add(AdMobAdNet.factory(AdNetwork.Admob3, c => c.admobs._3));
-        b.Add(AdMobAdNet.factory(AdNetwork.Admob4, c => c.admobs._4));
-        b.Add(AdMobAdNet.factory(AdNetwork.Admob5, c => c.admobs._5));
-        b.Add(AdMobAdNet.factory(AdNetwork.Admob6, c => c.admobs._6));
-        b.Add(AdMobAdNet.factory(AdNetwork.Admob7, c => c.admobs._7));
-        b.Add(AdMobAdNet.factory(AdNetwork.Admob8, c => c.admobs._8));
+        b.Add(AdMobAdNet.factory(AdNetwork.AdMob, c => c.admobs._1));
+        b.Add(AdMobAdNet.factory(AdNetwork.AdMob2, c => c.admobs._2));
+        b.Add(AdMobAdNet.factory(AdNetwork.AdMob3, c => c.admobs._3));
+        b.Add(AdMobAdNet.factory(AdNetwork.AdMob4, c => c.admobs._4));
+        b.Add(AdMobAdNet.factory(AdNetwork.AdMob5, c => c.admobs._5));
+        b.Add(AdMobAdNet.factory(AdNetwork.AdMob6, c => c.admobs._6));
+        b.Add(AdMobAdNet.factory(AdNetwork.AdMob7, c => c.admobs._7));
+        b.Add(AdMobAdNet.factory(AdNetwork.AdMob8, c => c.admobs._8));
 
         b.Add(SupersonicAdNet.factory);
 
@@ -314,29 +314,27 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
         b.Add(ChartboostAdNet.factory);
         b.Add(UnityAdsAdNet.factory);
-        b.Add(SupersonicAdNet.factory);
         b.Add(KidozAdNet.factory);
-        b.Add(AppNextAdNet.factory);
 
         b.Add(OGuryAdNet.factory);
 
-        b.Add(SuperAwesomeAdNet.factory(AdNetwork.Safe_1, c => c.superAwesomes._1));
-        b.Add(SuperAwesomeAdNet.factory(AdNetwork.Safe_2, c => c.superAwesomes._2));
-        b.Add(SuperAwesomeAdNet.factory(AdNetwork.Safe_3, c => c.superAwesomes._3));
-        b.Add(SuperAwesomeAdNet.factory(AdNetwork.Safe_4, c => c.superAwesomes._4));
-        b.Add(SuperAwesomeAdNet.factory(AdNetwork.Safe_5, c => c.superAwesomes._5));
-        b.Add(SuperAwesomeAdNet.factory(AdNetwork.Safe_6, c => c.superAwesomes._6));
-        b.Add(SuperAwesomeAdNet.factory(AdNetwork.Safe_7, c => c.superAwesomes._7));
-        b.Add(SuperAwesomeAdNet.factory(AdNetwork.Safe_8, c => c.superAwesomes._8));
+        b.Add(SuperAwesomeAdNet.factory(AdNetwork.SuperAwesome, c => c.superAwesomes._1));
+        b.Add(SuperAwesomeAdNet.factory(AdNetwork.SuperAwesome2, c => c.superAwesomes._2));
+        b.Add(SuperAwesomeAdNet.factory(AdNetwork.SuperAwesome3, c => c.superAwesomes._3));
+        b.Add(SuperAwesomeAdNet.factory(AdNetwork.SuperAwesome4, c => c.superAwesomes._4));
+        b.Add(SuperAwesomeAdNet.factory(AdNetwork.SuperAwesome5, c => c.superAwesomes._5));
+        b.Add(SuperAwesomeAdNet.factory(AdNetwork.SuperAwesome6, c => c.superAwesomes._6));
+        b.Add(SuperAwesomeAdNet.factory(AdNetwork.SuperAwesome7, c => c.superAwesomes._7));
+        b.Add(SuperAwesomeAdNet.factory(AdNetwork.SuperAwesome8, c => c.superAwesomes._8));
 
-        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SafeVideo_1, c => c.superAwesomes._1));
-        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SafeVideo_2, c => c.superAwesomes._2));
-        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SafeVideo_3, c => c.superAwesomes._3));
-        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SafeVideo_4, c => c.superAwesomes._4));
-        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SafeVideo_5, c => c.superAwesomes._5));
-        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SafeVideo_6, c => c.superAwesomes._6));
-        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SafeVideo_7, c => c.superAwesomes._7));
-        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SafeVideo_8, c => c.superAwesomes._8));
+        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SuperAwesomeVideo, c => c.superAwesomes._1));
+        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SuperAwesomeVideo2, c => c.superAwesomes._2));
+        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SuperAwesomeVideo3, c => c.superAwesomes._3));
+        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SuperAwesomeVideo4, c => c.superAwesomes._4));
+        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SuperAwesomeVideo5, c => c.superAwesomes._5));
+        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SuperAwesomeVideo6, c => c.superAwesomes._6));
+        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SuperAwesomeVideo7, c => c.superAwesomes._7));
+        b.Add(SuperAwesomeVideoAdNet.factory(AdNetwork.SuperAwesomeVideo8, c => c.superAwesomes._8));
 
         b.Add(LoopMeAdNet.factory(AdNetwork.LoopMe, c => c.loopmes._1));
         b.Add(LoopMeAdNet.factory(AdNetwork.LoopMe2, c => c.loopmes._2));
@@ -359,14 +357,14 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
         b.Add(MobvistaAdNet.factory);
         b.Add(MobvistaAdNet.factoryVideo);
 
-        b.Add(FacebookAudienceAdNet.factory(AdNetwork.Facebook1, c => c.facebookAudiences._1));
-        b.Add(FacebookAudienceAdNet.factory(AdNetwork.Facebook2, c => c.facebookAudiences._2));
-        b.Add(FacebookAudienceAdNet.factory(AdNetwork.Facebook3, c => c.facebookAudiences._3));
-        b.Add(FacebookAudienceAdNet.factory(AdNetwork.Facebook4, c => c.facebookAudiences._4));
-        b.Add(FacebookAudienceAdNet.factory(AdNetwork.Facebook5, c => c.facebookAudiences._5));
-        b.Add(FacebookAudienceAdNet.factory(AdNetwork.Facebook6, c => c.facebookAudiences._6));
-        b.Add(FacebookAudienceAdNet.factory(AdNetwork.Facebook7, c => c.facebookAudiences._7));
-        b.Add(FacebookAudienceAdNet.factory(AdNetwork.Facebook8, c => c.facebookAudiences._8));
+        b.Add(FacebookAudienceAdNet.factory(AdNetwork.FacebookAudience, c => c.facebookAudiences._1));
+        b.Add(FacebookAudienceAdNet.factory(AdNetwork.FacebookAudience2, c => c.facebookAudiences._2));
+        b.Add(FacebookAudienceAdNet.factory(AdNetwork.FacebookAudience3, c => c.facebookAudiences._3));
+        b.Add(FacebookAudienceAdNet.factory(AdNetwork.FacebookAudience4, c => c.facebookAudiences._4));
+        b.Add(FacebookAudienceAdNet.factory(AdNetwork.FacebookAudience5, c => c.facebookAudiences._5));
+        b.Add(FacebookAudienceAdNet.factory(AdNetwork.FacebookAudience6, c => c.facebookAudiences._6));
+        b.Add(FacebookAudienceAdNet.factory(AdNetwork.FacebookAudience7, c => c.facebookAudiences._7));
+        b.Add(FacebookAudienceAdNet.factory(AdNetwork.FacebookAudience8, c => c.facebookAudiences._8));
 
         return b.ToImmutable();
       });

@@ -8,18 +8,6 @@ using com.beltelor.LORVARELLib.Configuration;
 using static com.beltelor.LORVARELLib.Functional.F;
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
-  public enum AdNetwork : ushort {
-    Adbuddiz = 0, Adcolony = 1, AdMob = 2, Appodeal = 24, UnityAds = 3, Applovin = 4, Applovin2 = 75, Applovin3 = 76, Applovin4 = 77, Applovin5 = 78, Applovin6 = 79, Applovin7 = 80, Applovin8 = 81,
-    Chartboost = 5, IAD = 6, InMobi = 7, Inneractive = 8, RevMob = 9,
-    Mopub = 11, Supersonic = 13, Smaato = 14, SmaatoVideo = 33, Ogury = 19, Superawesome = 15, SuperawesomeVideo = 16, Inlocomedia = 18, Kidoz = 20, AgeQuestion = 21,
-    TestNetwork = 22, WildTangent = 23, GreedyGame = 28, Mobfox = 29, Ampiri = 30, Appnext = 31, Amazon = 32, Fallback = 35, Epom = 47, LoopMe = 37, LoopMe2 = 38, LoopMe3 = 39, LoopMe4 = 41, LoopMe5 = 42,
-    LoopMe6 = 43, LoopMe7 = 44, LoopMe8 = 45, Aerserv = 46, Youappi = 49, YouappiVideo = 50, Fyber = 51, Aerserv2 = 52, Aerserv3 = 53, Aerserv4 = 54, Aerserv5 = 55, Aerserv6 = 56,
-    Aerserv7 = 57, Aerserv8 = 58, Superawesome2 = 59, Superawesome3 = 60, Superawesome4 = 61, Superawesome5 = 62, Superawesome6 = 63, Superawesome7 = 64, Superawesome8 = 65,
-    SuperawesomeVideo2 = 66, SuperawesomeVideo3 = 67, SuperawesomeVideo4 = 68, SuperawesomeVideo5 = 69, SuperawesomeVideo6 = 70, SuperawesomeVideo7 = 71,
-    SuperawesomeVideo8 = 72, Mobvista = 73, MobvistaVideo = 74, AdMob2 = 82, AdMob3 = 83, AdMob4 = 84, AdMob5 = 85, AdMob6 = 86, AdMob7 = 87, AdMob8 = 88, LORVARELAdNet = 89, FacebookAudience = 90,
-    FacebookAudience2 = 91, FacebookAudience3 = 92, FacebookAudience4 = 93, FacebookAudience5 = 94, FacebookAudience6 = 95, FacebookAudience7 = 96, FacebookAudience8 = 97,
-    PokktInterstitial = 99, PokktVideo = 100
-  }
 
   public static class AdNetwork_ {
     public static string name(this AdNetwork network) => str.asString(network);
@@ -29,40 +17,40 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       Config.stringParser.flatMap((path, s) => map.get(s));
 
     public static readonly BiMap<AdNetwork, string> map = new BiMap<AdNetwork, string> {
-      { AdNetwork.Adbuddiz, "adbuddiz" },
-      { AdNetwork.Adcolony, "adcolony" },
+      { AdNetwork.AdBuddiz, "adbuddiz" },
+      { AdNetwork.AdColony, "adcolony" },
       { AdNetwork.AdMob, "admob" },
       { AdNetwork.Appodeal, "appodeal" },
       { AdNetwork.UnityAds, "unityads" },
-      { AdNetwork.Applovin, "applovin" },
-      { AdNetwork.Applovin2, "applovin2" },
-      { AdNetwork.Applovin3, "applovin3" },
-      { AdNetwork.Applovin4, "applovin4" },
-      { AdNetwork.Applovin5, "applovin5" },
-      { AdNetwork.Applovin6, "applovin6" },
-      { AdNetwork.Applovin7, "applovin7" },
-      { AdNetwork.Applovin8, "applovin8" },
+      { AdNetwork.AppLovin, "applovin" },
+      { AdNetwork.AppLovin2, "applovin2" },
+      { AdNetwork.AppLovin3, "applovin3" },
+      { AdNetwork.AppLovin4, "applovin4" },
+      { AdNetwork.AppLovin5, "applovin5" },
+      { AdNetwork.AppLovin6, "applovin6" },
+      { AdNetwork.AppLovin7, "applovin7" },
+      { AdNetwork.AppLovin8, "applovin8" },
       { AdNetwork.Chartboost, "chartboost" },
-      { AdNetwork.IAD, "iad" },
+      { AdNetwork.iAd, "iad" },
       { AdNetwork.InMobi, "inmobi" },
       { AdNetwork.Inneractive, "inneractive" },
       { AdNetwork.RevMob, "revmob" },
-      { AdNetwork.Mopub, "mopub" },
+      { AdNetwork.MoPub, "mopub" },
       { AdNetwork.Supersonic, "supersonic" },
       { AdNetwork.Smaato, "smaato" },
       { AdNetwork.SmaatoVideo, "smaato-video" },
-      { AdNetwork.Ogury, "ogury" },
-      { AdNetwork.Superawesome, "superawesome" },
-      { AdNetwork.SuperawesomeVideo, "superawesome-video" },
-      { AdNetwork.Inlocomedia, "inlocomedia" },
+      { AdNetwork.OGury, "ogury" },
+      { AdNetwork.SuperAwesome, "superawesome" },
+      { AdNetwork.SuperAwesomeVideo, "superawesome-video" },
+      { AdNetwork.InLocoMedia, "inlocomedia" },
       { AdNetwork.Kidoz, "kidoz" },
       { AdNetwork.AgeQuestion, "age-question" },
       { AdNetwork.TestNetwork, "test-network" },
-      { AdNetwork.WildTangent, "wildtangent" },
+      { AdNetwork.Wildtangent, "wildtangent" },
       { AdNetwork.GreedyGame, "greedygame" },
-      { AdNetwork.Mobfox, "mobfox" },
+      { AdNetwork.MobFox, "mobfox" },
       { AdNetwork.Ampiri, "ampiri" },
-      { AdNetwork.Appnext, "appnext" },
+      { AdNetwork.AppNext, "appnext" },
       { AdNetwork.Amazon, "amazon" },
       { AdNetwork.Fallback, "fallback" },
       { AdNetwork.Epom, "epom" },
@@ -75,8 +63,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       { AdNetwork.LoopMe7, "loopme7" },
       { AdNetwork.LoopMe8, "loopme8" },
       { AdNetwork.Aerserv, "aerserv" },
-      { AdNetwork.Youappi, "youappi" },
-      { AdNetwork.YouappiVideo, "youappi-video" },
+      { AdNetwork.YouAPPi, "youappi" },
+      { AdNetwork.YouAPPiVideo, "youappi-video" },
       { AdNetwork.Fyber, "fyber" },
       { AdNetwork.Aerserv2, "aerserv2" },
       { AdNetwork.Aerserv3, "aerserv3" },
@@ -85,20 +73,20 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       { AdNetwork.Aerserv6, "aerserv6" },
       { AdNetwork.Aerserv7, "aerserv7" },
       { AdNetwork.Aerserv8, "aerserv8" },
-      { AdNetwork.Superawesome2, "superawesome2" },
-      { AdNetwork.Superawesome3, "superawesome3" },
-      { AdNetwork.Superawesome4, "superawesome4" },
-      { AdNetwork.Superawesome5, "superawesome5" },
-      { AdNetwork.Superawesome6, "superawesome6" },
-      { AdNetwork.Superawesome7, "superawesome7" },
-      { AdNetwork.Superawesome8, "superawesome8" },
-      { AdNetwork.SuperawesomeVideo2, "superawesome-video2" },
-      { AdNetwork.SuperawesomeVideo3, "superawesome-video3" },
-      { AdNetwork.SuperawesomeVideo4, "superawesome-video4" },
-      { AdNetwork.SuperawesomeVideo5, "superawesome-video5" },
-      { AdNetwork.SuperawesomeVideo6, "superawesome-video6" },
-      { AdNetwork.SuperawesomeVideo7, "superawesome-video7" },
-      { AdNetwork.SuperawesomeVideo8, "superawesome-video8" },
+      { AdNetwork.SuperAwesome2, "superawesome2" },
+      { AdNetwork.SuperAwesome3, "superawesome3" },
+      { AdNetwork.SuperAwesome4, "superawesome4" },
+      { AdNetwork.SuperAwesome5, "superawesome5" },
+      { AdNetwork.SuperAwesome6, "superawesome6" },
+      { AdNetwork.SuperAwesome7, "superawesome7" },
+      { AdNetwork.SuperAwesome8, "superawesome8" },
+      { AdNetwork.SuperAwesomeVideo2, "superawesome-video2" },
+      { AdNetwork.SuperAwesomeVideo3, "superawesome-video3" },
+      { AdNetwork.SuperAwesomeVideo4, "superawesome-video4" },
+      { AdNetwork.SuperAwesomeVideo5, "superawesome-video5" },
+      { AdNetwork.SuperAwesomeVideo6, "superawesome-video6" },
+      { AdNetwork.SuperAwesomeVideo7, "superawesome-video7" },
+      { AdNetwork.SuperAwesomeVideo8, "superawesome-video8" },
       { AdNetwork.Mobvista, "mobvista" },
       { AdNetwork.MobvistaVideo, "mobvista-video" },
       { AdNetwork.AdMob2, "admob2" },
@@ -196,8 +184,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
   public static class AdShowResult {
     public static readonly AdShowResult<Unit> success = new AdShowResult<Unit>(unit);
-    public static readonly AdShowResult<Unit> failCheck = new AdShowResult<Unit>(AdShowFailure.Check);
-    public static readonly AdShowResult<Unit> failException = new AdShowResult<Unit>(AdShowFailure.Exception);
+    public static readonly AdShowResult<Unit> failCheck = new AdShowResult<Unit>(AdShowFailure.FailCheck);
+    public static readonly AdShowResult<Unit> failException = new AdShowResult<Unit>(AdShowFailure.FailException);
   }
 
   public struct AdShowResult<A> {
