@@ -7,7 +7,6 @@ using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.lorvarel_adnet.views;
 using com.beltelor.LORVARELGame.user_consent;
-using com.beltelor.LORVARELLib.Collection.Mutable;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;

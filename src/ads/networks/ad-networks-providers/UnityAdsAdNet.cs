@@ -131,7 +131,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       public static bool operator !=(FactoryData left, FactoryData right) => !left.Equals(right);
     }
 
-    static IObservable<CacheResult> initStateChecker(
+    static LORVARELLib.Reactive.IObservable<CacheResult> initStateChecker(
       Fn<PlacementState> checkState, string type
     ) {
       var adState = new Subject<PlacementState>();

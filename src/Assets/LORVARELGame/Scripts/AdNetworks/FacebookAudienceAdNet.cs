@@ -1,5 +1,4 @@
 using System;
-using com.beltelor.LORVARELGame.Ads;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;

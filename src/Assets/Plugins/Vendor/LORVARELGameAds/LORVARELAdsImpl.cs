@@ -52,8 +52,8 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
     readonly IDictionary<AdNetwork, LazyVal<RewardedFns>> rewardedFns = 
       new Dictionary<AdNetwork, LazyVal<RewardedFns>>();
 
-    readonly IRxRef<Option<AdWaterfallController<BannerShowHideFns>.Ad>> activeBanner =
-      RxRef.a(F.none<AdWaterfallController<BannerShowHideFns>.Ad>());
+    readonly IRxRef<Option<AdWaterfallController.Ad<BannerShowHideFns>>> activeBanner =
+      RxRef.a(F.none<AdWaterfallController.Ad<BannerShowHideFns>>());
 
     public IDisposableTracker tracker { get; } = new DisposableTracker();
 
@@ -279,7 +279,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
       string name, DConsoleRegistrar r, IAdWaterfallController<A> ctrl, Act<A> run,
       Option<Tpl<string, Act<A>>> run2 = default(Option<Tpl<string, Act<A>>>)
     ) {
-      var lastLocalConsume = Option<AdWaterfallController<A>.Ad>.None;
+      var lastLocalConsume = Option<AdWaterfallController.Ad<A>>.None;
       r.register($"{name} ctrl last retrieved ad", () => ctrl.lastRetrievedAd);
       r.register($"{name} ctrl last consumed ad", () => ctrl.lastConsumedAd);
       r.register($"{name} states", ctrl.debugState);

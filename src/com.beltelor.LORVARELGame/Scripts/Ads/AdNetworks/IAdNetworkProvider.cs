@@ -1,4 +1,3 @@
-using com.beltelor.LORVARELGame.AdNetworks.data;
 using com.beltelor.LORVARELGame.AdNetworks.waterfall_controller;
 using com.beltelor.LORVARELLib.Functional;
 

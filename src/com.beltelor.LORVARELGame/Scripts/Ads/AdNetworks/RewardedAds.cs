@@ -2,7 +2,6 @@ using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Reactive;
-using UnityEngine.Assertions;
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
   public interface RewardedAds {
