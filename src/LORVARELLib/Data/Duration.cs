@@ -12,6 +12,9 @@ namespace com.beltelor.LORVARELLib.Data {
     public static Duration fromSeconds(float seconds) => new Duration((int) (seconds * 1000));
 
     public float seconds => millis / 1000f;
+    /// A number of milliseconds in a config.
+    public static readonly Configuration.Config.Parser<object, Duration> configParser =
+      Configuration.Config.map(Configuration.Config.intParser, (int ms) => new Duration(ms));
     public TimeSpan toTimeSpan => TimeSpan.FromMilliseconds(millis);
 
     public static Duration operator +(Duration d1, Duration d2) => new Duration(d1.millis + d2.millis);

@@ -21,6 +21,21 @@ namespace com.beltelor.LORVARELLib.Extensions {
       return v;
     }
 
+    public static Option<V> get<K, V>(this IReadOnlyDictionary<K, V> dict, K key) =>
+      dict.TryGetValue(key, out var v) ? v.some() : Option<V>.None;
+    public static Option<V> get<K, V>(this Dictionary<K, V> dict, K key) => ((IReadOnlyDictionary<K, V>) dict).get(key);
+
+    public static HashSet<A> toHashSet<A>(this IEnumerable<A> e) => new HashSet<A>(e);
+
+    /// The elements, one a line (or all on one), with their type names unless `fullClasses` is off.
+    public static string asDebugString<A>(this IEnumerable<A> e, bool newlines = true, bool fullClasses = true) {
+      var items = new List<string>();
+      foreach (var a in e) items.Add(a?.ToString() ?? "null");
+      var inner = string.Join(newlines ? ",\n  " : ", ", items);
+      var prefix = fullClasses ? e.GetType().Name : "";
+      return newlines ? $"{prefix}[\n  {inner}\n]" : $"{prefix}[{inner}]";
+    }
+
     /// A random element, or None when the list is empty.
     public static Option<A> random<A>(this IList<A> list) =>
       list.Count == 0 ? Option<A>.None : list[UnityEngine.Random.Range(0, list.Count)].some();

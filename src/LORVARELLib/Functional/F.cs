@@ -50,4 +50,9 @@ namespace com.beltelor.LORVARELLib.Functional {
     class EmptyDisposable : IDisposable { public void Dispose() {} }
     static class EmptyArray<A> { public static readonly A[] _ = new A[0]; }
   }
+
+  public static class FnExts {
+    /// `g` of `f`'s result.
+    public static Fn<A, C> andThen<A, B, C>(this Fn<A, B> f, Fn<B, C> g) => a => g(f(a));
+  }
 }

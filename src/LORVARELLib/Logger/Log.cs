@@ -41,6 +41,8 @@ namespace com.beltelor.LORVARELLib.Logger {
     public static void error(this ILog log, string msg, Exception ex) =>
       log.log(Log.Level.ERROR, LogEntry.fromException(msg, ex));
 
+    public static void log(this ILog log, Log.Level l, string msg) => log.logStr(l, msg);
+
     static void logStr(this ILog log, Log.Level l, object msg) =>
       log.log(l, LogEntry.simple(msg == null ? "null" : msg.ToString()));
 

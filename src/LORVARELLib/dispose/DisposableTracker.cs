@@ -18,4 +18,15 @@ namespace com.beltelor.LORVARELLib.dispose {
       foreach (var a in copy) a.Dispose();
     }
   }
+
+  public static class DisposableExts {
+    /// Runs `f`, then disposes.
+    public static A use<A>(this IDisposable d, Fn<A> f) {
+      using (d) return f();
+    }
+
+    public static void use(this IDisposable d, Action f) {
+      using (d) f();
+    }
+  }
 }

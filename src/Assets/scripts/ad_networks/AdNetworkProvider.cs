@@ -279,8 +279,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     public static readonly System.Collections.Immutable.ImmutableList<IFactory> factories;
 
     static AdNetworkProvider() {
-      devForceInitAdNetworks = PrefVal.player.hashSet(key: $"{nameof(AdNetworkProvider)}_{nameof(
-        devForceInitAdNetworks)}_v2", AdNetwork_.serializedRW);
+      devForceInitAdNetworks = PrefVal.player.hashSet(key: $"{nameof(AdNetworkProvider)}_{nameof(devForceInitAdNetworks)}_v2", AdNetwork_.serializedRW);
 
       factories = locally(() => {
         var b = System.Collections.Immutable.ImmutableList.CreateBuilder<IFactory>();

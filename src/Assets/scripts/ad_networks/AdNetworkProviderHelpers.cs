@@ -4,9 +4,11 @@ using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELLib.Android.Ads;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
+using UnityEngine;
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
   /// How an ad network's SDK answered a request for an ad.
@@ -153,6 +155,14 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       f.onComplete(_ => rewarded.adWatched -= onWatched);
       rewarded.show();
     }), cacheResults, F.some<CheckIfHasAdNow>(() => rewarded.ready));
+
+    /// A screen of 7 inches or more across.
+    protected static bool isTablet {
+      get {
+        var inches = Math.Sqrt(Screen.width * Screen.width + Screen.height * Screen.height) / Screen.dpi;
+        return Screen.dpi > 0 && inches >= 7;
+      }
+    }
 
     public static void log(AdNetwork network, string message, object value) =>
       Log.d.debug($"{network}| {message}: {value}");

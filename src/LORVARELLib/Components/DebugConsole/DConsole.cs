@@ -117,6 +117,10 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
 
     public void register(string name, Action run) => console.add(page, name, () => { run(); return F.unit; });
     public void register<A>(string name, Fn<A> run) => console.add(page, name, () => run());
+    /// Runs `run` on the object that `obj` gives, if it gives one.
+    public void register<A>(string name, Fn<Option<A>> obj, Act<A> run) =>
+      register(name, () => obj().map(a => { run(a); return F.unit; }));
+    public void register<A, B>(string name, Fn<Option<A>> obj, Fn<A, B> run) => register(name, () => obj().map(run));
 
     public void registerToggle(string name, Fn<bool> get, Act<bool> set) {
       register($"{name}?", get);

@@ -201,7 +201,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
                 return rewardedFnsAsync(
                     AdNetwork.Kidoz, cacheResult,
                     data.initFuture.map(_ => new CheckIfHasAdNow(KidozSDK.Kidoz.getIsRewardedLoaded)).some(),
-                    data.initFuture.map(_ =>
+                    data.initFuture.map(initialized =>
                         new RewardedCacheAndShowFns(
                             () => checkStatus("load rewarded", KidozSDK.Kidoz.generateRewarded()),
                             () => Future<bool>.async((p, f) =>

@@ -18,7 +18,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     const AdNetwork NETWORK = AdNetwork.UnityAds;
 
     public static readonly AdNetworkProvider.IFactory factory = new AdNetworkProvider.Factory<FactoryData>(
-      NETWORK, new[] { RuntimePlatform.Android, RuntimePlatform.IPhonePlayer }, initData: initData => {
+      NETWORK, new[] { RuntimePlatform.Android, RuntimePlatform.IPhonePlayer }, initializer: initData => {
         var cfg = initData.cfg.unityAds;
         var consent = initData.deps.targetingData.dataCollection.allowed();
         setGDPRConsent(consent);
@@ -60,7 +60,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           );
         };
         return createData(new FactoryData(cfg));
-      }, initDataDestructor: null, createInterstitialFns: data => {
+      }, setupInterstitials: data => {
         var cfg = data.cfg;
         return interstitialFns(
           NETWORK,
@@ -73,7 +73,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           cacheResults: initStateChecker(() => Advertisement.GetPlacementState(cfg.zoneId), "interstitial"),
           checkIfHasAdNowFn: F.some<CheckIfHasAdNow>(() => Advertisement.IsReady(cfg.zoneId))
         );
-      }, createRewardedFns: data => {
+      }, setupRewarded: data => {
         var cfg = data.cfg;
         return rewardedFns(
           NETWORK,
@@ -91,7 +91,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           cacheResults: initStateChecker(() => Advertisement.GetPlacementState(cfg.incZoneId), "incentivized"),
           checkIfHasAdNowFn: F.some<CheckIfHasAdNow>(() => Advertisement.IsReady(cfg.incZoneId))
         );
-      }, null, false
+      }
     );
 
     static readonly ShowOptions interstitialShowOptions = new ShowOptions {

@@ -125,14 +125,14 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
       IAdNetworkProvider[] providers;
       using (timing.frameScope("provider create")) {
         providers = AdNetworkProvider.factories.collect(f => {
-          using (timing.frameScope(f.adNetwork.str())) return f.create(initDeps, timing);
+          using (timing.frameScope(f.adNetwork.name())) return f.create(initDeps, timing);
         }).ToArray();
       }
 
       // SETUP
       using (timing.frameScope("provider setup")) {
         foreach (var provider in providers)
-          using (timing.frameScope(provider.network.str())) setup(provider);
+          using (timing.frameScope(provider.network.name())) setup(provider);
       }
 
       // CONTROLLERS
@@ -187,7 +187,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
         );
 
         lastInterstitialTime = config.interstitials.fold(int.MinValue,
-          a => -a.cooldownBetweenInterstitials - a.firstInterstitialDelay
+          a => a.firstInterstitialDelay - a.cooldownBetweenInterstitials
         );
         cooldownBetweenInterstitials = config.interstitials.fold(0,
           a => a.cooldownBetweenInterstitials
@@ -214,7 +214,8 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
     }
 
     void registerToDConsole([NotNull] IAdNetworkProvider[] providers) {
-      DConsole.instance.onShow += r => {
+      DConsole.instance.onShow += dc => {
+        var r = dc.registrarFor(nameof(LORVARELAds));
         r.register("Available ad types", () => AdNetworkProvider.factories.Select(f => {
           var supportedTypes = EnumUtils.GetValues<AdType>()
             .Where(f.supports).mkStringEnum();

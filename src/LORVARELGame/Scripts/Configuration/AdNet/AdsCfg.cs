@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using com.beltelor.LORVARELGame.AdNetworks;
@@ -91,8 +92,8 @@ namespace com.beltelor.LORVARELGame.Configuration {
 
   /// The networks that are initialised even when no waterfall names them.
   public class ForceInitAdNetworks {
-    public readonly ImmutableHashSet<AdNetwork> networks;
-    public ForceInitAdNetworks(ImmutableHashSet<AdNetwork> networks) { this.networks = networks; }
+    public readonly HashSet<AdNetwork> networks;
+    public ForceInitAdNetworks(HashSet<AdNetwork> networks) { this.networks = networks; }
     public override string ToString() => $"{nameof(ForceInitAdNetworks)}({string.Join(", ", networks)})";
   }
 

@@ -1,5 +1,6 @@
 using System;
 using com.beltelor.LORVARELGame.Configuration;
+using com.beltelor.LORVARELGame.user_consent;
 using JetBrains.Annotations;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Android.Ads;
@@ -43,7 +44,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
         if (adNetworkTestMode.value) AppLovin.SetTestAdsEnabled("true");
         
-        DebugConsole.DConsole.instance.onShow += dc => {
+        LORVARELLib.Components.DebugConsole.DConsole.instance.onShow += dc => {
           var reg = dc.registrarFor(NETWORK.ToString());
           var isTopBanner = false;
           reg.registerToggle("top banner", () => isTopBanner, v => {

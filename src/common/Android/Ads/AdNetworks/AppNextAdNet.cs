@@ -22,21 +22,21 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           var config = initData.cfg.appNext;
           init();
           
-          DebugConsole.DConsole.instance.onShow += dc => {
+          LORVARELLib.Components.DebugConsole.DConsole.instance.onShow += dc => {
             var reg = dc.registrarFor(AdNetwork.AppNext.ToString());
             registerBannerDConsole(reg, "banner", () => {
-              var bannerListener = new AppnextBannerListener();
-              registerLogger("dconsole banner", bannerListener);
+              var listener = new AppnextBannerListener();
+              registerLogger("dconsole banner", listener);
               return new AppnextBanner(
-                false, config.bannerId, bannerListener
+                false, config.bannerId, listener
               );
             });
             registerInterstitialDConsole(reg, "interstitial", () => {
-              var interstitialListener = new AppNextInterstitialAdListener();
+              var listener = new AppNextInterstitialAdListener();
               var interstitial = new AppNextInterstitial(
-                config.interstitialId, interstitialListener
+                config.interstitialId, listener
               );
-              registerLogger("dconsole interstitial", interstitialListener);
+              registerLogger("dconsole interstitial", listener);
               return interstitial;
             });
             registerInterstitialDConsole(reg, "video", () => {

@@ -123,7 +123,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       var disableUiInputRx = signals.disableUiInput.map(
         disableInput =>
           AdNetworkSignalsExts.isDisabled(disableInput)
-          .opt(new BlockUI(withSpinner: disableInput == AdNetworkSignals.DisableUIInput.WithSpinner))
+          .opt(new BlockUI(showSpinner: disableInput == AdNetworkSignals.DisableUIInput.WithSpinner))
       );
       LORVARELGame.disableUIInput(ads.tracker, disableUiInputRx, log);
 

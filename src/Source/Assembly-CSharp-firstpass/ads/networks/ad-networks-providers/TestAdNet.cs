@@ -10,11 +10,10 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     const AdNetwork NETWORK = AdNetwork.TestNetwork;
 
     public static readonly AdNetworkProvider.IFactory factory = new AdNetworkProvider.Factory<Unit>(
-      network: NETWORK,
-      platforms: Log.d.isDebug() ? RuntimePlatform2.all : new RuntimePlatform[0],
-      initData: config => createData(F.unit),
-      initDataDestructor: null,
-      createInterstitialFns: data => {
+      adNetwork: NETWORK,
+      supportedPlatforms: Log.d.isDebug() ? RuntimePlatform2.all : new RuntimePlatform[0],
+      initializer: config => createData(F.unit),
+      setupInterstitials: data => {
         var cacheResult = new Subject<CacheResult>();
         return interstitialFns(
           NETWORK, beginCaching: () => {
@@ -22,7 +21,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           }, showInterstitialSimple: report => {},
           cacheResults: cacheResult, checkIfHasAdNowFn: F.none<CheckIfHasAdNow>()
         );
-      }, createRewardedFns: data => {
+      }, setupRewarded: data => {
         var cacheResult = new Subject<CacheResult>();
         return rewardedFns(
           NETWORK, beginCaching: () => {
@@ -30,7 +29,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           }, createShowRewarded: () => Future.successful(DevelQuestion.askDeveloper("Incentivized", false, "Was incentivized watched?", "Watched", "Skipped")),
           cacheResults: cacheResult, checkIfHasAdNowFn: F.none<CheckIfHasAdNow>()
         );
-      }, null, false
+      }
     );
   }
 }

@@ -23,7 +23,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       AdNetwork NETWORK, Fn<LORVARELConfig, LoopMeCfg> getCfg
     ) =>
       new AdNetworkProvider.Factory<FactoryData>(
-        NETWORK, runtimePlatforms: RuntimePlatform.Android,
+        NETWORK, new[] { RuntimePlatform.Android },
         initializer: initData => {
           LoopMeSdkBinding.setGdprConsent(
             AndroidActivity.current, initData.deps.targetingData.dataCollection.allowed()
@@ -62,7 +62,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             interstitialListener, rewardedListener, cfg, gender, yearOfBirth
           ));
         },
-        interstitial: data => {
+        setupInterstitials: data => {
           var onAvailabilityChange = new Subject<CacheResult>();
           var interstitial = new LoopMeInterstitial(data.cfg.interstitialAppKey, data.interstitialListener);
 
@@ -78,7 +78,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
           return standardInterstitialFns(NETWORK, interstitial, onAvailabilityChange, singleSubListeners);
         },
-        rewarded: data => {
+        setupRewarded: data => {
           var rewarded = new LoopMeInterstitial(data.cfg.rewardedAppKey, data.rewardedListener);
           var onAvailabilityChange = new Subject<CacheResult>();
 
@@ -104,9 +104,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             onAvailabilityChange,
             F.some<CheckIfHasAdNow>(() => rewarded.ready)
           );
-        },
-        sendInfo: null,
-        useGooglePlayPreload: false
+        }
       );
 
     struct FactoryData : IEquatable<FactoryData> {

@@ -1,0 +1,5 @@
+namespace com.beltelor.LORVARELLib.Extensions {
+  public static class NumberExts {
+    public static int toIntClamped(this uint v) => v > int.MaxValue ? int.MaxValue : (int) v;
+  }
+}
