@@ -10,5 +10,11 @@ namespace com.beltelor.LORVARELLib.Extensions {
 
     /// Views a value as one of its base types, where inference needs the wider type.
     public static B upcast<A, B>(this A a) where A : B => a;
+
+    /// Runs `f` with the value, then gives the value.
+    public static A tap<A>(this A a, System.Act<A> f) {
+      f(a);
+      return a;
+    }
   }
 }

@@ -52,8 +52,8 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
     readonly IDictionary<AdNetwork, LazyVal<RewardedFns>> rewardedFns = 
       new Dictionary<AdNetwork, LazyVal<RewardedFns>>();
 
-    readonly IRxRef<Option<AdWaterfallController<BannerShowHideFns>.Ad>> activeBanner =
-      RxRef.a(F.none<AdWaterfallController<BannerShowHideFns>.Ad>());
+    readonly IRxRef<Option<AdWaterfallController.Ad<BannerShowHideFns>>> activeBanner =
+      RxRef.a(F.none<AdWaterfallController.Ad<BannerShowHideFns>>());
 
     public IDisposableTracker tracker { get; } = new DisposableTracker();
 
@@ -125,14 +125,14 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
       IAdNetworkProvider[] providers;
       using (timing.frameScope("provider create")) {
         providers = AdNetworkProvider.factories.collect(f => {
-          using (timing.frameScope(f.adNetwork.str())) return f.create(initDeps, timing);
+          using (timing.frameScope(f.adNetwork.name())) return f.create(initDeps, timing);
         }).ToArray();
       }
 
       // SETUP
       using (timing.frameScope("provider setup")) {
         foreach (var provider in providers)
-          using (timing.frameScope(provider.network.str())) setup(provider);
+          using (timing.frameScope(provider.network.name())) setup(provider);
       }
 
       // CONTROLLERS
@@ -187,7 +187,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
         );
 
         lastInterstitialTime = config.interstitials.fold(int.MinValue,
-          a => -a.cooldownBetweenInterstitials - a.firstInterstitialDelay
+          a => a.firstInterstitialDelay - a.cooldownBetweenInterstitials
         );
         cooldownBetweenInterstitials = config.interstitials.fold(0,
           a => a.cooldownBetweenInterstitials
@@ -214,7 +214,8 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
     }
 
     void registerToDConsole([NotNull] IAdNetworkProvider[] providers) {
-      DConsole.instance.onShow += r => {
+      DConsole.instance.onShow += dc => {
+        var r = dc.registrarFor(nameof(LORVARELAds));
         r.register("Available ad types", () => AdNetworkProvider.factories.Select(f => {
           var supportedTypes = EnumUtils.GetValues<AdType>()
             .Where(f.supports).mkStringEnum();
@@ -279,7 +280,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
       string name, DConsoleRegistrar r, IAdWaterfallController<A> ctrl, Act<A> run,
       Option<Tpl<string, Act<A>>> run2 = default(Option<Tpl<string, Act<A>>>)
     ) {
-      var lastLocalConsume = Option<AdWaterfallController<A>.Ad>.None;
+      var lastLocalConsume = Option<AdWaterfallController.Ad<A>>.None;
       r.register($"{name} ctrl last retrieved ad", () => ctrl.lastRetrievedAd);
       r.register($"{name} ctrl last consumed ad", () => ctrl.lastConsumedAd);
       r.register($"{name} states", ctrl.debugState);
