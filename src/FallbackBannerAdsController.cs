@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Immutable;
 using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Components.DebugConsole;

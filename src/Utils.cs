@@ -2,6 +2,7 @@ using System.Collections.Immutable;
 using com.beltelor.LORVARELLib.Collection;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Data.typeclasses;
+using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELGame.Analytics;
 
 namespace com.beltelor.LORVARELGame.FallbackAds.controllers {

@@ -44,7 +44,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
         return new FetchResult<A>(nested.map(EitherExts.flatten));
       };
     
-    public static Either<LogEntry, A> parseResponseBodyAsJson<A>(string responseBody, Config.Parser<object, A> parser) {
+    public static Either<LogEntry, A> parseResponseBodyAsJson<A>(this string responseBody, Config.Parser<object, A> parser) {
       var json = Config.parseJson(responseBody);
       if (json.isLeft) {
         return new LogEntry(
@@ -70,7 +70,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
     }
 
     public static Either<LogEntry, Option<ParsedResponse>> parse<ParsedResponse>(
-      Response response, ILog log, Url url,
+      this Response response, ILog log, Url url,
       Fn<string, Either<LogEntry, ParsedResponse>> parser,
       Fn<string> onResponseBodyFetchedAdditionalLog
     ) {

@@ -4,11 +4,20 @@ using System.Collections.Generic;
 
 namespace Smooth.Dispose {
   /// A value that is given back when disposed.
-  public struct Disposable<T> : IDisposable {
+  public class Disposable<T> : IDisposable<T> {
     public readonly T value;
     readonly Action<T> dispose;
     public Disposable(T value, Action<T> dispose) { this.value = value; this.dispose = dispose; }
     public void Dispose() => dispose?.Invoke(value);
+    T IDisposable<T>.value => value;
+    public static Disposable<T> Borrow(T value, Action<T> dispose) => new Disposable<T>(value, dispose);
+  }
+
+  public interface IDisposable<out T> : IDisposable { T value { get; } }
+
+  public static class Disposable {
+    /// A value not taken from a pool: `dispose` runs once it is given back.
+    public static Disposable<T> unpooled<T>(T value, Action<T> dispose) => new Disposable<T>(value, dispose);
   }
 }
 

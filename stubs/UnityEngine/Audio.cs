@@ -20,6 +20,7 @@ namespace UnityEngine {
     public Audio.AudioMixerGroup outputAudioMixerGroup;
     public float volume = 1, pitch = 1;
     public bool loop;
+    public bool ignoreListenerVolume;
     [System.NonSerialized] double? startedAt;
 
     public void Play() => startedAt = AudioSettings.dspTime;

@@ -19,5 +19,12 @@ namespace UnityEngine {
 
     public static bool GetMouseButtonDown(int button) => downOnFrame.TryGetValue(button, out var f) && f == Time.frameCount;
     public static bool GetMouseButton(int button) => held.Contains(button);
+
+    static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+    /// The host holds a key down or lets it go, as a player would.
+    public static void holdKey(KeyCode key, bool down) { if (down) keys.Add(key); else keys.Remove(key); }
+    public static bool GetKey(KeyCode key) => keys.Contains(key);
   }
+
+  public enum KeyCode { S = 115 }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Resources: assets are JSON files under Resources.root (the build copies src/Resources there).
 // A TextAsset is the file's text; a ScriptableObject or a prefab's component gets its serialized fields from the JSON
-// (a field holding a GameObject or component becomes a child game object); missing art is a blank placeholder.
+// (a field holding a GameObject or component becomes a child game object); missing art is a blank placeholder. A Texture2D is `{path}.png`.
 using System;
 using System.IO;
 using System.Linq;
@@ -13,6 +13,12 @@ namespace UnityEngine {
     public TextAsset(string text) { this.text = text; }
   }
 
+  public class ResourceRequest {
+    public readonly Object asset;
+    public bool isDone => true;
+    public ResourceRequest(Object asset) { this.asset = asset; }
+  }
+
   public static class Resources {
     /// Where the assets are: a test or the host may set it.
     public static string root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -22,7 +28,14 @@ namespace UnityEngine {
 
     public static T Load<T>(string path) where T : Object => (T) Load(path, typeof(T));
 
+    public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest(Load<T>(path));
+
     public static Object Load(string path, Type type) {
+      if (type == typeof(Texture2D)) {
+        var image = Path.Combine(root, path + ".png");
+        var tex = new Texture2D(1, 1) { name = Path.GetFileName(path) };
+        return File.Exists(image) && tex.LoadImage(File.ReadAllBytes(image)) ? tex : null;
+      }
       var file = find(path);
       if (file == null) return null;
       var text = File.ReadAllText(file);

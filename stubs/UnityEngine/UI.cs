@@ -7,12 +7,18 @@ namespace UnityEngine {
   public class RectTransform : Transform {
     public Vector2 sizeDelta;
     public Vector2 pivot = new Vector2(0.5f, 0.5f);
+    public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
 
     internal bool contains(Vector2 worldPoint) {
       var local = (Vector2) InverseTransformPoint(worldPoint);
       var min = new Vector2(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y);
       return local.x >= min.x && local.y >= min.y && local.x < min.x + sizeDelta.x && local.y < min.y + sizeDelta.y;
     }
+  }
+
+  public struct Rect {
+    public float x, y, width, height;
+    public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
   }
 
   public class Canvas : Behaviour {
@@ -37,8 +43,18 @@ namespace UnityEngine.UI {
 }
 
 namespace UnityEngine.UI {
+  /// The base of the UI pieces that draw: a colour over its RectTransform.
+  public class Graphic : Behaviour {
+    public virtual Color color { get; set; } = Color.white;
+    public RectTransform rectTransform => transform as RectTransform;
+  }
+
+  public class RawImage : Graphic {
+    public Texture texture;
+  }
+
   /// A label: holds its text.
-  public class Text : Behaviour {
+  public class Text : Graphic {
     public string text = "";
   }
 }

@@ -12,6 +12,7 @@ namespace com.beltelor.LORVARELLib.Collection {
 
     public A value => a;
     public static implicit operator A(NonEmpty<A> ne) => ne.a;
+    public A item => a;
 
     public bool Equals(NonEmpty<A> other) => EqualityComparer<A>.Default.Equals(a, other.a);
     public override bool Equals(object obj) => obj is NonEmpty<A> && Equals((NonEmpty<A>) obj);
@@ -28,5 +29,9 @@ namespace com.beltelor.LORVARELLib.Collection {
 
     public static Option<NonEmpty<ImmutableList<A>>> toNonEmpty<A>(this ImmutableList<A> c) =>
       c.IsEmpty ? Option<NonEmpty<ImmutableList<A>>>.None : new NonEmpty<ImmutableList<A>>(c).some();
+
+    /// A random element; `rng` becomes the next generator.
+    public static A random<A>(this NonEmpty<ImmutableArray<A>> ne, ref Data.Rng rng) =>
+      ne.a[rng.nextIntInRange(new Data.Range(0, ne.a.Length - 1), out rng)];
   }
 }

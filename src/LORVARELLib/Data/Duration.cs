@@ -16,6 +16,7 @@ namespace com.beltelor.LORVARELLib.Data {
 
     public static Duration operator +(Duration d1, Duration d2) => new Duration(d1.millis + d2.millis);
     public static Duration operator -(Duration d1, Duration d2) => new Duration(d1.millis - d2.millis);
+    public static Duration operator *(Duration d, float multiplier) => new Duration((int) (d.millis * multiplier));
     public static bool operator <(Duration d1, Duration d2) => d1.millis < d2.millis;
     public static bool operator >(Duration d1, Duration d2) => d1.millis > d2.millis;
     public static bool operator <=(Duration d1, Duration d2) => d1.millis <= d2.millis;

@@ -29,6 +29,8 @@ namespace com.beltelor.LORVARELLib.Data {
     public readonly string s;
     public ErrorMsg(string s) { this.s = s; }
     public Logger.LogEntry toLogEntry() => Logger.LogEntry.simple(s);
+    public static implicit operator Logger.LogEntry(ErrorMsg e) => e.toLogEntry();
+    public ErrorMsg withMessage(Fn<string, string> f) => new ErrorMsg(f(s));
     public bool Equals(ErrorMsg other) => string.Equals(s, other.s);
     public override bool Equals(object obj) => obj is ErrorMsg && Equals((ErrorMsg) obj);
     public override int GetHashCode() => s != null ? s.GetHashCode() : 0;

@@ -53,6 +53,11 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static IEnumerable<B> collect<A, B>(this IEnumerable<A> e, Fn<A, Option<B>> f) => e.Select(a => f(a)).flatten();
     public static IEnumerable<A> flatten<A>(this IEnumerable<IEnumerable<A>> e) => e.SelectMany(_ => _);
     public static IEnumerable<A> Yield<A>(this A a) { yield return a; }
+    public static Option<V> get<K, V>(this IDictionary<K, V> dict, K key) =>
+      dict.TryGetValue(key, out var v) ? new Option<V>(v) : Option<V>.None;
+    /// Each element on its own line (the separator holds the line break).
+    public static string mkStringEnumNewLines<A>(this IEnumerable<A> e, string separator, string start, string end) =>
+      start + string.Join(separator, e) + end;
 
     public static string mkString<A>(this IEnumerable<A> e, string separator) => string.Join(separator, e);
     /// The elements for a log line.

@@ -14,10 +14,13 @@ namespace com.beltelor.LORVARELLib.Filesystem {
 
     public string path => _path;
     public string asString() => _path;
+    /// With forward slashes, as Unity's asset paths are.
+    public string unityPath => _path.Replace('\\', '/');
 
     public static PathStr operator /(PathStr p, string part) => new PathStr(Path.Combine(p._path, part));
     public static PathStr operator /(PathStr p, PathStr part) => p / part._path;
-    public static explicit operator string(PathStr p) => p._path;
+    public static implicit operator string(PathStr p) => p._path;
+    public Functional.Either<A, PathStr> toRight<A>() => Functional.Either<A, PathStr>.Right(this);
 
     public bool Equals(PathStr other) => string.Equals(_path, other._path);
     public override bool Equals(object obj) => obj is PathStr && Equals((PathStr) obj);

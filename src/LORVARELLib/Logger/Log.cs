@@ -40,6 +40,8 @@ namespace com.beltelor.LORVARELLib.Logger {
     public static void error(this ILog log, Exception ex) => log.log(Log.Level.ERROR, LogEntry.fromException("", ex));
     public static void error(this ILog log, string msg, Exception ex) =>
       log.log(Log.Level.ERROR, LogEntry.fromException(msg, ex));
+    public static void error(this ILog log, string msg, params Tpl<string, string>[] extras) =>
+      log.log(Log.Level.ERROR, new LogEntry(msg, extras: System.Collections.Immutable.ImmutableArray.Create(extras)));
 
     static void logStr(this ILog log, Log.Level l, object msg) =>
       log.log(l, LogEntry.simple(msg == null ? "null" : msg.ToString()));

@@ -45,6 +45,8 @@ namespace com.beltelor.LORVARELLib.Logger {
     public LogEntry withMessage(string message) =>
       new LogEntry(message, tags, extras, reportToErrorTracking, backtrace, context);
     public LogEntry withMessage(Fn<string, string> f) => withMessage(f(message));
+    public LogEntry withExtras(Fn<ImmutableArray<Tpl<string, string>>, ImmutableArray<Tpl<string, string>>> f) =>
+      new LogEntry(message, tags, f(extras), reportToErrorTracking, backtrace, context);
 
     public override string ToString() {
       var s = message;

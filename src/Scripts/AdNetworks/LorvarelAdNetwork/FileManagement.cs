@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using com.beltelor.Cryptography;
 using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Concurrent.unity_web_request;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Filesystem;

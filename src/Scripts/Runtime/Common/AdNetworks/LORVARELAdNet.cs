@@ -352,7 +352,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       if (type == BannerCfg.Type.Bottom) {
         var staticArgsFuture =
           data.mappingFuture.map(mapping => getFetchStaticArgs(
-            data.eager, NonEmpty.sortedSet(ServerAPI.AdFormat.Banner), mapping
+            data.eager, NonEmpty.sortedSet(ServerAPI.AdFormat.Banner320x50), mapping
           ));
         var state = new State();
         var controller = new LORVARELAdNetBannerController(data.eager.bannerAdView.strict);
@@ -385,8 +385,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
         cache.lazyMap(maybeCache =>
           data.mappingFuture.map(mapping =>
             getFetchStaticArgs(data.eager, (maybeCache.isSome
-              ? NonEmpty.sortedSet(ServerAPI.AdFormat.Image, ServerAPI.AdFormat.Video)
-              : NonEmpty.sortedSet(ServerAPI.AdFormat.Image)), mapping))
+              ? NonEmpty.sortedSet(ServerAPI.AdFormat.Static, ServerAPI.AdFormat.Video)
+              : NonEmpty.sortedSet(ServerAPI.AdFormat.Static)), mapping))
         );
       var state = new State();
       var adStatusChanged = new Subject<IAdStatus<ShowInterstitialFn>>();

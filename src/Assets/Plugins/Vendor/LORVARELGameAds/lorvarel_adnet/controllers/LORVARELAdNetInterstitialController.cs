@@ -22,7 +22,7 @@ using Object = UnityEngine.Object;
 namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
   public class LORVARELAdNetInterstitialController {
     private readonly LORVARELAdNetInterstitialAdView view;
-    private IObservable<Unit> onExitClick => view.exitButton.onClick;
+    private LORVARELLib.Reactive.IObservable<Unit> onExitClick => view.exitButton.onClick;
     private readonly Fn<StartToEndAnimation> getRandomAnimation; 
 
     public LORVARELAdNetInterstitialController(LORVARELAdNetInterstitialAdView view) {

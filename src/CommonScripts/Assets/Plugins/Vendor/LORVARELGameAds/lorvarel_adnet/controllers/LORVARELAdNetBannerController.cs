@@ -1,7 +1,5 @@
 using System;
-using com.beltelor.LORVARELGame.AdController;
 using com.beltelor.LORVARELGame.AdNetworks;
-using com.beltelor.LORVARELGame.lorvarel_adnet.data;
 using com.beltelor.LORVARELGame.lorvarel_adnet.views;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.dispose;
