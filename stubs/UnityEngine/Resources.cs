@@ -85,7 +85,9 @@ namespace UnityEngine {
       }
       if (type.IsEnum) return v.ValueKind == JsonValueKind.String ? Enum.Parse(type, v.GetString()) : Enum.ToObject(type, v.GetInt64());
       if (type == typeof(string) || type.IsPrimitive) return JsonSerializer.Deserialize(v.GetRawText(), type);
-      var obj = Activator.CreateInstance(type, true);
+      // Unity's serializer needs no constructor: a class without a parameterless one starts blank.
+      var obj = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+        ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
       fill(obj, v, parent);
       return obj;
     }
