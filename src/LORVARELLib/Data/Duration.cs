@@ -2,6 +2,9 @@ using System;
 
 namespace com.beltelor.LORVARELLib.Data {
   public struct Duration : IEquatable<Duration>, IComparable<Duration> {
+    public static readonly System.Collections.Generic.IComparer<Duration> comparable =
+      typeclasses.Comparable.lambda<Duration>((a, b) => typeclasses.CompareResultExts.asCmpRes(a.CompareTo(b)));
+
     public static readonly Duration zero = new Duration(0);
 
     public readonly int millis;

@@ -30,6 +30,20 @@ namespace com.beltelor.LORVARELLib.Extensions {
     public static HashSet<A> toHashSet<A>(this IEnumerable<A> e) => new HashSet<A>(e);
 
     /// The elements, one a line (or all on one), with their type names unless `fullClasses` is off.
+    /// The greatest element, None when there is none.
+    public static Option<A> max<A>(this IEnumerable<A> e, IComparer<A> comparer) {
+      var result = Option<A>.None;
+      foreach (var a in e) if (result.isNone || comparer.Compare(a, result.get) > 0) result = a.some();
+      return result;
+    }
+
+    /// Builds the array without copying when the builder is full.
+    public static ImmutableArray<A> MoveToImmutableSafe<A>(this ImmutableArray<A>.Builder b) =>
+      b.Count == b.Capacity ? b.MoveToImmutable() : b.ToImmutable();
+
+    /// The value's own ToString (collections have their own form).
+    public static string asDebugString(this object o) => o == null ? "null" : o.ToString();
+
     public static string asDebugString<A>(this IEnumerable<A> e, bool newlines = true, bool fullClasses = true) {
       var items = new List<string>();
       foreach (var a in e) items.Add(a?.ToString() ?? "null");

@@ -40,8 +40,8 @@ namespace com.beltelor.LORVARELLib.Logger {
     public static void error(this ILog log, Exception ex) => log.log(Log.Level.ERROR, LogEntry.fromException("", ex));
     public static void error(this ILog log, string msg, Exception ex) =>
       log.log(Log.Level.ERROR, LogEntry.fromException(msg, ex));
-    public static void error(this ILog log, string msg, params Tpl<string, string>[] extras) =>
-      log.log(Log.Level.ERROR, new LogEntry(msg, extras: System.Collections.Immutable.ImmutableArray.Create(extras)));
+    public static void error(this ILog log, string msg, Tpl<string, string> extra, params Tpl<string, string>[] moreExtras) =>
+      log.log(Log.Level.ERROR, new LogEntry(msg, extras: System.Collections.Immutable.ImmutableArray.Create(extra).AddRange(moreExtras)));
 
     public static void log(this ILog log, Log.Level l, string msg) => log.logStr(l, msg);
 

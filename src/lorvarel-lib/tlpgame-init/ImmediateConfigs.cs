@@ -7,7 +7,7 @@ using com.beltelor.LORVARELLib.Functional;
 namespace com.beltelor.LORVARELGame.Init {
   /// The game's own configs that are fetched at once, before the game starts: the one common to all its versions and
   /// the one of this version; each is optional.
-  public struct ImmediateConfigsData<A> : IEnumerable<A> {
+  public class ImmediateConfigsData<A> : IEnumerable<A> {
     public readonly Option<A> gameCommon, game;
 
     public ImmediateConfigsData(Option<A> gameCommon, Option<A> game) {

@@ -75,11 +75,11 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
       public readonly IDictionary<string, string> extras;
 
       public UserInterface(
-        Option<Id> id, Option<IpAddress> ipAddress, Option<string> email, Option<string> username,
+        These<Id, IpAddress> idOrIpAddress, Option<string> email, Option<string> username,
         IDictionary<string, string> extras
       ) {
-        this.id = id;
-        this.ipAddress = ipAddress;
+        id = idOrIpAddress.thisValue;
+        ipAddress = idOrIpAddress.thatValue;
         this.email = email;
         this.username = username;
         this.extras = extras;
