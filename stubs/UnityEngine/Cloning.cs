@@ -29,7 +29,7 @@ namespace UnityEngine {
 
     static GameObject cloneTree(GameObject go, Dictionary<Object, Object> map) {
       var clone = new GameObject(go.name, go.transform.GetType());
-      clone._activeSelf = go.activeSelf;
+      clone._activeSelf = go.activeSelf || go.prefabAsset;
       map[go] = clone;
       map[go.transform] = clone.transform;
       foreach (var c in go.components.Skip(1)) {

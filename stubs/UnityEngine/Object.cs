@@ -55,6 +55,8 @@ namespace UnityEngine {
   public class GameObject : Object {
     [NonSerialized] internal readonly List<Component> components = new List<Component>();
     [NonSerialized] internal bool _activeSelf = true;
+    /// A prefab loaded from Resources: kept inactive itself, its copies start active.
+    [NonSerialized] internal bool prefabAsset;
 
     public GameObject() : this("New Game Object") {}
 

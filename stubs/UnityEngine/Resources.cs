@@ -48,7 +48,7 @@ namespace UnityEngine {
           return so;
         }
         if (typeof(Component).IsAssignableFrom(type)) {
-          var go = new GameObject(Path.GetFileNameWithoutExtension(path));
+          var go = new GameObject(Path.GetFileNameWithoutExtension(path)) { prefabAsset = true };
           go.SetActive(false);
           var c = go.AddComponent(type);
           fill(c, doc.RootElement, go.transform);

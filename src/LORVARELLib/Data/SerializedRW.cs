@@ -69,9 +69,10 @@ namespace com.beltelor.LORVARELLib.Data {
     public static readonly ISerializedRW<long> lng = fixedSize(8, BitConverter.GetBytes, BitConverter.ToInt64);
     public static readonly ISerializedRW<DateTime> dateTime = lng.mapTry(DateTime.FromBinary, d => d.ToBinary());
 
+    /// A null string is written as the empty one.
     public static readonly ISerializedRW<string> str = new Lambda<string>(
       s => {
-        var bytes = Encoding.UTF8.GetBytes(s);
+        var bytes = Encoding.UTF8.GetBytes(s ?? "");
         return integer.serialize(bytes.Length) + Rope<byte>.a(bytes);
       },
       (bytes, idx) => integer.deserialize(bytes, idx).flatMap(len =>
