@@ -95,8 +95,8 @@ namespace com.beltelor.LORVARELGame.Configuration {
         }
       );
       var admobFn = adNetCfg.andThen(cfg => {
-        var bannerId = isTestMode ? bew("1033173712", "4411468910") : cfg.getString("banner-id");
-        var interstitialId = isTestMode ? bew("6300978111", "2934735716") : cfg.getString("interstitial-id");
+        var bannerId = isTestMode ? bew("1033173712", "4411468910") : cfg.getString("interstitial-id");
+        var interstitialId = isTestMode ? bew("6300978111", "2934735716") : cfg.getString("banner-id");
         var rewardedId = isTestMode ? bew("5224354917", "1712485313") : cfg.getString("rewarded-id");
         return new AdmobCfg(
           bannerId, interstitialId, rewardedId,
