@@ -1,0 +1,149 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using com.beltelor.LORVARELGame;
+using com.beltelor.LORVARELGame.Analytics;
+using com.beltelor.LORVARELGame.Configuration;
+using com.beltelor.LORVARELLib.Components.DebugConsole;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Configuration;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.dispose;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Reactive;
+using UnityEngine;
+using Xunit;
+using Game = com.beltelor.LORVARELGame.LORVARELGame;
+
+namespace LORVARELGame.Tests {
+  public class BootTest {
+    readonly RecordingAnalytics analytics = new RecordingAnalytics();
+
+    [Fact]
+    public void gameStartReportsTheReferrerAndThePostInstallOnce() {
+      LORVARELErrorReporting.init();
+      using (var server = Host.server()) {
+        Host.freshStorage();
+        Application.platform = RuntimePlatform.Android;
+        AndroidDevice.answer("com.beltelor.tlplib.InstallReferrerReceiver", "getReferrer",
+          _ => $"utm_source=store&postinst={Uri.EscapeDataString(server.baseUrl + "/postinstall/example")}");
+        try {
+          Game.gameStart(analytics, F.none<com.beltelor.LORVARELGame.Android.AndroidPermissionAskerSettings>());
+          Host.waitFor(() => server.recordedFor("postinstall").Count == 1);
+          Game.gameStart(analytics, F.none<com.beltelor.LORVARELGame.Android.AndroidPermissionAskerSettings>());
+          EngineHost.run(0.5f);
+        }
+        finally { Application.platform = RuntimePlatform.LinuxPlayer; }
+        Assert.Single(server.recordedFor("postinstall"));
+        var referrer = analytics.ofType<AE_Referrer>().Single();
+        Assert.True(referrer.firstReport);
+        Assert.Equal("store", referrer.referrer.campaignSource.get);
+        Assert.True(LORVARELAnalyticsReportReferrer.referrerReported.value);
+        Assert.Single(analytics.ofType<AE_TextureSupport>());
+      }
+    }
+
+    static LORVARELConfig config(string whitelist) => new LORVARELConfig(
+      Config.parseJson(
+        System.Text.RegularExpressions.Regex.Replace(
+          File.ReadAllText(Path.Combine(Host.repo, "stubs/server/data/config/tlpgame.json")),
+          "\"google-analytics\": \\[[^\\]]*\\]", $"\"google-analytics\": [{whitelist}]"
+        )
+      ).rightOrThrow,
+      F.none<com.beltelor.LORVARELGame.Data.DeviceGeocodingResult>(), F.none<com.beltelor.LORVARELGame.Data.ServerIPGeocodingResult>(),
+      new FallbackAdsCfg(() => F.none<com.beltelor.LORVARELGame.AdNetworks.ShowInterstitialFn>(), () => F.none<com.beltelor.LORVARELGame.AdNetworks.BannerShowHideFns>()),
+      com.beltelor.LORVARELLib.Utilities.TimingNoOp.instance
+    );
+
+    [Fact]
+    public void gameTakesScreenSettingsAndTheWhitelistAndBlocksInputAndSound() {
+      Host.freshStorage();
+      var cfg = Future<LORVARELConfig>.async(out var cfgPromise);
+      var settings = LORVARELAnalyticsSettings.instance;
+      new Game(portrait: true, configuration: cfg, analytics: analytics, analyticsSettings: settings, sleepTimeout: 30);
+      Assert.True(Screen.autorotateToPortrait);
+      Assert.False(Screen.autorotateToLandscapeLeft);
+      Assert.Equal(30, Screen.sleepTimeout);
+      cfgPromise.complete(config("\"level_up\""));
+      Assert.Equal(new[] { "level_up" }, settings.gaWhitelist.value);
+
+      var tracker = new DisposableTracker();
+      var soundOff = RxRef.a(false);
+      Game.disableGameSound(tracker, soundOff, Log.d);
+      soundOff.value = true;
+      Host.waitFor(() => AudioListener.volume == 0, 2);
+      soundOff.value = false;
+      Host.waitFor(() => AudioListener.volume == 1, 2);
+
+      var block = RxRef.a(F.none<BlockUI>());
+      Game.disableUIInput(tracker, block, Log.d);
+      var ui = EngineHost.objects<LORVARELGameBlockUI>().Last();
+      Assert.False(ui.gameObject.activeSelf);
+      block.value = new BlockUI(showSpinner: true).some();
+      Assert.True(ui.gameObject.activeSelf && ui.spinner.activeSelf);
+      block.value = new BlockUI(showSpinner: false).some();
+      Assert.False(ui.spinner.activeSelf);
+      block.value = F.none<BlockUI>();
+      Assert.False(ui.gameObject.activeSelf);
+      tracker.Dispose();
+    }
+
+    [Fact]
+    public void loggedErrorsReachTheSentryStore() {
+      var server = Host.settingsServer.Value;
+      LORVARELErrorReporting.init();
+      var before = server.recordedFor("api").Count;
+      Log.d.warn(new LogEntry("boot test warning", reportToErrorTracking: true));
+      Log.d.info("not an error");
+      Host.waitFor(() => server.recordedFor("api").Count > before);
+      EngineHost.run(0.2f);
+      var sent = server.recordedFor("api").Skip(before).Single();
+      Assert.Equal("/api/1/store/", sent.path);
+      Assert.Contains("boot test warning", sent.body);
+      Assert.Contains("com.beltelor.lorvarel.example", sent.body);
+      Assert.Contains("sentry_key=example", sent.headers["X-Sentry-Auth"]);
+    }
+
+    [Fact]
+    public void debugMouseSequenceIsReportedAndCommandsRunByName() {
+      Host.freshStorage();
+      new Game(false, Future<LORVARELConfig>.unfulfilled, analytics, LORVARELAnalyticsSettings.instance);
+      foreach (var region in new[] { 0, 1, 3, 1, 0, 2, 3, 2, 3, 2, 3 }) {
+        Input.pressMouse(0, new Vector2((region % 2 + 0.5f) * Screen.width / 2, (region / 2 + 0.5f) * Screen.height / 2));
+        EngineHost.frame(0.02f);
+      }
+      Assert.Single(analytics.ofType<AE_DConsoleInvoked>());
+
+      DConsole.instance.show();
+      Assert.Equal("Some(VERBOSE)", DConsole.instance.run("ReadLogLevel", "set VERBOSE").get);
+      Assert.Equal(Log.Level.VERBOSE, ReadLogLevel.level.value.get);
+      Assert.True(DConsole.instance.run("ReadLogLevel", "no such command").isNone);
+      DConsole.instance.run("ReadLogLevel", "clear");
+      DConsole.instance.destroy();
+    }
+
+    [Fact]
+    public void theExampleStartsTheFrameworkAgainstTheServer() {
+      using (var server = Host.server()) {
+        var example = Path.Combine(Host.repo, "example", "bin", "Debug", "net10.0", "Example.dll");
+        var run = Process.Start(new ProcessStartInfo("dotnet", $"build -v q {Path.Combine(Host.repo, "example")}") { UseShellExecute = false });
+        run.WaitForExit();
+        var info = new ProcessStartInfo("dotnet", example) {
+          UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Host.tempDir()
+        };
+        info.Environment["LORVAREL_SERVER_URL"] = server.baseUrl;
+        using (var p = Process.Start(info)) {
+          var output = p.StandardOutput.ReadToEnd();
+          p.WaitForExit();
+          Assert.Equal(0, p.ExitCode);
+          Assert.Contains("framework config: parsed", output);
+          Assert.Contains("ads: initialised", output);
+        }
+        Assert.Equal(3, server.recordedFor("config").Count);
+        Assert.Contains(server.recordedFor("crunchy"), r => r.path == "/crunchy/evt/texture-support");
+      }
+    }
+  }
+}
