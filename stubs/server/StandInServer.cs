@@ -28,6 +28,7 @@ namespace StandInServer {
     public readonly int port;
     readonly ConcurrentDictionary<string, ConcurrentQueue<Recorded>> recorded = new ConcurrentDictionary<string, ConcurrentQueue<Recorded>>();
     readonly ConcurrentBag<JsonElement> subscriptions = new ConcurrentBag<JsonElement>();
+    readonly ConcurrentDictionary<string, byte> seenTokens = new ConcurrentDictionary<string, byte>();
 
     public Server(int port, string dataDir) {
       this.port = port;
@@ -159,8 +160,10 @@ namespace StandInServer {
       else { resp.StatusCode = 403; text(resp, "Bad auth"); }
     }
 
-    /// POST register (a test's own call: {hashedEmail, purchaseSku, until, freeTrial}) and POST check-v2: the state
-    /// of a registered subscription of one of the hashed emails, else null ("not subscribed").
+    /// POST register (a test's own call: {hashedEmail, purchaseSku, until, freeTrial}, optionally with the purchase's
+    /// purchaseToken, priceAmountMicros and priceCurrencyCode) and POST check-v2: the state of a registered
+    /// subscription of one of the hashed emails or posted tokens, else null ("not subscribed"); a registered token
+    /// posted for the first time makes its SKU new and its price a new payment.
     void subscription(HttpListenerResponse resp, string rest, Recorded rec) {
       if (rest == "register") {
         subscriptions.Add(JsonDocument.Parse(rec.body).RootElement.Clone());
@@ -168,13 +171,21 @@ namespace StandInServer {
         return;
       }
       if (rest == "check-v2") {
-        // By account only: the client sends purchase tokens just while it holds unchecked ones.
         var emails = values(rec.form, "hashedEmails");
-        var found = subscriptions.FirstOrDefault(s => emails.Contains(s.GetProperty("hashedEmail").GetString()));
+        var tokens = values(rec.form, "purchaseToken");
+        string str(JsonElement e, string name) => e.TryGetProperty(name, out var v) ? v.GetString() : null;
+        var found = subscriptions.FirstOrDefault(s =>
+          emails.Contains(str(s, "hashedEmail")) || tokens.Contains(str(s, "purchaseToken")));
+        var fresh = subscriptions.Where(s => tokens.Contains(str(s, "purchaseToken")) && seenTokens.TryAdd(str(s, "purchaseToken"), 0))
+          .ToArray();
         var state = found.ValueKind == JsonValueKind.Undefined ? "null" : JsonSerializer.Serialize(new {
           until = found.GetProperty("until").GetInt64(), freeTrial = found.GetProperty("freeTrial").GetBoolean(),
           purchaseSku = found.GetProperty("purchaseSku").GetString(),
-          purchaseSkusThatAreNew = new string[0], newPayments = new object[0]
+          purchaseSkusThatAreNew = fresh.Select(s => str(s, "purchaseSku")),
+          newPayments = fresh.Select(s => new {
+            priceAmountMicros = s.GetProperty("priceAmountMicros").GetInt64(),
+            priceCurrencyCode = str(s, "priceCurrencyCode"), sku = str(s, "purchaseSku")
+          })
         });
         json(resp, "{\"state\": " + state + "}");
         return;
