@@ -70,7 +70,7 @@ namespace com.beltelor.LORVARELGame.Init {
       );
       log.info("analytics stack built");
 
-      LORVARELGame.gameStart(analytics, F.none<Android.AndroidPermissionAskerSettings>());
+      LORVARELGame.gameStart(analytics, Android.AndroidPermissionAskerSettings.loadFromResource().rightValue);
       log.info("game started");
 
       var geocodingF = LORVARELGeocoder.instance.geocode().timeout(2.seconds());
