@@ -63,7 +63,7 @@ namespace com.beltelor.LORVARELGame.FallbackAds.controllers {
                 var disposableTexture = 
                   Smooth.Dispose.Disposable<UnityEngine.Texture2D>
                   .Borrow(texture, UnityEngine.Resources.UnloadAsset);
-                return new LORVARELAdNetBannerController.Ad(disposableTexture, ad.link);
+                return new LORVARELAdNetBannerController.Ad(disposableTexture, Utils.referrerUrl(ad.link, FallbackAdType.Banner));
               });
             });
       }));

@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.Json.Nodes;
+using System.Threading;
+using com.beltelor.LORVARELGame;
+using com.beltelor.LORVARELGame.AdNetworks;
+using com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net;
+using com.beltelor.LORVARELGame.Analytics;
+using com.beltelor.LORVARELGame.Configuration;
+using com.beltelor.LORVARELGame.Data;
+using com.beltelor.LORVARELGame.lorvarel_adnet.views;
+using com.beltelor.LORVARELGame.user_consent;
+using com.beltelor.LORVARELLib.Collection;
+using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Configuration;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Filesystem;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Utilities;
+using Smooth.Dispose;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace LORVARELGame.Tests {
+  /// Records the analytics events it is given.
+  class RecordingAnalytics : LORVARELAnalytics {
+    public readonly List<IAnalyticsEvent> events = new List<IAnalyticsEvent>();
+    public LORVARELAnalyticsReport report(IAnalyticsEvent data) {
+      events.Add(data);
+      return new LORVARELAnalyticsReport(F.lazyLift(Future.successful(true)));
+    }
+  }
+
+  /// The stand-in server on loopback with a copy of stubs/server/data, a fresh persistent data path, the ad views as a
+  /// game's scene holds them, and the ads built as the loader builds them.
+  public abstract class AdsFixture : IDisposable {
+    protected readonly string dir = Path.Combine(Path.GetTempPath(), "adnet-" + Guid.NewGuid().ToString("N"));
+    protected readonly StandInServer.Server server;
+    protected LORVARELAdNetInterstitialAdView iView;
+    protected LORVARELAdNetBannerAdView bView;
+
+    protected AdsFixture() {
+      Application.persistentDataPath = dir;
+      var root = AppContext.BaseDirectory;
+      while (!Directory.Exists(Path.Combine(root, "stubs", "server", "data"))) root = Path.GetDirectoryName(root);
+      copy(Path.Combine(root, "stubs", "server", "data"), data(""));
+      var l = new TcpListener(IPAddress.Loopback, 0);
+      l.Start();
+      var port = ((IPEndPoint) l.LocalEndpoint).Port;
+      l.Stop();
+      server = new StandInServer.Server(port, data("")).start();
+    }
+
+    public void Dispose() => server.Dispose();
+
+    protected string data(string path) => Path.Combine(dir, "data", path);
+
+    static void copy(string from, string to) {
+      Directory.CreateDirectory(to);
+      foreach (var f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+      foreach (var d in Directory.GetDirectories(from)) copy(d, Path.Combine(to, Path.GetFileName(d)));
+    }
+
+    /// Runs frames (with a short sleep, so that HTTP answers arrive) until `done`.
+    protected static void until(Func<bool> done, float seconds = 10) {
+      var sw = Stopwatch.StartNew();
+      while (!done()) {
+        if (sw.Elapsed.TotalSeconds > seconds) throw new TimeoutException();
+        EngineHost.frame(1 / 60f);
+        Thread.Sleep(3);
+      }
+    }
+
+    protected static A await<A>(Future<A> f) {
+      until(() => f.value.isSome);
+      return f.value.get;
+    }
+
+    /// The stand-in server's config, with the own ad net alone in every waterfall and no first-interstitial delay.
+    protected LORVARELConfig config(Action<JsonNode> edit = null, FallbackAdsCfg fallback = null) {
+      var json = JsonNode.Parse(File.ReadAllText(data("config/tlpgame.json")).Replace("{base}", server.baseUrl));
+      var ads = json["tlpgame"]["ads"];
+      ads["interstitials"]["first-interstitial-delay"] = 0;
+      foreach (var t in new[] { "interstitials", "incentivized", "banner" }) {
+        ads[t]["waterfall-config"]["networks"] = JsonNode.Parse("[{\"ad-net\": \"lorvarel-adnet\", \"times\": 1}]");
+        ads[t]["waterfall-config"]["ad-fetch-timeout"] = 600000;
+      }
+      if (edit != null) edit(json);
+      return new LORVARELConfig(
+        Config.parseJson(json.ToJsonString()).rightOrThrow, Option<DeviceGeocodingResult>.None,
+        Option<ServerIPGeocodingResult>.None,
+        fallback ?? new FallbackAdsCfg(() => Option<ShowInterstitialFn>.None, () => Option<BannerShowHideFns>.None),
+        TimingNoOp.instance
+      );
+    }
+
+    protected LORVARELAds ads(LORVARELConfig cfg, LORVARELAnalytics analytics = null) =>
+      LORVARELAdsInitializer.initialize(
+        cfg, analytics ?? new RecordingAnalytics(), TimingNoOp.instance, Log.d,
+        new AdTargetingData(Option<Gender>.None, Option<Age>.None, ThingRestriction.Unrestricted),
+        F.lazy(() => bView = bannerView()), F.lazy(() => iView = interstitialView()), OperationMode.AllAds
+      ).get;
+
+    static T ui<T>(string name, Transform parent = null) where T : Component {
+      var go = new GameObject(name, typeof(RectTransform));
+      if (parent) go.transform.SetParent(parent);
+      return go.AddComponent<T>();
+    }
+
+    protected static LORVARELAdNetInterstitialAdView interstitialView() {
+      var v = ui<LORVARELAdNetInterstitialAdView>("interstitial");
+      v.canvas = ui<Canvas>("canvas", v.transform);
+      v.interstitialBackground = ui<RawImage>("background", v.canvas.transform);
+      v.image = ui<RawImage>("image", v.interstitialBackground.transform);
+      v.exitButton = ui<LORVARELAdNetButton>("exit", v.interstitialBackground.transform);
+      v.downloadGameButton = ui<LORVARELAdNetButton>("download", v.image.transform);
+      v.timerParent = new GameObject("timer");
+      v.timerCircle = ui<Image>("circle", v.timerParent.transform);
+      v.timerText = ui<Text>("seconds", v.timerParent.transform);
+      return v;
+    }
+
+    protected static LORVARELAdNetBannerAdView bannerView() {
+      var v = ui<LORVARELAdNetBannerAdView>("banner");
+      v.canvas = ui<Canvas>("canvas", v.transform);
+      v.image = ui<RawImage>("image", ui<RectTransform>("popup", v.canvas.transform).transform);
+      v.downloadGameButton = ui<LORVARELAdNetButton>("download", v.image.transform);
+      return v;
+    }
+
+    protected static void click(LORVARELAdNetButton b) => b.OnPointerClick(null);
+  }
+
+  public class AdNetTest : AdsFixture {
+    const string CLICK = "https://play.google.com/store/apps/details?id=com.beltelor.racer";
+
+    byte[] file(string name) => File.ReadAllBytes(data("adnet/files/" + name));
+
+    /// The actions tracked for a creative, in order.
+    IEnumerable<string> tracked(string creative, bool deliveries = true) =>
+      server.recordedFor("adnet").Select(r => r.path).Where(p => p.StartsWith($"/adnet/track/{creative}/"))
+        .Select(p => p.Substring(p.LastIndexOf('/') + 1)).Where(a => deliveries || !a.EndsWith("delivery"));
+
+    /// The tracking POSTs are not waited for: they reach the server in their own time and order.
+    void assertTracked(string creative, bool deliveries, params string[] actions) {
+      try { until(() => tracked(creative, deliveries).Count() >= actions.Length, 3); } catch (TimeoutException) {}
+      Assert.Equal(actions.OrderBy(x => x), tracked(creative, deliveries).OrderBy(x => x));
+    }
+
+    IEnumerable<StandInServer.Recorded> requests(string path) => server.recordedFor("adnet").Where(r => r.path == "/adnet/" + path);
+
+    [Fact]
+    public void interstitialIsFetchedCachedShownAndTracked() {
+      var cache = FileManagement.interstitialsCache.strict.get;
+      foreach (var f in cache.files.value.get) File.Delete(f);
+      var a = ads(config());
+      var shown = Option<AdNetwork>.None;
+      until(() => (shown = a.showInterstitial("level-end")).isSome);
+      Assert.Equal(AdNetwork.LORVARELAdNet, shown.get);
+
+      var request = requests("ad").Single(r => r.form["format"].Contains("static"));
+      Assert.Equal(new[] { "static", "video" }, request.form["format"]);
+      Assert.Equal(new[] { "0" }, request.form["request-index"]);
+      Assert.Contains(cache.files.value.get, f => File.ReadAllBytes(f).SequenceEqual(file("interstitial.png")));
+      Assert.Equal(file("interstitial.png"), ((Texture2D) iView.image.texture).bytes);
+
+      EngineHost.run(2);
+      Assert.True(iView.exitButton.gameObject.activeSelf);
+      click(iView.exitButton);
+      EngineHost.run(1);
+      Assert.False(iView.gameObject.activeSelf);
+      assertTracked("creative-static-1", true, "delivery", "impression", "close");
+    }
+
+    [Fact]
+    public void videoShowsATimerUnlessSkippingIsAllowedThenTheFollowUpImage() {
+      File.WriteAllText(data("adnet/ads.json"), File.ReadAllText(data("adnet/ads.json")).Replace("\"static\"", "\"none\""));
+      var a = ads(config());
+      until(() => a.rewardedAdAvailable.value);
+      var rewarded = a.showRewarded("shop").get;
+      EngineHost.run(1);
+      Assert.True(iView.timerParent.activeSelf);
+      Assert.IsType<RenderTexture>(iView.image.texture);
+      click(iView.exitButton); // not while the timer runs
+      EngineHost.run(1.5f);
+      Assert.Equal(file("interstitial.png"), ((Texture2D) iView.image.texture).bytes);
+      Assert.False(iView.timerParent.activeSelf);
+      click(iView.exitButton);
+      EngineHost.run(1);
+      Assert.False(iView.gameObject.activeSelf);
+      Assert.True(rewarded.videoWatched.value.get);
+
+      until(() => a.showInterstitial("level-end").isSome);
+      EngineHost.run(1);
+      Assert.False(iView.timerParent.activeSelf);
+      click(iView.exitButton);
+      EngineHost.run(1);
+      Assert.False(iView.gameObject.activeSelf);
+      assertTracked("creative-video-1", true, "delivery", "followup-delivery", "complete",
+        "delivery", "followup-delivery", "impression", "close", "skip");
+    }
+
+    [Fact]
+    public void bannerShowsOpensItsClickUrlAndTheNextIsFetchedAfterIt() {
+      var a = ads(config());
+      until(() => a.showBanner("menu").isSome);
+      EngineHost.run(1);
+      Assert.True(bView.canvas.gameObject.activeSelf);
+      Assert.Equal(file("banner.png"), ((Texture2D) bView.image.texture).bytes);
+      click(bView.downloadGameButton);
+      Assert.Equal(CLICK, Application.openedURLs.Last());
+
+      a.hideBanner();
+      Assert.False(bView.canvas.gameObject.activeSelf);
+      until(() => a.showBanner("menu").isSome);
+      Assert.Equal(new[] { "0", "1" }, requests("ad").Where(r => r.form["format"][0] == "banner-320x50")
+        .Select(r => r.form["request-index"][0]));
+    }
+
+    FetchResult<ServerAPI.InterstitialAd> fetch(string baseUrl, params string[] shown) =>
+      ServerAPI.fetchInterstitial(ServerFetch.fetch<ServerAPI.InterstitialAd>(
+        ServerFetch.unityWebRequestPost<Either<LogEntry, Option<ServerAPI.InterstitialAd>>>
+      ))(new ServerAPI.FetchArgs(
+        new ServerAPI.FetchStaticArgs(
+          new Url(baseUrl), "google-play", "app", "??", Enumerable.Empty<ServerAPI.AppId>(),
+          NonEmpty.sortedSet(ServerAPI.AdFormat.Static)
+        ), 0, shown.Select(s => new ServerAPI.CreativeId(s))
+      ), Log.d);
+
+    [Fact]
+    public void noFillAndAnAnswerNotFromTheAdNetMeanNoAd() {
+      var adnet = server.baseUrl + "/adnet";
+      Assert.Equal("creative-static-1", await(fetch(adnet).result).rightValue.get.get.shared.id.v);
+      Assert.True(await(fetch(adnet, "creative-static-1").result).rightValue.get.isNone);
+      // Another server answers 200 but without X-LORVAREL-AdNet.
+      Assert.True(await(fetch(server.baseUrl + "/track").result).rightValue.get.isNone);
+    }
+
+    [Fact]
+    public void filesAreReusedFromTheCacheAndOldOnesRemoved() {
+      var cache = FilesystemDataCache.persistent.strict.get.scoped(Guid.NewGuid().ToString("N")).value.get;
+      Disposable<Texture2D> download(string name) => await(FileManagement.downloadStaticImage(
+        cache.some(), new Url($"{server.baseUrl}/adnet/files/{name}"), Log.d
+      ).future).rightValue.get;
+      int downloads(string name) => requests("files/" + name).Count();
+
+      download("banner.png");
+      Assert.Equal(file("banner.png"), download("banner.png").value.bytes);
+      Assert.Equal(1, downloads("banner.png"));
+
+      download("interstitial.png");
+      var banner = cache.files.value.get.Single(f => File.ReadAllBytes(f).SequenceEqual(file("banner.png")));
+      File.SetLastAccessTime(banner, DateTime.Now.AddDays(-8));
+      FileManagement.cleanupCache(cache, 7.days());
+      Assert.Single(cache.files.value.get);
+      download("banner.png");
+      download("interstitial.png");
+      Assert.Equal(2, downloads("banner.png"));
+      Assert.Equal(1, downloads("interstitial.png"));
+    }
+
+    [Fact]
+    public void appMappingIsFetchedAgainUntilTheServerAnswers() {
+      var apps = data("adnet/apps.json");
+      var mapping = File.ReadAllText(apps);
+      File.Delete(apps);
+      var a = ads(config());
+      until(() => requests("apps").Count() >= 3);
+      Assert.Empty(requests("ad"));
+      File.WriteAllText(apps, mapping);
+      until(() => a.showInterstitial("level-end").isSome);
+    }
+  }
+}
