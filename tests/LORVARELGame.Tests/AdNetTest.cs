@@ -172,11 +172,11 @@ namespace LORVARELGame.Tests {
       Assert.Equal(file("interstitial.png"), ((Texture2D) iView.image.texture).bytes);
 
       EngineHost.run(2);
-      Assert.True(iView.exitButton.gameObject.activeSelf);
-      click(iView.exitButton);
+      click(iView.downloadGameButton);
+      Assert.Equal(CLICK, Application.openedURLs.Last());
       EngineHost.run(1);
       Assert.False(iView.gameObject.activeSelf);
-      assertTracked("creative-static-1", true, "delivery", "impression", "close");
+      assertTracked("creative-static-1", true, "delivery", "impression", "click");
     }
 
     [Fact]
