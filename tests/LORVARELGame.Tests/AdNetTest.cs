@@ -30,14 +30,6 @@ using Xunit;
 
 namespace LORVARELGame.Tests {
   /// Records the analytics events it is given.
-  class RecordingAnalytics : LORVARELAnalytics {
-    public readonly List<IAnalyticsEvent> events = new List<IAnalyticsEvent>();
-    public LORVARELAnalyticsReport report(IAnalyticsEvent data) {
-      events.Add(data);
-      return new LORVARELAnalyticsReport(F.lazyLift(Future.successful(true)));
-    }
-  }
-
   /// The stand-in server on loopback with a copy of stubs/server/data, a fresh persistent data path, the ad views as a
   /// game's scene holds them, and the ads built as the loader builds them.
   public abstract class AdsFixture : IDisposable {
