@@ -83,6 +83,7 @@ namespace StandInServer {
           case "subscriptions": subscription(resp, rest, rec); break;
           case "crunchy": crunchy(resp, req, rec); break;
           case "postinstall":
+          case "collect": // Google Analytics' measurement protocol
           case "track": text(resp, "OK"); break;
           case "api": json(resp, JsonSerializer.Serialize(new { id = Guid.NewGuid().ToString("N") })); break;
           default: notFound(resp); break;
