@@ -69,8 +69,8 @@ namespace UnityEngine {
         try { moved = top.MoveNext(); }
         catch (System.Exception e) {
           Debug.LogException(e, owner);
-          moved = false;
           stack.Clear();
+          break;
         }
         if (finished) return;
         if (!moved) { stack.Pop(); continue; }

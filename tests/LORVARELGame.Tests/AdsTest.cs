@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using com.beltelor.LORVARELGame;
 using com.beltelor.LORVARELGame.AdNetworks;
@@ -91,6 +92,9 @@ namespace LORVARELGame.Tests {
       DevelQuestion.answerer = (title, question) => F.none<bool>();
       AdRequest.fills = true;
       AndroidDevice.reset();
+      // The SDK's callbacks, as a new process has them: none yet.
+      foreach (var f in typeof(KidozSDK.Kidoz).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+        if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
     }
 
     public static int freePort() {
