@@ -269,6 +269,8 @@ namespace LORVARELGame.Tests {
       AdRequest.fills = true;
       EngineHost.run(31);
       Assert.Equal(F.some(AdNetwork.AdMob), ads.showInterstitial("menu"));
+      EngineHost.run(0.1f);
+      Assert.Contains(new AE_LORVARELAds_InterstitialDisplayed(AdNetwork.AdMob, "menu", AdEvent.Shown), analytics.events);
     }
   }
 }
