@@ -40,6 +40,7 @@ namespace LORVARELGame.Tests {
 
     protected AdsFixture() {
       Application.persistentDataPath = dir;
+      Log.d.level = Log.Level.DEBUG; // as a developer's build, where the test network runs
       var root = AppContext.BaseDirectory;
       while (!Directory.Exists(Path.Combine(root, "stubs", "server", "data"))) root = Path.GetDirectoryName(root);
       copy(Path.Combine(root, "stubs", "server", "data"), data(""));

@@ -116,6 +116,7 @@ namespace LORVARELGame.Tests {
       }
       Assert.Single(analytics.ofType<AE_DConsoleInvoked>());
 
+      Log.d.level = Log.Level.DEBUG; // as a developer's build, where the debug console is used
       DConsole.instance.show();
       Assert.Equal("Some(VERBOSE)", DConsole.instance.run("ReadLogLevel", "set VERBOSE").get);
       Assert.Equal(Log.Level.VERBOSE, ReadLogLevel.level.value.get);

@@ -168,7 +168,7 @@ namespace LORVARELGame.Tests {
       Assert.Equal("admob-banner-1", cfg.admobs._1.bannerId);
       Assert.Equal("admob-interstitial-8", cfg.admobs._8.interstitialId);
       Assert.Equal(new[] { AdNetwork.TestNetwork, AdNetwork.LORVARELAdNet, AdNetwork.AdMob }, cfg.interstitials.get.waterfallConfig.networks);
-      Assert.Equal(Duration.fromSeconds(5), cfg.interstitials.get.waterfallConfig.controllerConfig.adFetchTimeout);
+      Assert.Equal(Duration.fromSeconds(10), cfg.interstitials.get.waterfallConfig.controllerConfig.adFetchTimeout);
       Assert.Equal(new Url("http://127.0.0.1:1/adnet"), cfg.lorvarelAdNet.baseUrl);
       Assert.Contains("bootup", cfg.analyticsEventWhitelist.gaWhitelist);
 

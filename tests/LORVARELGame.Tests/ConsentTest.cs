@@ -1,3 +1,4 @@
+using com.beltelor.LORVARELLib.Logger;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,6 +41,7 @@ namespace LORVARELGame.Tests {
     public ConsentTest() {
       Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "consent-test-" + Guid.NewGuid());
       Application.platform = RuntimePlatform.Android;
+      Log.d.level = Log.Level.DEBUG; // as a developer's build, where the ads' test network runs
       AndroidDevice.reset();
       Permission.granted.Clear();
       Permission.pending.Clear();

@@ -32,11 +32,15 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
     public IEnumerable<string> commandNames(string page) =>
       pages.TryGetValue(page, out var cmds) ? cmds.Select(c => c.name) : Enumerable.Empty<string>();
 
-    /// Registers the commands anew and shows them.
+    /// Registers the commands anew and shows them; a part that fails to register is logged and left out.
     public void show() {
       destroy();
       isShown = true;
-      onShow?.Invoke(this);
+      if (onShow == null) return;
+      foreach (var register in onShow.GetInvocationList()) {
+        try { ((Act<DConsole>) register)(this); }
+        catch (Exception e) { Log.d.error($"[DConsole] registering {register.Method} failed", e); }
+      }
     }
 
     /// Hides the console, dropping its commands.
