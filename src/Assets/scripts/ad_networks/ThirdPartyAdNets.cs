@@ -113,14 +113,18 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
   }
 
   class SuperAwesomeAdNet : SdkAdNet {
+    /// The SDK started with the tier's settings (banners and interstitials, and the video ads, share it).
+    internal static Fn<AdNetworkProvider.FactoryInitData, AdNetworkProvider.Factory<SuperAwesomeCfg>.InitializerResult> init(
+      Fn<LORVARELConfig, SuperAwesomeCfg> getCfg
+    ) => initData => {
+      var cfg = getCfg(initData.cfg);
+      SuperAwesomeSDK.SuperAwesome.init(cfg.parentalGateEnabled);
+      return createData(cfg);
+    };
+
     public static AdNetworkProvider.IFactory factory(AdNetwork network, Fn<LORVARELConfig, SuperAwesomeCfg> getCfg) =>
       new AdNetworkProvider.Factory<SuperAwesomeCfg>(
-        network, mobile,
-        initData => {
-          var cfg = getCfg(initData.cfg);
-          SuperAwesomeSDK.SuperAwesome.init(cfg.parentalGateEnabled);
-          return createData(cfg);
-        },
+        network, mobile, init(getCfg),
         (cfg, type) => banner(network, SuperAwesomeSDK.SuperAwesome.banner(cfg.banners.First()._1.id, type == BannerCfg.Type.Top)),
         setupInterstitials: cfg => interstitial(network, SuperAwesomeSDK.SuperAwesome.interstitial(cfg.interstitialId.id))
       );
@@ -129,12 +133,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
   class SuperAwesomeVideoAdNet : SdkAdNet {
     public static AdNetworkProvider.IFactory factory(AdNetwork network, Fn<LORVARELConfig, SuperAwesomeCfg> getCfg) =>
       new AdNetworkProvider.Factory<SuperAwesomeCfg>(
-        network, mobile,
-        initData => {
-          var cfg = getCfg(initData.cfg);
-          SuperAwesomeSDK.SuperAwesome.init(cfg.parentalGateEnabled);
-          return createData(cfg);
-        },
+        network, mobile, SuperAwesomeAdNet.init(getCfg),
         setupInterstitials: cfg => interstitial(network, SuperAwesomeSDK.SuperAwesome.video(cfg.videoId.id)),
         setupRewarded: cfg => rewarded(network, SuperAwesomeSDK.SuperAwesome.video(cfg.rewardedId.id))
       );
