@@ -41,40 +41,17 @@ namespace LORVARELGame.Tests {
     protected AdsFixture() {
       Application.persistentDataPath = dir;
       Log.d.level = Log.Level.DEBUG; // as a developer's build, where the test network runs
-      var root = AppContext.BaseDirectory;
-      while (!Directory.Exists(Path.Combine(root, "stubs", "server", "data"))) root = Path.GetDirectoryName(root);
-      copy(Path.Combine(root, "stubs", "server", "data"), data(""));
-      var l = new TcpListener(IPAddress.Loopback, 0);
-      l.Start();
-      var port = ((IPEndPoint) l.LocalEndpoint).Port;
-      l.Stop();
-      server = new StandInServer.Server(port, data("")).start();
+      server = new StandInServer.Server(Host.freePort(), Host.copyServerData(data(""))).start();
     }
 
     public void Dispose() => server.Dispose();
 
     protected string data(string path) => Path.Combine(dir, "data", path);
 
-    static void copy(string from, string to) {
-      Directory.CreateDirectory(to);
-      foreach (var f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
-      foreach (var d in Directory.GetDirectories(from)) copy(d, Path.Combine(to, Path.GetFileName(d)));
-    }
+    /// Runs frames of 1/60 s (with a short sleep, so that HTTP answers arrive) until `done`.
+    protected static void until(Func<bool> done, float seconds = 10) => Host.waitFor(done, seconds, 1 / 60f, 3);
 
-    /// Runs frames (with a short sleep, so that HTTP answers arrive) until `done`.
-    protected static void until(Func<bool> done, float seconds = 10) {
-      var sw = Stopwatch.StartNew();
-      while (!done()) {
-        if (sw.Elapsed.TotalSeconds > seconds) throw new TimeoutException();
-        EngineHost.frame(1 / 60f);
-        Thread.Sleep(3);
-      }
-    }
-
-    protected static A await<A>(Future<A> f) {
-      until(() => f.value.isSome);
-      return f.value.get;
-    }
+    protected static A await<A>(Future<A> f) => Host.wait(f, 10, 1 / 60f, 3);
 
     /// The stand-in server's config, with the own ad net alone in every waterfall and no first-interstitial delay.
     protected LORVARELConfig config(Action<JsonNode> edit = null, FallbackAdsCfg fallback = null) {

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace LORVARELGame.Tests {
   public class AdNetworksTest : IDisposable {
-    readonly Ads.Recorder analytics = new Ads.Recorder();
+    readonly RecordingAnalytics analytics = new RecordingAnalytics();
 
     public AdNetworksTest() { Ads.freshGame(RuntimePlatform.Android); }
     public void Dispose() => Application.platform = RuntimePlatform.LinuxPlayer;
@@ -101,7 +101,7 @@ namespace LORVARELGame.Tests {
       const string binding = "com.generated.facebook_audience.FacebookAudienceBinding";
       var ads = start(Ads.config().waterfall("interstitials", "facebook-audience", "admob"));
       listener(binding, "_interstitial", 1).Invoke("onAdError", new object[] { 1001, "No fill" });
-      Assert.Contains(analytics.of<AE_LORVARELAds_AdFetch>(),
+      Assert.Contains(analytics.ofType<AE_LORVARELAds_AdFetch>(),
         e => e.network == AdNetwork.FacebookAudience && e.kind == AdFetchReportState.NoFill);
       EngineHost.run(0.5f);
       Assert.Equal(F.some(AdNetwork.AdMob), ads.showInterstitial("level"));

@@ -28,21 +28,9 @@ namespace LORVARELGame.Tests {
   /// Starts the ads as the program does: a LORVARELConfig parsed from the stand-in server's config data, then
   /// LORVARELAdsInitializer.initialize.
   static class Ads {
-    public class Recorder : LORVARELAnalytics {
-      public readonly List<IAnalyticsEvent> events = new List<IAnalyticsEvent>();
-      public LORVARELAnalyticsReport report(IAnalyticsEvent data) {
-        events.Add(data);
-        return new LORVARELAnalyticsReport(F.lazyLift(Future.successful(true)));
-      }
-      public IEnumerable<A> of<A>() => events.OfType<A>();
-    }
-
-    public static string dataDir([System.Runtime.CompilerServices.CallerFilePath] string p = "") =>
-      Path.GetFullPath(Path.Combine(Path.GetDirectoryName(p), "../../stubs/server/data"));
-
     /// The `tlpgame.ads` section of the config data, as the server serves it from `baseUrl`.
     public static JsonNode config(string baseUrl = "http://127.0.0.1:9") =>
-      JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir(), "config/tlpgame.json")).Replace("{base}", baseUrl));
+      JsonNode.Parse(File.ReadAllText(Path.Combine(Host.serverData, "config/tlpgame.json")).Replace("{base}", baseUrl));
 
     public static JsonNode ads(this JsonNode cfg) => cfg["tlpgame"]["ads"];
 
@@ -97,23 +85,8 @@ namespace LORVARELGame.Tests {
         if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
     }
 
-    public static int freePort() {
-      var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-      l.Start();
-      var port = ((System.Net.IPEndPoint) l.LocalEndpoint).Port;
-      l.Stop();
-      return port;
-    }
-
-    /// Runs frames (HTTP answers are seen on them) until `done`, for at most `seconds` of wall-clock time.
-    public static void runUntil(Func<bool> done, double seconds) {
-      var until = DateTime.Now.AddSeconds(seconds);
-      while (!done() && DateTime.Now < until) {
-        EngineHost.frame(1 / 60f);
-        System.Threading.Thread.Sleep(5);
-      }
-      Assert.True(done());
-    }
+    /// Runs frames of 1/60 s (HTTP answers are seen on them) until `done`, for at most `seconds` of wall-clock time.
+    public static void runUntil(Func<bool> done, double seconds) => Host.waitFor(done, seconds, 1 / 60f);
 
     public static LORVARELAds start(
       LORVARELConfig cfg, LORVARELAnalytics analytics, OperationMode mode = OperationMode.AllAds,
@@ -125,14 +98,14 @@ namespace LORVARELGame.Tests {
   }
 
   public class AdsTest : IDisposable {
-    readonly Ads.Recorder analytics = new Ads.Recorder();
+    readonly RecordingAnalytics analytics = new RecordingAnalytics();
 
     public AdsTest() { Ads.freshGame(); }
     public void Dispose() => Application.platform = RuntimePlatform.LinuxPlayer;
 
     [Fact]
     public void startsTheNetworksOfTheServedConfig() {
-      using (var server = new StandInServer.Server(Ads.freePort(), Ads.dataDir()).start()) {
+      using (var server = new StandInServer.Server(Host.freePort(), Host.serverData).start()) {
         var ads = Ads.start(Ads.parse(Ads.config(server.baseUrl)), analytics);
 
         Assert.True(ads.networkInitialized(AdNetwork.TestNetwork));
@@ -142,7 +115,7 @@ namespace LORVARELGame.Tests {
         Assert.False(ads.networkInitialized(AdNetwork.UnityAds));
         Assert.Equal(
           new[] { AdNetwork.TestNetwork, AdNetwork.LORVARELAdNet },
-          analytics.of<AE_LORVARELAds_AdNetworkInit>().Where(e => e.success).Select(e => e.network)
+          analytics.ofType<AE_LORVARELAds_AdNetworkInit>().Where(e => e.success).Select(e => e.network)
         );
 
         Assert.False(ads.rewardedAdAvailable.value);
@@ -169,7 +142,7 @@ namespace LORVARELGame.Tests {
 
       Assert.True(ads.tryInit().isNone);
       Assert.False(cfgAsked);
-      Assert.Empty(analytics.of<AE_LORVARELAds_AdNetworkInit>());
+      Assert.Empty(analytics.ofType<AE_LORVARELAds_AdNetworkInit>());
     }
 
     [Fact]
@@ -184,7 +157,7 @@ namespace LORVARELGame.Tests {
       EngineHost.run(15);
       Assert.Equal(F.some(AdNetwork.TestNetwork), ads.showInterstitial("menu"));
       Assert.Contains(new AE_LORVARELAds_AdView(AdNetwork.TestNetwork, AdFormat.Interstitial, "menu", 1), analytics.events);
-      var tried = analytics.of<AE_LORVARELAds_TryShowAd>().Last();
+      var tried = analytics.ofType<AE_LORVARELAds_TryShowAd>().Last();
       Assert.Equal(AdFormat.Interstitial, tried.format);
       Assert.Equal(AdNetwork.TestNetwork, tried.filledWith.get.network);
 
@@ -229,7 +202,7 @@ namespace LORVARELGame.Tests {
       var watched = ads.showRewarded("shop").get;
       Assert.Equal(AdNetwork.TestNetwork, watched.network);
       Assert.Equal(F.some(true), watched.videoWatched.value);
-      Assert.Contains(analytics.of<AE_LORVARELAds_IncentivizedView>(), e => e.fullView && e.screenName == "shop");
+      Assert.Contains(analytics.ofType<AE_LORVARELAds_IncentivizedView>(), e => e.fullView && e.screenName == "shop");
 
       EngineHost.run(11);
       DevelQuestion.answerer = (title, question) => F.some(false);
@@ -262,7 +235,7 @@ namespace LORVARELGame.Tests {
         Ads.config().waterfall("interstitials", "admob", "test-network").interstitialTimes(0, 0)
       ), analytics);
       EngineHost.run(5.5f);
-      Assert.Contains(analytics.of<AE_LORVARELAds_AdFetch>(),
+      Assert.Contains(analytics.ofType<AE_LORVARELAds_AdFetch>(),
         e => e.network == AdNetwork.AdMob && e.kind == AdFetchReportState.Fail);
       Assert.Equal(F.some(AdNetwork.TestNetwork), ads.showInterstitial("menu"));
 

@@ -75,15 +75,9 @@ namespace LORVARELGame.Tests {
         ), log, keepAlive, F.some<FacebokAnalytics>(backends)
       );
 
-    static bool frames(Func<bool> done, double seconds) {
-      var end = DateTime.Now.AddSeconds(seconds);
-      while (!done() && DateTime.Now < end) { EngineHost.frame(0.01f); Thread.Sleep(5); }
-      return done();
-    }
-
-    static void waitUntil(Func<bool> done) => Assert.True(frames(done, 10), "timed out");
+    static void waitUntil(Func<bool> done) => Host.waitFor(done, 10, 0.01f);
     /// Lets the requests in flight land and their answers be seen.
-    static void settle() => frames(() => false, 0.3);
+    static void settle() => Host.frames(() => false, 0.3, 0.01f);
 
     static bool result(LORVARELAnalyticsReport report) {
       var f = report.crunchyResult.strict;

@@ -36,7 +36,7 @@ namespace LORVARELGame.Tests {
       BUILDER = "android.app.AlertDialog$Builder", ACTIVITY = "com.unity3d.player.UnityPlayerActivity",
       TELEPHONY = "android.telephony.TelephonyManager", PM = "android.content.pm.PackageManager";
 
-    readonly Recorder analytics = new Recorder();
+    readonly RecordingAnalytics analytics = new RecordingAnalytics();
 
     public ConsentTest() {
       Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "consent-test-" + Guid.NewGuid());
@@ -50,14 +50,6 @@ namespace LORVARELGame.Tests {
     public void Dispose() {
       Application.platform = RuntimePlatform.LinuxPlayer;
       AndroidDevice.reset();
-    }
-
-    class Recorder : LORVARELAnalytics {
-      public readonly List<AE_Generic.Kind> kinds = new List<AE_Generic.Kind>();
-      public LORVARELAnalyticsReport report(IAnalyticsEvent data) {
-        if (data is AE_Generic g) kinds.Add(g.kind);
-        return default(LORVARELAnalyticsReport);
-      }
     }
 
     static T get<T>(object o, string field) =>
@@ -100,7 +92,7 @@ namespace LORVARELGame.Tests {
       Assert.Equal(new DateTime(1998, 12, 31).some(), LegalGatesInitProcess.dateOfBirth.value);
       var now = DateTime.Now;
       Assert.Equal(new Age((uint) (now.Year - 1998 - (now.Month == 12 && now.Day == 31 ? 0 : 1))).some(), LegalGatesInitProcess.age.value);
-      Assert.Equal(new[] { AE_Generic.Kind.ConsentPassed, AE_Generic.Kind.AgeGatePassed }, analytics.kinds);
+      Assert.Equal(new[] { AE_Generic.Kind.ConsentPassed, AE_Generic.Kind.AgeGatePassed }, analytics.ofType<AE_Generic>().Select(g => g.kind));
 
       var again = LegalGatesInitProcess.startConsentAndAgeGate(() => throw new Exception("gate shown again"), analytics);
       Assert.Equal(new DateTime(1998, 12, 31), again.value.get);
@@ -108,7 +100,7 @@ namespace LORVARELGame.Tests {
 
     // ---- Consent
 
-    static Future<Unit> gdprGate(Act<GDPRConsentBinding> answer, Recorder analytics) {
+    static Future<Unit> gdprGate(Act<GDPRConsentBinding> answer, RecordingAnalytics analytics) {
       var binding = UnityEngine.Object.Instantiate(Resources.Load<GDPRConsentBinding>("GDPRConsent"));
       var done = GDPRConsent.startGDPRGate(binding, analytics.some<LORVARELAnalytics>());
       Assert.True(binding.gameObject.activeInHierarchy);
@@ -129,7 +121,7 @@ namespace LORVARELGame.Tests {
       );
       var targeting = new AdTargetingData(F.none<Gender>(), F.none<Age>(), consent.adTargetingDataCollectionAllowed.value);
       return OGuryAdNet.factory.create(new AdNetworkProvider.FactoryInitDependencies(
-        cfg, new Recorder(), targeting, NeverDisposeDisposableTracker.instance, null, null
+        cfg, new RecordingAnalytics(), targeting, NeverDisposeDisposableTracker.instance, null, null
       ), TimingNoOp.instance).isSome;
     }
 
@@ -299,7 +291,7 @@ namespace LORVARELGame.Tests {
         AE_Generic.Kind.GDPRConsentOpened, AE_Generic.Kind.ConsentPassed,
         AE_Generic.Kind.GDPRConsentOpened, AE_Generic.Kind.GDPRConsentedToAnalytics, AE_Generic.Kind.ConsentPassed,
         AE_Generic.Kind.GDPRConsentOpened, AE_Generic.Kind.GDPRConsentedToAnalytics, AE_Generic.Kind.ConsentPassed
-      }, analytics.kinds);
+      }, analytics.ofType<AE_Generic>().Select(g => g.kind));
     }
 
     [Fact]

@@ -23,47 +23,59 @@ namespace LORVARELGame.Tests {
       return dir;
     }
 
+    /// The stand-in server's data, as the repository ships it.
+    public static readonly string serverData = Path.Combine(repo, "stubs", "server", "data");
+
+    /// A copy of the server's data in `to` (a new folder if not given), for a test to change.
+    public static string copyServerData(string to = null) {
+      to = to ?? tempDir();
+      foreach (var f in Directory.GetFiles(serverData, "*", SearchOption.AllDirectories)) {
+        var dest = Path.Combine(to, Path.GetRelativePath(serverData, f));
+        Directory.CreateDirectory(Path.GetDirectoryName(dest));
+        File.Copy(f, dest);
+      }
+      return to;
+    }
+
+    public static int freePort() {
+      var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+      l.Start();
+      var port = ((System.Net.IPEndPoint) l.LocalEndpoint).Port;
+      l.Stop();
+      return port;
+    }
+
     /// A stand-in server on a free port (or `port`), serving a copy of stubs/server/data that `edit` may change.
     public static StandInServer.Server server(Action<string> edit = null, int port = 0) {
-      var data = tempDir();
-      var src = Path.Combine(repo, "stubs", "server", "data");
-      foreach (var f in Directory.GetFiles(src, "*", SearchOption.AllDirectories)) {
-        var to = Path.Combine(data, Path.GetRelativePath(src, f));
-        Directory.CreateDirectory(Path.GetDirectoryName(to));
-        File.Copy(f, to);
-      }
+      var data = copyServerData();
       edit?.Invoke(data);
-      if (port == 0) {
-        var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        l.Start();
-        port = ((System.Net.IPEndPoint) l.LocalEndpoint).Port;
-        l.Stop();
-      }
-      return new StandInServer.Server(port, data).start();
+      return new StandInServer.Server(port == 0 ? freePort() : port, data).start();
     }
 
     /// The server of the settings resource (LORVARELSettings.json), started once for the tests that reach it.
     public static readonly Lazy<StandInServer.Server> settingsServer = new Lazy<StandInServer.Server>(() => server(port: 8641));
 
-    /// Runs frames until the future completes (or fails the test after `seconds` of real time).
-    public static A wait<A>(Future<A> f, double seconds = 10) {
+    /// Runs frames of `frame` game seconds (with a sleep of `sleepMs` between, so that HTTP answers arrive) until
+    /// `done` or until `seconds` of real time pass; tells whether `done`.
+    public static bool frames(Func<bool> done, double seconds, float frame = 0.02f, int sleepMs = 5) {
       var clock = Stopwatch.StartNew();
-      while (!f.isCompleted) {
-        if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException($"{f} did not complete");
-        Thread.Sleep(5);
-        EngineHost.frame(0.02f);
+      while (true) {
+        if (done()) return true;
+        if (clock.Elapsed.TotalSeconds >= seconds) return false;
+        Thread.Sleep(sleepMs);
+        EngineHost.frame(frame);
       }
-      return f.value.get;
     }
 
     /// Runs frames until `done` (or fails the test after `seconds` of real time).
-    public static void waitFor(Func<bool> done, double seconds = 10) {
-      var clock = Stopwatch.StartNew();
-      while (!done()) {
-        if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException("condition not met in time");
-        Thread.Sleep(5);
-        EngineHost.frame(0.02f);
-      }
+    public static void waitFor(Func<bool> done, double seconds = 10, float frame = 0.02f, int sleepMs = 5) {
+      if (!frames(done, seconds, frame, sleepMs)) throw new TimeoutException("condition not met in time");
+    }
+
+    /// Runs frames until the future completes (or fails the test after `seconds` of real time).
+    public static A wait<A>(Future<A> f, double seconds = 10, float frame = 0.02f, int sleepMs = 5) {
+      waitFor(() => f.isCompleted, seconds, frame, sleepMs);
+      return f.value.get;
     }
 
     /// PlayerPrefs and caches in a new folder.

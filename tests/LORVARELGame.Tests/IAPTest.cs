@@ -146,11 +146,6 @@ namespace LORVARELGame.Tests {
 
     // --- the subscription check
 
-    class Recorder : LORVARELAnalytics {
-      public readonly List<IAnalyticsEvent> events = new List<IAnalyticsEvent>();
-      public LORVARELAnalyticsReport report(IAnalyticsEvent data) { events.Add(data); return default(LORVARELAnalyticsReport); }
-    }
-
     /// An Android device with two Google accounts (read once, when the handler's class is first used).
     static void android() {
       Application.platform = RuntimePlatform.Android;
@@ -164,24 +159,12 @@ namespace LORVARELGame.Tests {
       AndroidDevice.answer("android.accounts.Account", "name", c => names[c.target]);
     }
 
-    static int freePort() {
-      var l = new TcpListener(System.Net.IPAddress.Loopback, 0);
-      l.Start();
-      var port = ((System.Net.IPEndPoint) l.LocalEndpoint).Port;
-      l.Stop();
-      return port;
-    }
-
     static StandInServer.Server server(int port) {
       Environment.SetEnvironmentVariable("LORVAREL_SERVER_URL", $"http://127.0.0.1:{port}");
       return new StandInServer.Server(port, Path.GetTempPath()).start();
     }
 
-    static A wait<A>(Future<A> f) {
-      var end = DateTime.Now.AddSeconds(10);
-      while (!f.isCompleted && DateTime.Now < end) { EngineHost.frame(0.02f); Thread.Sleep(5); }
-      return f.value.get;
-    }
+    static A wait<A>(Future<A> f) => Host.wait(f);
 
     static string sha256(string s) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(s))).ToLowerInvariant();
 
@@ -192,7 +175,7 @@ namespace LORVARELGame.Tests {
 
     static long ms(DateTime d) => new DateTimeOffset(d).ToUnixTimeMilliseconds();
 
-    static ISubscriptionHandler handler(SubscriptionIAP iap, Recorder analytics) => SubscriptionHandlerAndroid.a(
+    static ISubscriptionHandler handler(SubscriptionIAP iap, RecordingAnalytics analytics) => SubscriptionHandlerAndroid.a(
       new EditorTLPIAB(new IAP.GooglePlayStore("key"), F.none<SweetPricingInitialized>()), "game", new[] { iap }, analytics
     );
 
@@ -203,9 +186,9 @@ namespace LORVARELGame.Tests {
     [Fact]
     public void notSubscribedFromTheServerThenHasUntilAfterARegistration() {
       android();
-      var analytics = new Recorder();
+      var analytics = new RecordingAnalytics();
       var iap = subscription("vip");
-      using (var srv = server(freePort())) {
+      using (var srv = server(Host.freePort())) {
         var subs = handler(iap, analytics);
         Assert.Equal(F.some(false), wait(subs.checkIfSubscribed()));
         Assert.False(subs.subscriptionActive.value);
@@ -225,12 +208,12 @@ namespace LORVARELGame.Tests {
     [Fact]
     public void serverDownGivesNoInfoAndKeepsTheTokenThenAReplyReportsTheNewPurchaseAndDeletesIt() {
       android();
-      var analytics = new Recorder();
+      var analytics = new RecordingAnalytics();
       var iap = subscription("vip");
       ServerSubscriptionValidator.SerializationToFile.saveToFile(
         tokenBlob(iap), Token.createTokenAndroid("com.example.game", "com.example.game.vip", "tok-1").rightValue.get
       );
-      var port = freePort();
+      var port = Host.freePort();
       Environment.SetEnvironmentVariable("LORVAREL_SERVER_URL", $"http://127.0.0.1:{port}");
       var subs = handler(iap, analytics);
       Assert.Equal(F.none<bool>(), wait(subs.checkIfSubscribed()));
@@ -255,10 +238,10 @@ namespace LORVARELGame.Tests {
     public void aSubscriptionCountsUntilItExpiresAlsoOfflineForTheseAccounts() {
       android();
       var iap = subscription("vip");
-      using (var srv = server(freePort())) {
+      using (var srv = server(Host.freePort())) {
         register(srv, $"{{\"hashedEmail\": \"{sha256(emails[0])}\", \"purchaseSku\": \"vip\", " +
           $"\"until\": {ms(DateTime.Now.AddHours(-1))}, \"freeTrial\": false}}");
-        var subs = handler(iap, new Recorder());
+        var subs = handler(iap, new RecordingAnalytics());
         Assert.Equal(F.some(false), wait(subs.checkIfSubscribed()));
         Assert.False(subs.subscriptionActive.value);
       }
@@ -266,12 +249,12 @@ namespace LORVARELGame.Tests {
         SerializedRW.opt(ServerSubscriptionValidator.AndroidSharedSubscriptionData.serializedRW),
         AndroidSubscriptionPaths.subscriptionDataPath("game"), F.none<ServerSubscriptionValidator.AndroidSharedSubscriptionData>()
       );
-      Environment.SetEnvironmentVariable("LORVAREL_SERVER_URL", $"http://127.0.0.1:{freePort()}");
+      Environment.SetEnvironmentVariable("LORVAREL_SERVER_URL", $"http://127.0.0.1:{Host.freePort()}");
       Fn<DateTime, string, bool> activeOffline = (until, email) => {
         ServerSubscriptionValidator.SerializationToFile.saveToFile(blob,
           ServerSubscriptionValidator.AndroidSharedSubscriptionData.fromRawEmails(
             System.Collections.Immutable.ImmutableArray.Create(email), until));
-        return handler(iap, new Recorder()).subscriptionActive.value;
+        return handler(iap, new RecordingAnalytics()).subscriptionActive.value;
       };
       Assert.True(activeOffline(DateTime.Now.AddHours(1), emails[0]));
       Assert.False(activeOffline(DateTime.Now.AddHours(-1), emails[0]));

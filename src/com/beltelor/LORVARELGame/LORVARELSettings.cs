@@ -8,7 +8,7 @@ namespace com.beltelor.LORVARELGame {
     public static readonly bool portrait = GeneratedBuildInfo.settings.getBool("portrait");
 
     /// Where errors are reported: the Sentry store of the settings' server, when the settings name a Sentry key.
-    public static readonly Option<LORVARELGame.ErrorReportingData> errorReportingData =
+    public static Option<LORVARELGame.ErrorReportingData> errorReportingData =>
       GeneratedBuildInfo.settings.optGet("sentryPublicKey", Config.stringParser).flatMap(key =>
         SentryAPI.DSN.parse($"{serverUrl.Replace("://", $"://{key}@")}/{GeneratedBuildInfo.settings.getString("sentryProject")}")
           .rightValue.map(dsn => new LORVARELGame.ErrorReportingData(
