@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace com.beltelor.LORVARELGame.tlpiab {
   /** Useful as a non-null placeholder. */
-  class FakeTLPIAB : ITLPIAB, IAPStateProvider {
+  public class FakeTLPIAB : ITLPIAB, IAPStateProvider {
     public static readonly FakeTLPIAB instance = new FakeTLPIAB(); 
     FakeTLPIAB() { }
 

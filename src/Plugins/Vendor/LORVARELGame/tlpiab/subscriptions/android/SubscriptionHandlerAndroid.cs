@@ -22,7 +22,7 @@ namespace com.beltelor.LORVARELGame.tlpiab.subscriptions.android {
   // * https://developer.android.com/google/play/billing/billing_subscriptions#subscription-verification
   // * http://blog.callfire.com/implementing-android-in-app-subscription-purchases/
   // * Legacy in-app billing: http://android-developers.blogspot.lt/2013/05/using-google-play-in-app-billing-to-sell.html
-  class SubscriptionHandlerAndroid : SubscriptionHandlerBase {
+  public class SubscriptionHandlerAndroid : SubscriptionHandlerBase {
     static readonly Option<NonEmpty<ImmutableArray<string>>> accountsOpt = 
       AccountManager.getGoogleAccounts().map(a => a.name).toNonEmpty();
 
