@@ -107,17 +107,24 @@ namespace LORVARELGame.Tests {
     }
 
     [Fact]
-    public void debugMouseSequenceIsReportedAndCommandsRunByName() {
+    public void debugMouseSequenceOpensTheConsoleAndCommandsRunByName() {
       Host.freshStorage();
+      Log.d.level = Log.Level.DEBUG; // as a developer's build, where the debug console is used
+      DConsole.instance.destroy();
       new Game(false, Future<LORVARELConfig>.unfulfilled, analytics, LORVARELAnalyticsSettings.instance);
-      foreach (var region in new[] { 0, 1, 3, 1, 0, 2, 3, 2, 3, 2, 3 }) {
-        Input.pressMouse(0, new Vector2((region % 2 + 0.5f) * Screen.width / 2, (region / 2 + 0.5f) * Screen.height / 2));
-        EngineHost.frame(0.02f);
-      }
+      Action<int[]> tap = regions => {
+        foreach (var region in regions) {
+          Input.pressMouse(0, new Vector2((region % 2 + 0.5f) * Screen.width / 2, (region / 2 + 0.5f) * Screen.height / 2));
+          EngineHost.frame(0.02f);
+        }
+      };
+      tap(new[] { 0, 1, 3, 1, 0, 2, 3, 2, 3, 2, 2 });
+      Assert.False(DConsole.instance.isShown);
+      Assert.Empty(analytics.ofType<AE_DConsoleInvoked>());
+      tap(new[] { 0, 1, 3, 1, 0, 2, 3, 2, 3, 2, 3 });
+      Assert.True(DConsole.instance.isShown);
       Assert.Single(analytics.ofType<AE_DConsoleInvoked>());
 
-      Log.d.level = Log.Level.DEBUG; // as a developer's build, where the debug console is used
-      DConsole.instance.show();
       Assert.Equal("Some(VERBOSE)", DConsole.instance.run("ReadLogLevel", "set VERBOSE").get);
       Assert.Equal(Log.Level.VERBOSE, ReadLogLevel.level.value.get);
       Assert.True(DConsole.instance.run("ReadLogLevel", "no such command").isNone);

@@ -190,10 +190,15 @@ namespace LORVARELGame.Tests {
       Assert.Equal("com.beltelor.racer", racer.bundleIdentifier);
       Assert.Equal("http://cdn.example/xpromo/promo/racer%20main.png", racer.promoImageUrls[0].main.url);
 
-      var seen = new XPromoGridButtonStatefulSettings(racer, isFirstLoad: false, isInstalled: false);
-      Assert.True(seen.isNew.value);
-      seen.isNew.value = false;
-      Assert.False(new XPromoGridButtonStatefulSettings(racer, isFirstLoad: false, isInstalled: false).isNew.value);
+      // First load: every listed app is known, none new.
+      Assert.False(new XPromoGridButtonStatefulSettings(racer, isFirstLoad: true, isInstalled: false).isNew.value);
+      // A relaunch lists one app more: only that one is new, until it is seen.
+      var added = Config.parseJson(json.Replace("com.beltelor.racer", "com.beltelor.added")).rightOrThrow
+        .as_(TLPXPromoConfig.parser(new Url("http://cdn.example/xpromo/"), "com.beltelor.lorvarel.example".some())).apps.Single();
+      Func<com.beltelor.LORVARELGame.Data.XPromoGridButtonSettings, bool> isNew = app => new XPromoGridButtonStatefulSettings(app, isFirstLoad: false, isInstalled: false).isNew.value;
+      Assert.Equal(new[] { false, true }, new[] { isNew(racer), isNew(added) });
+      new XPromoGridButtonStatefulSettings(added, isFirstLoad: false, isInstalled: false).isNew.value = false;
+      Assert.False(isNew(added));
     }
   }
 }

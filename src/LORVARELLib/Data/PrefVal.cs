@@ -55,7 +55,7 @@ namespace com.beltelor.LORVARELLib.Data {
     public SerializationException(string message) : base(message) {}
   }
 
-  /// A value kept in PlayerPrefs under a key: read once, written on every change.
+  /// A value kept in PlayerPrefs under a key: read once (the default is stored when the key is absent), written on every change.
   public class PrefVal<A> : IRxRef<A> {
     readonly string key;
     readonly IPrefValueRW<A> rw;
@@ -65,6 +65,8 @@ namespace com.beltelor.LORVARELLib.Data {
       this.key = key;
       this.rw = rw;
       rx = new RxRef<A>(rw.read(key, defaultValue));
+      // A default read with no stored key is kept, so that the next launch reads the same.
+      if (!PlayerPrefs.HasKey(key)) rw.write(key, rx.value);
     }
 
     public A value {

@@ -89,7 +89,7 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
       }
     }
 
-    /// Emits when the player clicks the regions of `data` in its order.
+    /// Opens the console and emits when the player clicks the regions of `data` in its order.
     public static Reactive.IObservable<Unit> registerDebugSequence(IDisposableTracker tracker, DebugSequenceMouseData data) {
       var subject = new Subject<Unit>();
       var clicked = new List<int>();
@@ -102,6 +102,7 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
         if (clicked.Count > data.sequence.Count) clicked.RemoveAt(0);
         if (clicked.SequenceEqual(data.sequence)) {
           clicked.Clear();
+          instance.show();
           subject.push(F.unit);
         }
         return true;
