@@ -1,7 +1,8 @@
 // Stand-in for Unity's Java bridge (AndroidJavaObject, AndroidJavaClass, AndroidJavaProxy, AndroidJavaRunnable) and
 // the Android device behind it: every call is recorded in `AndroidDevice.calls` and answers with a default value
 // (a new stand-in object for object results) unless a test has set, with `AndroidDevice.answer`, what the device
-// answers for that class and method. A test plays Java calling back by calling a proxy's `Invoke`.
+// answers for that class and method. A test plays Java calling back by calling a proxy's `Invoke`. A runnable given to
+// `runOnUiThread` runs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,6 +47,8 @@ namespace UnityEngine {
     internal static T call<T>(AndroidJavaObject target, string member, object[] args) {
       var call = new JavaCall(target, target.className, member, args ?? new object[0]);
       calls.Add(call);
+      // The device runs what it is asked to run on its UI thread.
+      if (member == "runOnUiThread") ((AndroidJavaRunnable) call.args[0])();
       Func<JavaCall, object> f;
       if (answers.TryGetValue(call.className + "#" + member, out f)) return convert<T>(f(call));
       if (typeof(T) == typeof(AndroidJavaObject)) return (T) (object) new AndroidJavaObject();

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Text.Json.Nodes;
 using com.beltelor.LORVARELGame.AdNetworks;
 using com.beltelor.LORVARELGame.AdNetworks.waterfall_controller;
@@ -14,7 +15,16 @@ namespace LORVARELGame.Tests {
     readonly RecordingAnalytics analytics = new RecordingAnalytics();
 
     public AdNetworksTest() { Ads.freshGame(RuntimePlatform.Android); }
-    public void Dispose() => Application.platform = RuntimePlatform.LinuxPlayer;
+    public void Dispose() {
+      Application.platform = RuntimePlatform.LinuxPlayer;
+      sdkFills(true);
+    }
+
+    /// Turns the fill of every ad SDK stand-in but AdMob's on or off.
+    static void sdkFills(bool on) {
+      foreach (var type in typeof(KidozSDK.Kidoz).Assembly.GetTypes().Where(t => t != typeof(GoogleMobileAds.Api.AdRequest)))
+        type.GetField("fills", BindingFlags.Public | BindingFlags.Static)?.SetValue(null, on);
+    }
 
     LORVARELAds start(JsonNode cfg) => Ads.start(Ads.parse(cfg.interstitialTimes(0, 0)), analytics);
 
@@ -23,7 +33,8 @@ namespace LORVARELGame.Tests {
 
     static int javaCalls(string method) => AndroidDevice.calls.Count(c => c.member == method);
 
-    /// The networks whose SDKs (stand-ins) load and show on their own: every format the network has is served.
+    /// The networks whose SDKs (stand-ins) load and show on their own: every format the network has is served; once the
+    /// network has no fill, the banner comes from the next network.
     [Theory]
     [InlineData("admob", true, true, true)]
     [InlineData("applovin", true, true, false)]
@@ -40,7 +51,7 @@ namespace LORVARELGame.Tests {
     [InlineData("mobvista-video", true, true, false)]
     public void sdkNetworkServesItsFormats(string name, bool interstitial, bool rewarded, bool banner) {
       var network = AdNetwork_.map.Single(kv => kv.Value == name).Key;
-      var ads = start(Ads.config().allWaterfalls(name));
+      var ads = start(Ads.config().allWaterfalls(name).waterfall("banner", name, "admob"));
       Assert.True(ads.networkInitialized(network));
       EngineHost.run(5.5f);
 
@@ -54,7 +65,12 @@ namespace LORVARELGame.Tests {
         Assert.Equal(F.some(true), shown.videoWatched.value);
         Assert.Equal(AdNetworkSignals.DisableUIInput.False, ads.signals.disableUiInput.value);
       }
-      Assert.Equal(banner ? network.some() : Option<AdNetwork>.None, ads.showBanner("level"));
+      Assert.Equal((banner ? network : AdNetwork.AdMob).some(), ads.showBanner("level"));
+      if (network == AdNetwork.Kidoz) Assert.True(KidozSDK.Kidoz.bannerVisible);
+      ads.hideBanner();
+      sdkFills(false);
+      EngineHost.run(5.5f);
+      Assert.Equal(AdNetwork.AdMob.some(), ads.showBanner("level"));
       ads.hideBanner();
     }
 

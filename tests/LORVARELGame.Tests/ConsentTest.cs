@@ -153,7 +153,6 @@ namespace LORVARELGame.Tests {
       AndroidDevice.answer("com.unity3d.player.UnityPlayer", "currentActivity", activity);
       AndroidDevice.answer(ACTIVITY, "getApplicationContext", activity);
       AndroidDevice.answer(ACTIVITY, "getPackageManager", new AndroidJavaObject(PM));
-      AndroidDevice.answer(ACTIVITY, "runOnUiThread", c => { ((AndroidJavaRunnable) c.args[0])(); return null; });
       foreach (var m in new[] { "setTitle", "setMessage", "setPositiveButton", "setOnDismissListener" })
         AndroidDevice.answer(BUILDER, m, c => c.target);
       AndroidDevice.answer(PM, "getPackageInfo", new AndroidJavaObject("android.content.pm.PackageInfo"));

@@ -21,7 +21,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     }
 
     protected static BannerFns banner(AdNetwork network, SdkAd ad) =>
-      bannerFns(network, ad.load, ad.showBanner, ad.hideBanner, cacheResults(ad), F.some<CheckIfHasAdNow>(() => ad.isLoaded));
+      bannerFns(network, ad.load, ad.showBanner, ad.hideBanner, cacheResults(ad), Option<CheckIfHasAdNow>.None);
 
     protected static InterstitialFns interstitial(AdNetwork network, SdkAd ad) {
       var events = new SingleSubscriberAdEventListeners();
