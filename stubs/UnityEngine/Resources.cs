@@ -1,11 +1,14 @@
 // Stand-in for Unity's Resources: assets are JSON files under Resources.root (the build copies src/Resources there).
 // A TextAsset is the file's text; a ScriptableObject or a prefab's component gets its serialized fields from the JSON
 // (a field holding a GameObject or component becomes a child game object); missing art is a blank placeholder. A Texture2D is `{path}.png`.
+// As in Unity, a UI piece (canvas, image, text) and what is made under a RectTransform get a RectTransform, whose
+// fields (anchors, pivot, size) the piece's JSON may give too.
 using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
+using UnityEngine.UI;
 
 namespace UnityEngine {
   public class TextAsset : Object {
@@ -70,10 +73,12 @@ namespace UnityEngine {
     static object value(Type type, JsonElement v, Transform parent, string name) {
       if (v.ValueKind == JsonValueKind.Null) return null;
       if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) {
-        var go = new GameObject(name);
+        var ui = parent is RectTransform || new[] { typeof(Canvas), typeof(Graphic), typeof(Image) }.Any(t => t.IsAssignableFrom(type));
+        var go = new GameObject(name, ui ? typeof(RectTransform) : typeof(Transform));
         if (parent != null) go.transform.SetParent(parent, false);
         if (type == typeof(GameObject)) return go;
         var c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
+        fill(go.transform, v, go.transform);
         fill(c, v, go.transform);
         return c;
       }

@@ -2,17 +2,21 @@
 // Canvases render as screen overlays here: a screen point in pixels is a world point.
 
 namespace UnityEngine {
-  /// A transform with a rectangle of `sizeDelta` around its `pivot`. Give it to a game object by naming it in
+  /// A transform with a rectangle of `sizeDelta`, stretched by the share of the parent's rectangle (the screen's
+  /// under no RectTransform) between its anchors, around its `pivot`. Give it to a game object by naming it in
   /// the game object's constructor, as in Unity.
   public class RectTransform : Transform {
     public Vector2 sizeDelta;
     public Vector2 pivot = new Vector2(0.5f, 0.5f);
-    public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+    public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
+    Vector2 size => sizeDelta +
+      (Vector2) Vector3.Scale(anchorMax - anchorMin, parent is RectTransform r ? r.size : new Vector2(Screen.width, Screen.height));
+    public Rect rect => new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
 
     internal bool contains(Vector2 worldPoint) {
       var local = (Vector2) InverseTransformPoint(worldPoint);
-      var min = new Vector2(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y);
-      return local.x >= min.x && local.y >= min.y && local.x < min.x + sizeDelta.x && local.y < min.y + sizeDelta.y;
+      var r = rect;
+      return local.x >= r.x && local.y >= r.y && local.x < r.x + r.width && local.y < r.y + r.height;
     }
   }
 

@@ -25,13 +25,12 @@ using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Utilities;
 using Smooth.Dispose;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace LORVARELGame.Tests {
   /// Records the analytics events it is given.
-  /// The stand-in server on loopback with a copy of stubs/server/data, a fresh persistent data path, the ad views as a
-  /// game's scene holds them, and the ads built as the loader builds them.
+  /// The stand-in server on loopback with a copy of stubs/server/data, a fresh persistent data path, the ad views
+  /// loaded from the resources as the start loads them, and the ads built as the loader builds them.
   public abstract class AdsFixture : IDisposable {
     protected readonly string dir = Path.Combine(Path.GetTempPath(), "adnet-" + Guid.NewGuid().ToString("N"));
     protected readonly StandInServer.Server server;
@@ -53,11 +52,12 @@ namespace LORVARELGame.Tests {
 
     protected static A await<A>(Future<A> f) => Host.wait(f, 10, 1 / 60f, 3);
 
-    /// The stand-in server's config, with the own ad net alone in every waterfall and no first-interstitial delay.
+    /// The stand-in server's config, with the own ad net alone in every waterfall and no wait for interstitials.
     protected LORVARELConfig config(Action<JsonNode> edit = null, FallbackAdsCfg fallback = null) {
       var json = JsonNode.Parse(File.ReadAllText(data("config/tlpgame.json")).Replace("{base}", server.baseUrl));
       var ads = json["tlpgame"]["ads"];
       ads["interstitials"]["first-interstitial-delay"] = 0;
+      ads["interstitials"]["cooldown-between-interstitials"] = 0;
       foreach (var t in new[] { "interstitials", "incentivized", "banner" }) {
         ads[t]["waterfall-config"]["networks"] = JsonNode.Parse("[{\"ad-net\": \"lorvarel-adnet\", \"times\": 1}]");
         ads[t]["waterfall-config"]["ad-fetch-timeout"] = 600000;
@@ -75,37 +75,16 @@ namespace LORVARELGame.Tests {
       LORVARELAdsInitializer.initialize(
         cfg, analytics ?? new RecordingAnalytics(), TimingNoOp.instance, Log.d,
         new AdTargetingData(Option<Gender>.None, Option<Age>.None, ThingRestriction.Unrestricted),
-        F.lazy(() => bView = bannerView()), F.lazy(() => iView = interstitialView()), OperationMode.AllAds
+        F.lazy(() => bView = Ads.bannerView()), F.lazy(() => iView = Ads.interstitialView()), OperationMode.AllAds
       ).get;
 
-    static T ui<T>(string name, Transform parent = null) where T : Component {
-      var go = new GameObject(name, typeof(RectTransform));
-      if (parent) go.transform.SetParent(parent);
-      return go.AddComponent<T>();
-    }
-
-    protected static LORVARELAdNetInterstitialAdView interstitialView() {
-      var v = ui<LORVARELAdNetInterstitialAdView>("interstitial");
-      v.canvas = ui<Canvas>("canvas", v.transform);
-      v.interstitialBackground = ui<RawImage>("background", v.canvas.transform);
-      v.image = ui<RawImage>("image", v.interstitialBackground.transform);
-      v.exitButton = ui<LORVARELAdNetButton>("exit", v.interstitialBackground.transform);
-      v.downloadGameButton = ui<LORVARELAdNetButton>("download", v.image.transform);
-      v.timerParent = new GameObject("timer");
-      v.timerCircle = ui<Image>("circle", v.timerParent.transform);
-      v.timerText = ui<Text>("seconds", v.timerParent.transform);
-      return v;
-    }
-
-    protected static LORVARELAdNetBannerAdView bannerView() {
-      var v = ui<LORVARELAdNetBannerAdView>("banner");
-      v.canvas = ui<Canvas>("canvas", v.transform);
-      v.image = ui<RawImage>("image", ui<RectTransform>("popup", v.canvas.transform).transform);
-      v.downloadGameButton = ui<LORVARELAdNetButton>("download", v.image.transform);
-      return v;
-    }
-
     protected static void click(LORVARELAdNetButton b) => b.OnPointerClick(null);
+
+    /// Whether the interstitial just shown comes in with the random drop animation (its background starts above).
+    protected static bool dropsIn(LORVARELAdNetInterstitialAdView view) {
+      EngineHost.run(0.1f);
+      return view.interstitialBackground.transform.localPosition.y > 0;
+    }
   }
 
   public class AdNetTest : AdsFixture {
@@ -127,9 +106,14 @@ namespace LORVARELGame.Tests {
     IEnumerable<StandInServer.Recorded> requests(string path) => server.recordedFor("adnet").Where(r => r.path == "/adnet/" + path);
 
     [Fact]
-    public void interstitialIsFetchedCachedShownAndTracked() {
+    public void interstitialsAreFetchedCachedShownAndTrackedADozenInARow() {
       var cache = FileManagement.interstitialsCache.strict.get;
       foreach (var f in cache.files.value.get) File.Delete(f);
+      // Static creatives enough for every show: the ad net serves each once.
+      var creative = JsonNode.Parse(File.ReadAllText(data("adnet/ads.json"))).AsArray()
+        .Single(c => (string) c["format"] == "static").ToJsonString();
+      File.WriteAllText(data("adnet/ads.json"),
+        "[" + string.Join(",", Enumerable.Range(1, 40).Select(i => creative.Replace("static-1", "static-" + i))) + "]");
       var a = ads(config());
       var shown = Option<AdNetwork>.None;
       until(() => (shown = a.showInterstitial("level-end")).isSome);
@@ -141,12 +125,24 @@ namespace LORVARELGame.Tests {
       Assert.Contains(cache.files.value.get, f => File.ReadAllBytes(f).SequenceEqual(file("interstitial.png")));
       Assert.Equal(file("interstitial.png"), ((Texture2D) iView.image.texture).bytes);
 
+      var drops = dropsIn(iView) ? 1 : 0;
       EngineHost.run(2);
       click(iView.downloadGameButton);
       Assert.Equal(CLICK, Application.openedURLs.Last());
       EngineHost.run(1);
       Assert.False(iView.gameObject.activeSelf);
       assertTracked("creative-static-1", true, "delivery", "impression", "click");
+
+      // The next ones closed: a dozen in a row, and on until the random drop animation has come.
+      for (var i = 2; i <= 12 || drops == 0; i++) {
+        until(() => a.showInterstitial("level-end").isSome);
+        if (dropsIn(iView)) drops++;
+        EngineHost.run(2);
+        click(iView.exitButton);
+        EngineHost.run(1);
+        Assert.False(iView.gameObject.activeSelf);
+        assertTracked("creative-static-" + i, true, "delivery", "impression", "close");
+      }
     }
 
     [Fact]

@@ -60,17 +60,11 @@ namespace LORVARELGame.Tests {
     public static AdTargetingData targeting(ThingRestriction consent = ThingRestriction.Unrestricted) =>
       new AdTargetingData(Option<Gender>.None, Option<Age>.None, consent);
 
-    /// A view as its prefab holds it: every component and object field filled, under the view.
-    public static T view<T>() where T : MonoBehaviour {
-      var v = new GameObject(typeof(T).Name).AddComponent<T>();
-      foreach (var f in typeof(T).GetFields().Where(f => f.GetValue(v) == null)) {
-        var go = new GameObject(f.Name);
-        go.transform.SetParent(v.transform);
-        if (f.FieldType == typeof(GameObject)) f.SetValue(v, go);
-        else if (typeof(Component).IsAssignableFrom(f.FieldType)) f.SetValue(v, go.AddComponent(f.FieldType));
-      }
-      return v;
-    }
+    /// The own ad net's views, loaded from the resources as the start loads them.
+    public static LORVARELAdNetBannerAdView bannerView() =>
+      LORVARELGameStart.view<LORVARELAdNetBannerAdView>("LORVARELAdNet BannerAdView").strict;
+    public static LORVARELAdNetInterstitialAdView interstitialView() =>
+      LORVARELGameStart.view<LORVARELAdNetInterstitialAdView>("LORVARELAdNet InterstitialAdView").strict;
 
     /// A fresh game: its own saved state, debug logging (as a developer's build reads it), the given platform.
     public static void freshGame(RuntimePlatform platform = RuntimePlatform.LinuxPlayer) {
@@ -93,7 +87,7 @@ namespace LORVARELGame.Tests {
       ThingRestriction consent = ThingRestriction.Unrestricted
     ) => LORVARELAdsInitializer.initialize(
       cfg, analytics, TimingNoOp.instance, Log.d, targeting(consent),
-      F.lazy(view<LORVARELAdNetBannerAdView>), F.lazy(view<LORVARELAdNetInterstitialAdView>), mode
+      F.lazy(bannerView), F.lazy(interstitialView), mode
     ).get;
   }
 
@@ -136,8 +130,8 @@ namespace LORVARELGame.Tests {
         Option<ServerIPGeocodingResult>.None, null
       );
       var ads = stage.initLORVARELAds(
-        null, TimingNoOp.instance, Ads.targeting(), F.lazy(Ads.view<LORVARELAdNetBannerAdView>),
-        F.lazy(Ads.view<LORVARELAdNetInterstitialAdView>), Log.d, analytics, () => OperationMode.NoAds
+        null, TimingNoOp.instance, Ads.targeting(), F.lazy(Ads.bannerView),
+        F.lazy(Ads.interstitialView), Log.d, analytics, () => OperationMode.NoAds
       );
 
       Assert.True(ads.tryInit().isNone);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -10,10 +11,13 @@ using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.dispose;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 using Game = com.beltelor.LORVARELGame.LORVARELGame;
 
@@ -77,17 +81,40 @@ namespace LORVARELGame.Tests {
       soundOff.value = false;
       Host.waitFor(() => AudioListener.volume == 1, 2);
 
+      // A game's button, made before the overlay, as the first scene's UI; a tap goes to the topmost UI image.
+      var button = new GameObject("game button", typeof(RectTransform), typeof(Image));
+      ((RectTransform) button.transform).sizeDelta = new Vector2(200, 100);
+      button.transform.localPosition = new Vector3(960, 540);
+      var taps = 0;
+      button.uiClick().subscribe(button, _ => taps++);
+      var events = new GameObject("events").add<EventSystem>();
+      void tap() {
+        var data = new PointerEventData(events) { position = new Vector2(1000, 560) };
+        var hits = new List<RaycastResult>();
+        events.RaycastAll(data, hits);
+        ExecuteEvents.ExecuteHierarchy(hits.First().gameObject, data, ExecuteEvents.pointerClickHandler);
+      }
+
       var block = RxRef.a(F.none<BlockUI>());
       Game.disableUIInput(tracker, block, Log.d);
       var ui = EngineHost.objects<LORVARELGameBlockUI>().Last();
       Assert.False(ui.gameObject.activeSelf);
+      tap();
+      Assert.Equal(1, taps);
       block.value = new BlockUI(showSpinner: true).some();
       Assert.True(ui.gameObject.activeSelf && ui.spinner.activeSelf);
+      tap();
       block.value = new BlockUI(showSpinner: false).some();
       Assert.False(ui.spinner.activeSelf);
+      tap();
+      Assert.Equal(1, taps);
       block.value = F.none<BlockUI>();
       Assert.False(ui.gameObject.activeSelf);
+      tap();
+      Assert.Equal(2, taps);
       tracker.Dispose();
+      UnityEngine.Object.Destroy(button);
+      UnityEngine.Object.Destroy(events.gameObject);
     }
 
     [Fact]

@@ -36,7 +36,7 @@ namespace LORVARELGame.Tests {
 
     [Fact]
     public void interstitialsComeInTurnAcrossRunsAndClickToTheStoreWithAReferrer() {
-      var view = interstitialView();
+      var view = Ads.interstitialView();
       interstitials(view).get.interstitialFn(evt => {});
       Assert.Equal("com.beltelor.racer", shown(view));
       click(view.downloadGameButton);
@@ -50,7 +50,7 @@ namespace LORVARELGame.Tests {
 
       // The next run goes on from the stored index.
       EngineHost.run(1);
-      var next = interstitialView();
+      var next = Ads.interstitialView();
       interstitials(next).get.interstitialFn(evt => {});
       Assert.Equal("com.beltelor.puzzle", shown(next));
     }
@@ -59,11 +59,11 @@ namespace LORVARELGame.Tests {
     public void appsAlreadyInstalledAreLeftOut() {
       try {
         installed("com.beltelor.racer");
-        var view = interstitialView();
+        var view = Ads.interstitialView();
         interstitials(view).get.interstitialFn(evt => {});
         Assert.Equal("com.beltelor.puzzle", shown(view));
         installed("com.beltelor.puzzle", "com.beltelor.racer");
-        Assert.True(interstitials(interstitialView()).isNone);
+        Assert.True(interstitials(Ads.interstitialView()).isNone);
       }
       finally {
         Application.platform = RuntimePlatform.LinuxPlayer;
@@ -73,7 +73,7 @@ namespace LORVARELGame.Tests {
 
     [Fact]
     public void bannersRotateInTurnAndClickToTheStoreWithAReferrer() {
-      var view = bannerView();
+      var view = Ads.bannerView();
       view.showNextBannerAfterXSec = 5;
       var fns = FallbackBannerAdsController.createFromResources(TimingNoOp.instance, F.lazy(() => view)).get
         .bannerShowHideFn;
@@ -95,8 +95,8 @@ namespace LORVARELGame.Tests {
     [Fact]
     public void fallbackIsShownWhenNoNetworkHasAnAd() {
       File.WriteAllText(data("adnet/ads.json"), "[]");
-      var interstitialView = AdsFixture.interstitialView();
-      var bannerView = AdsFixture.bannerView();
+      var interstitialView = Ads.interstitialView();
+      var bannerView = Ads.bannerView();
       var fallbackInterstitials = interstitials(interstitialView);
       var fallbackBanners = FallbackBannerAdsController.createFromResources(
         TimingNoOp.instance, F.lazy(() => bannerView)
@@ -106,8 +106,18 @@ namespace LORVARELGame.Tests {
       );
 
       var a = ads(config(null, fallback));
-      Assert.Equal(AdNetwork.Fallback, a.showInterstitial("level-end").get);
-      Assert.Equal("com.beltelor.racer", shown(interstitialView));
+      // A dozen in a row, each closed, and on until the random drop animation has come.
+      var drops = 0;
+      for (var i = 0; i < 12 || drops == 0 && i < 40; i++) {
+        Assert.Equal(AdNetwork.Fallback, a.showInterstitial("level-end").get);
+        if (dropsIn(interstitialView)) drops++;
+        Assert.Equal(i % 2 == 0 ? "com.beltelor.racer" : "com.beltelor.puzzle", shown(interstitialView));
+        click(interstitialView.exitButton);
+        EngineHost.run(1);
+        Assert.False(interstitialView.gameObject.activeSelf);
+        Assert.Equal(i + 1, analytics.ofType<AE_LORVARELAds_FallbackInterstitial>().Count());
+      }
+      Assert.NotEqual(0, drops);
       Assert.Equal(AdNetwork.Fallback, a.showBanner("menu").get);
       EngineHost.run(1);
       Assert.True(bannerView.canvas.gameObject.activeSelf);

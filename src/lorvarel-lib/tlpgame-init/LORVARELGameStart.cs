@@ -42,7 +42,7 @@ namespace com.beltelor.LORVARELGame.Init {
     static LORVARELConfigFetcherUrls urls(Url server, string file) =>
       new LORVARELConfigFetcherUrls(ImmutableArray.Create(server / "config" / file), checkServerHeaders: true);
 
-    static LazyVal<A> view<A>(string resource) where A : Component =>
+    internal static LazyVal<A> view<A>(string resource) where A : Component =>
       F.lazy(() => Instantiate(Resources.Load<A>(resource)));
 
     IEnumerator start() {
