@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -29,21 +30,17 @@ using Xunit;
 using Game = com.beltelor.LORVARELGame.LORVARELGame;
 
 namespace LORVARELGame.Tests {
-  /// The back-ends a game hands to the stack (Firebase, Flurry, Facebook): each records what it was given.
-  class Backends : IFirebaseAnalytics, IFlurryAgent, FacebokAnalytics {
-    public readonly List<string> firebase = new List<string>(), flurry = new List<string>(), facebook = new List<string>();
-    public void logEvent(FirebaseEvent evt) => firebase.Add(evt.name + ":" + string.Join(",", evt.parameters.OrderBy(kv => kv.Key).Select(kv =>
-      kv.Key + "=" + kv.Value.fold(s => s, l => l.ToString(), d => d.ToString()))));
-    public void logEvent(string eventName) => flurry.Add(eventName);
-    public void logEvent(string eventName, IEnumerable<KeyValuePair<string, string>> ps) =>
-      flurry.Add(eventName + ":" + string.Join(",", ps.Select(kv => kv.Key + "=" + kv.Value)));
-    public void logEvent(string eventName, Option<double> valueToSum, Option<ImmutableArray<FacebookEventParameter>> ps) =>
-      facebook.Add(eventName + ":" + ps.fold("", a => string.Join(",", a)));
-    public void logPurchase(double amount, string currency, ImmutableArray<FacebookEventParameter> ps) =>
-      facebook.Add($"purchase {amount} {currency}:" + string.Join(",", ps));
-  }
-
   public class AnalyticsTest : IDisposable {
+    /// The back-ends the stack's own tests hand in (Firebase, Flurry): each records what it was given.
+    class Backends : IFirebaseAnalytics, IFlurryAgent {
+      public readonly List<string> firebase = new List<string>(), flurry = new List<string>();
+      public void logEvent(FirebaseEvent evt) => firebase.Add(evt.name + ":" + string.Join(",", evt.parameters.OrderBy(kv => kv.Key).Select(kv =>
+        kv.Key + "=" + kv.Value.fold(s => s, l => l.ToString(), d => d.ToString()))));
+      public void logEvent(string eventName) => flurry.Add(eventName);
+      public void logEvent(string eventName, IEnumerable<KeyValuePair<string, string>> ps) =>
+        flurry.Add(eventName + ":" + string.Join(",", ps.Select(kv => kv.Key + "=" + kv.Value)));
+    }
+
     readonly Server server;
     readonly Backends backends = new Backends();
     readonly UnityLog log = new UnityLog { level = Log.Level.DEBUG };
@@ -72,7 +69,7 @@ namespace LORVARELGame.Tests {
           new GAClient(server.baseUrl + "/collect", new[] { "UA-1" }, "client-1", "tower-game", "1.0"),
           F.some<IFirebaseAnalytics>(backends), F.some<IFlurryAgent>(backends), crunchyParams(route),
           LORVARELAnalyticsSettings.instance
-        ), log, keepAlive, F.some<FacebokAnalytics>(backends)
+        ), log, keepAlive, F.none<FacebokAnalytics>()
       );
 
     static void waitUntil(Func<bool> done) => Host.waitFor(done, 10, 0.01f);
@@ -87,24 +84,35 @@ namespace LORVARELGame.Tests {
 
     static string[] one(Recorded r, string key) => r.query.TryGetValue(key, out var v) ? v : new string[0];
 
+    /// What the device's `sdk` was given through `method`: each call's arguments, an object as the values put in it.
+    static string[] given(string sdk, string method) => AndroidDevice.callsTo(sdk, method).Select(c => string.Join(" ", c.args.Select(a =>
+      a is AndroidJavaObject o
+        ? "{" + string.Join(",", AndroidDevice.calls.Where(p => p.target == o && p.args.Length != 0).Select(p => string.Join("=", p.args))) + "}"
+        : Convert.ToString(a, CultureInfo.InvariantCulture)
+    ))).ToArray();
+
     [Fact]
     public void reportReachesEveryBackEndItDeclaresAndCrunchyConfirms() {
+      var analytics = Host.start.Value.analytics;
+      var server = Host.settingsServer.Value;
       LORVARELAnalyticsSettings.instance.gaWhitelist.value = ImmutableHashSet.Create("tlpiab_purchase");
-      var analytics = stack();
+      AndroidDevice.calls.Clear();
 
       var report = analytics.report(new AE_TLPIAB_Purchase("gems.100", F.none<AE_TLPIAB_Purchase.Error>()));
       analytics.report(new AE_TLPIAB_SuccessfulPurchase("gems.100"));
       analytics.report(new AE_FacebookPurchase(1.99, "EUR", "gems.100", IAP.Type.Consumable));
 
       Assert.True(result(report));
-      waitUntil(() => server.recordedFor("collect").Count == 1);
-      var ga = server.recordedFor("collect")[0].form;
-      Assert.Equal(new[] { "event", "tlpiab_purchase", "success", "gems.100" }, new[] { ga["t"][0], ga["ec"][0], ga["ea"][0], ga["el"][0] });
-      Assert.Equal(new[] { "tlpiab_purchase:sku=gems.100" }, backends.firebase);
-      Assert.Equal(new[] { "tlpiab_purchase:sku=gems.100" }, backends.flurry);
-      Assert.Equal(new[] { "successful_purchase:sku=gems.100", "purchase 1.99 EUR:sku=gems.100,type=consumable" }, backends.facebook);
-      var crunchy = server.recordedFor("crunchy").Single();
-      Assert.Equal("/crunchy/evt/tlpiab-purchase", crunchy.path);
+      Func<Recorded, bool> purchase = r => r.form.TryGetValue("ec", out var ec) && ec[0] == "tlpiab_purchase";
+      waitUntil(() => server.recordedFor("collect").Any(purchase));
+      var ga = server.recordedFor("collect").Single(purchase).form;
+      Assert.Equal(new[] { "event", "success", "gems.100" }, new[] { ga["t"][0], ga["ea"][0], ga["el"][0] });
+      Assert.Equal(new[] { "tlpiab_purchase {sku=gems.100}" }, given("com.google.firebase.analytics.FirebaseAnalytics", "logEvent"));
+      Assert.Equal(new[] { "tlpiab_purchase {sku=gems.100}" }, given("com.flurry.android.FlurryAgent", "logEvent"));
+      Assert.Equal(new[] { "successful_purchase {sku=gems.100}" }, given(AppEventsLogger.CLASS, "logEvent"));
+      Assert.Equal(new[] { "{1.99} {} {sku=gems.100,type=consumable}" }, given(AppEventsLogger.CLASS, "logPurchase"));
+      Assert.Equal(new[] { "EUR" }, given("java.util.Currency", "getInstance"));
+      var crunchy = server.recordedFor("crunchy").Single(r => r.path == "/crunchy/evt/tlpiab-purchase");
       Assert.Equal(new[] { "gems.100" }, one(crunchy, "sku"));
     }
 

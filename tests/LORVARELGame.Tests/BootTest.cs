@@ -23,26 +23,17 @@ namespace LORVARELGame.Tests {
 
     [Fact]
     public void gameStartReportsTheReferrerAndThePostInstallOnce() {
-      LORVARELErrorReporting.init();
-      using (var server = Host.server()) {
-        Host.freshStorage();
-        Application.platform = RuntimePlatform.Android;
-        AndroidDevice.answer("com.beltelor.tlplib.InstallReferrerReceiver", "getReferrer",
-          _ => $"utm_source=store&postinst={Uri.EscapeDataString(server.baseUrl + "/postinstall/example")}");
-        try {
-          Game.gameStart(analytics, F.none<com.beltelor.LORVARELGame.Android.AndroidPermissionAskerSettings>());
-          Host.waitFor(() => server.recordedFor("postinstall").Count == 1);
-          Game.gameStart(analytics, F.none<com.beltelor.LORVARELGame.Android.AndroidPermissionAskerSettings>());
-          EngineHost.run(0.5f);
-        }
-        finally { Application.platform = RuntimePlatform.LinuxPlayer; }
-        Assert.Single(server.recordedFor("postinstall"));
-        var referrer = analytics.ofType<AE_Referrer>().Single();
-        Assert.True(referrer.firstReport);
-        Assert.Equal("store", referrer.referrer.campaignSource.get);
-        Assert.True(LORVARELAnalyticsReportReferrer.referrerReported.value);
-        Assert.Single(analytics.ofType<AE_TextureSupport>());
-      }
+      var server = Host.settingsServer.Value;
+      Assert.True(Host.start.Value.done);
+      Host.waitFor(() => server.recordedFor("postinstall").Count == 1);
+      Game.gameStart(analytics, F.none<com.beltelor.LORVARELGame.Android.AndroidPermissionAskerSettings>());
+      EngineHost.run(0.5f);
+      Assert.Single(server.recordedFor("postinstall"));
+      Assert.Empty(analytics.events);
+      var referrer = server.recordedFor("crunchy").Single(r => r.path == "/crunchy/evt/referrer").query;
+      Assert.Equal(new[] { "true", "store" }, new[] { referrer["first-report"][0], referrer["campaign-source"][0] });
+      Assert.True(LORVARELAnalyticsReportReferrer.referrerReported.value);
+      Assert.Contains(server.recordedFor("crunchy"), r => r.path == "/crunchy/evt/texture-support");
     }
 
     static LORVARELConfig config(string whitelist) => new LORVARELConfig(
@@ -97,9 +88,11 @@ namespace LORVARELGame.Tests {
       var before = server.recordedFor("api").Count;
       Log.d.warn(new LogEntry("boot test warning", reportToErrorTracking: true));
       Log.d.info("not an error");
-      Host.waitFor(() => server.recordedFor("api").Count > before);
+      // The start's own warnings reach the same store.
+      Func<StandInServer.Recorded, bool> ours = r => r.body.Contains("boot test warning") || r.body.Contains("not an error");
+      Host.waitFor(() => server.recordedFor("api").Skip(before).Any(ours));
       EngineHost.run(0.2f);
-      var sent = server.recordedFor("api").Skip(before).Single();
+      var sent = server.recordedFor("api").Skip(before).Single(ours);
       Assert.Equal("/api/1/store/", sent.path);
       Assert.Contains("boot test warning", sent.body);
       Assert.Contains("com.beltelor.lorvarel.example", sent.body);

@@ -215,7 +215,7 @@ namespace LORVARELGame.Tests {
     [Fact]
     public void geocoderAnswersTheDebugOverrideElseTheDevicesCountry() {
       phone("DE", "at");
-      var geocoder = LORVARELGeocoder.instance;
+      var geocoder = new LORVARELGeocoderAndroid(); // LORVARELGeocoder.instance keeps the device of its first use
       Assert.Equal("de".some(), country(geocoder));
 
       DConsole.instance.show();

@@ -4,9 +4,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using com.beltelor.LORVARELGame;
 using com.beltelor.LORVARELGame.Analytics;
+using com.beltelor.LORVARELGame.FacebookCore;
+using com.beltelor.LORVARELGame.Init;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
 using UnityEngine;
 
 namespace LORVARELGame.Tests {
@@ -54,6 +58,32 @@ namespace LORVARELGame.Tests {
 
     /// The server of the settings resource (LORVARELSettings.json), started once for the tests that reach it.
     public static readonly Lazy<StandInServer.Server> settingsServer = new Lazy<StandInServer.Server>(() => server(port: 8641));
+
+    /// The start, booted once for the process as a developer's build on the Android device stand-in, against the
+    /// settings' server: the device's install referrer carries a post-install URL, and its SDKs hand out their objects.
+    public static readonly Lazy<LORVARELGameStart> start = new Lazy<LORVARELGameStart>(() => {
+      LORVARELErrorReporting.init(); // errors go to the server's Sentry store, as off Android
+      var server = settingsServer.Value;
+      var (platform, storage, level) = (Application.platform, Application.persistentDataPath, Log.d.level);
+      try {
+        freshStorage();
+        Application.platform = RuntimePlatform.Android;
+        Log.d.level = Log.Level.DEBUG; // the ads' test network runs
+        AndroidDevice.answer("com.beltelor.tlplib.InstallReferrerReceiver", "getReferrer",
+          _ => $"utm_source=store&postinst={Uri.EscapeDataString(server.baseUrl + "/postinstall/example")}");
+        foreach (var (sdk, factory) in new[] {
+          ("com.google.firebase.analytics.FirebaseAnalytics", "getInstance"), (AppEventsLogger.CLASS, "newLogger")
+        }) AndroidDevice.answer(sdk, factory, _ => new AndroidJavaObject(sdk));
+        new GameObject("First scene").AddComponent<LORVARELGameStart>();
+        waitFor(() => LORVARELGameStart.instance.done, 60);
+        return LORVARELGameStart.instance;
+      }
+      finally {
+        Application.platform = platform;
+        Application.persistentDataPath = storage;
+        Log.d.level = level;
+      }
+    });
 
     /// Runs frames of `frame` game seconds (with a sleep of `sleepMs` between, so that HTTP answers arrive) until
     /// `done` or until `seconds` of real time pass; tells whether `done`.

@@ -7,13 +7,17 @@ using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.Data;
 using com.beltelor.LORVARELGame.FacebookCore;
 using com.beltelor.LORVARELGame.FallbackAds.controllers;
+using com.beltelor.LORVARELGame.FlurryAnalytics.com.flurry.android;
 using com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers;
 using com.beltelor.LORVARELGame.lorvarel_adnet.views;
 using com.beltelor.LORVARELGame.Services;
 using com.beltelor.LORVARELGame.user_consent;
+using com.beltelor.LORVARELLib.Android;
+using com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics;
 using com.beltelor.LORVARELLib.Concurrent;
 using com.beltelor.LORVARELLib.Configuration;
 using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
 using com.beltelor.LORVARELLib.Utilities;
@@ -51,14 +55,16 @@ namespace com.beltelor.LORVARELGame.Init {
       var appVersion = LORVARELGame.appVersion ?? Application.version;
 
       var analyticsSettings = LORVARELAnalyticsSettings.instance;
+      // The analytics SDKs run only on Android.
+      var android = Application.platform == RuntimePlatform.Android;
       analytics = new LORVARELAnalyticsStack(
         new LORVARELAnalyticsDependencies(
           new LORVARELAnalyticsGAClient(new GAClient(
             server / "collect", new[] { "UA-00000000-1" }, LORVARELGameAnalytics.clientId.value,
             GeneratedBuildInfo.productShortName, appVersion
           )),
-          F.none<LORVARELLib.Android.Bindings.com.google.firebase.analytics.IFirebaseAnalytics>(),
-          F.none<FlurryAnalytics.com.flurry.android.IFlurryAgent>(),
+          android.opt(() => (IFirebaseAnalytics) new FirebaseAnalytics(AndroidActivity.appContext)),
+          android.opt(() => (IFlurryAgent) new FlurryAgent()),
           new CrunchyParams(
             CrunchyVersion.default_, server / "crunchy", GeneratedBuildInfo.productShortName,
             LORVARELGameAnalytics.clientId.value, F.none<string>(), GeneratedBuildInfo.gameVariantName,
@@ -66,7 +72,8 @@ namespace com.beltelor.LORVARELGame.Init {
           ),
           analyticsSettings
         ),
-        log, LORVARELGameAnalytics.DEFAULT_KEEP_ALIVE.some(), F.none<FacebokAnalytics>()
+        log, LORVARELGameAnalytics.DEFAULT_KEEP_ALIVE.some(),
+        android ? new FacebookCoreAndroid().activateApp() : F.none<FacebokAnalytics>()
       );
       log.info("analytics stack built");
 

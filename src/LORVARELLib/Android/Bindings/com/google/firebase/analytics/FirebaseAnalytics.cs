@@ -1,5 +1,5 @@
 using com.beltelor.LORVARELLib.Android.Bindings.android.content;
-using UnityEngine;
+using com.beltelor.LORVARELLib.Android.Bindings.android.os;
 
 namespace com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics {
   public interface IFirebaseAnalytics {
@@ -13,13 +13,13 @@ namespace com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytic
     ) { }
 
     public void logEvent(FirebaseEvent evt) {
-      var bundle = new AndroidJavaObject("android.os.Bundle");
+      var bundle = new Bundle();
       foreach (var kv in evt.parameters) kv.Value.voidFold(
-        s => bundle.Call("putString", kv.Key, s),
-        l => bundle.Call("putLong", kv.Key, l),
-        d => bundle.Call("putDouble", kv.Key, d)
+        s => bundle.putString(kv.Key, s),
+        l => bundle.putLong(kv.Key, l),
+        d => bundle.putDouble(kv.Key, d)
       );
-      java.Call("logEvent", evt.name, bundle);
+      java.Call("logEvent", evt.name, bundle.java);
     }
   }
 }
