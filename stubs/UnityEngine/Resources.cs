@@ -78,7 +78,7 @@ namespace UnityEngine {
         if (parent != null) go.transform.SetParent(parent, false);
         if (type == typeof(GameObject)) return go;
         var c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-        fill(go.transform, v, go.transform);
+        if (go.transform is RectTransform && c != go.transform) fill(go.transform, v, go.transform);
         fill(c, v, go.transform);
         return c;
       }

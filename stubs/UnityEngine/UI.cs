@@ -11,7 +11,7 @@ namespace UnityEngine {
     public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f);
     Vector2 size => sizeDelta +
       (Vector2) Vector3.Scale(anchorMax - anchorMin, parent is RectTransform r ? r.size : new Vector2(Screen.width, Screen.height));
-    public Rect rect => new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+    public Rect rect { get { var s = size; return new Rect(-pivot.x * s.x, -pivot.y * s.y, s.x, s.y); } }
 
     internal bool contains(Vector2 worldPoint) {
       var local = (Vector2) InverseTransformPoint(worldPoint);

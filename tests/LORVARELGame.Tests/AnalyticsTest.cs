@@ -4,8 +4,6 @@ using System.Collections.Immutable;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -48,11 +46,7 @@ namespace LORVARELGame.Tests {
 
     public AnalyticsTest() {
       Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "analytics-" + Guid.NewGuid());
-      var l = new TcpListener(IPAddress.Loopback, 0);
-      l.Start();
-      var port = ((IPEndPoint) l.LocalEndpoint).Port;
-      l.Stop();
-      server = new Server(port, Path.Combine(Application.persistentDataPath, "data")).start();
+      server = new Server(Host.freePort(), Path.Combine(Application.persistentDataPath, "data")).start();
       log.logged += (level, entry) => logged.Add(level + " " + entry);
     }
 

@@ -16,6 +16,7 @@ using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Filesystem;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
+using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using Xunit;
 
@@ -184,8 +185,8 @@ namespace LORVARELGame.Tests {
     public void crossPromotionLeavesOutThisGameAndKeepsNewFlags() {
       Host.freshStorage();
       var json = File.ReadAllText(Path.Combine(Host.repo, "stubs/server/data/config/tlpxpromo.json"));
-      var xpromo = Config.parseJson(json).rightOrThrow
-        .as_(TLPXPromoConfig.parser(new Url("http://cdn.example/xpromo/"), "com.beltelor.lorvarel.example".some()));
+      var parser = TLPXPromoConfig.parser(new Url("http://cdn.example/xpromo/"), "com.beltelor.lorvarel.example".some());
+      var xpromo = Config.parseJson(json).rightOrThrow.as_(parser);
       var racer = xpromo.apps.Single();
       Assert.Equal("com.beltelor.racer", racer.bundleIdentifier);
       Assert.Equal("http://cdn.example/xpromo/promo/racer%20main.png", racer.promoImageUrls[0].main.url);
@@ -193,12 +194,12 @@ namespace LORVARELGame.Tests {
       // First load: every listed app is known, none new.
       Assert.False(new XPromoGridButtonStatefulSettings(racer, isFirstLoad: true, isInstalled: false).isNew.value);
       // A relaunch lists one app more: only that one is new, until it is seen.
-      var added = Config.parseJson(json.Replace("com.beltelor.racer", "com.beltelor.added")).rightOrThrow
-        .as_(TLPXPromoConfig.parser(new Url("http://cdn.example/xpromo/"), "com.beltelor.lorvarel.example".some())).apps.Single();
-      Func<com.beltelor.LORVARELGame.Data.XPromoGridButtonSettings, bool> isNew = app => new XPromoGridButtonStatefulSettings(app, isFirstLoad: false, isInstalled: false).isNew.value;
-      Assert.Equal(new[] { false, true }, new[] { isNew(racer), isNew(added) });
-      new XPromoGridButtonStatefulSettings(added, isFirstLoad: false, isInstalled: false).isNew.value = false;
-      Assert.False(isNew(added));
+      var added = Config.parseJson(json.Replace("com.beltelor.racer", "com.beltelor.added")).rightOrThrow.as_(parser).apps.Single();
+      Func<com.beltelor.LORVARELGame.Data.XPromoGridButtonSettings, IRxRef<bool>> isNew =
+        app => new XPromoGridButtonStatefulSettings(app, isFirstLoad: false, isInstalled: false).isNew;
+      Assert.Equal(new[] { false, true }, new[] { isNew(racer).value, isNew(added).value });
+      isNew(added).value = false;
+      Assert.False(isNew(added).value);
     }
   }
 }
