@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Assets.modules.code_events.Events;
 using Assets.modules.code_events.MoveTowards;
 using Assets.modules.code_events.Triggers;
@@ -36,6 +37,27 @@ namespace LORVARELGame.Tests {
 
       EngineHost.contactEnter2D(zoneCollider, player);
       Assert.Equal(1, zone.transform.childCount);
+    }
+
+    [Fact]
+    public void spawnInCollidingObjectSpawnsUpToItsMaximumCount() {
+      var zone = new GameObject("zone");
+      var spawn = zone.add<Assets.modules.code_events.EventsGameObject.Spawn>().set("toSpawn", new GameObject("gem"))
+        .set("counToSpawnFrom", 2).set("counToSpawnTo", 3).set("parentCollidingObject", true);
+      zone.add<UnityEventOnTagTriggerEnter>().set("tag", "Player").set("onlyOnce", false)
+        .set("codeEventsGO", new CodeEventGameObject[] { spawn });
+      var zoneCollider = zone.add<Collider2D>();
+      zoneCollider.isTrigger = true;
+      var player = new GameObject("player") { tag = "Player" };
+      var playerCollider = player.add<Collider2D>();
+
+      var counts = new System.Collections.Generic.HashSet<int>();
+      for (var i = 0; i < 40; i++) {
+        var before = player.transform.childCount;
+        EngineHost.contactEnter2D(zoneCollider, playerCollider);
+        counts.Add(player.transform.childCount - before);
+      }
+      Assert.Equal(new[] { 2, 3 }, counts.OrderBy(c => c));
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using AdvancedInspector;
 using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.dispose;
 using com.beltelor.LORVARELLib.Functional;
 using JetBrains.Annotations;
 using UnityEngine;
@@ -24,16 +25,16 @@ namespace Assets.modules.code_events.Events {
     [SerializeField]
     private bool stopOnDisable;
 
-    private IDisposable delayCoroutine = F.emptyDisposable;
+    private readonly DisposableTracker delayCoroutines = new DisposableTracker();
 
     public override void onEvent() {
       if (codeEvents.isSet()) {
-        delayCoroutine = ASync.WithDelay(delaySeconds, () => codeEvents.invoke(), runOnSelf ? this : null, timeScale);
+        delayCoroutines.track(ASync.WithDelay(delaySeconds, () => codeEvents.invoke(), runOnSelf ? this : null, timeScale));
       }
     }
 
     public void OnDisable() {
-      if(stopOnDisable) delayCoroutine.Dispose();
+      if(stopOnDisable) delayCoroutines.Dispose();
     }
   }
 }

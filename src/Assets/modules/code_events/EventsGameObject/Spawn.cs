@@ -30,7 +30,7 @@ namespace Assets.modules.code_events.EventsGameObject {
     private Transform position;
 
     public override void onEvent(GameObject obj) {
-      var count = UnityEngine.Random.Range(this.counToSpawnFrom, this.counToSpawnTo);
+      var count = UnityEngine.Random.Range(this.counToSpawnFrom, this.counToSpawnTo + 1);
       for (var i = 0; i < count; i++) {
         var original = UnityEngine.Object.Instantiate(toSpawn, targetPosition(obj), Quaternion.identity);
         if (inObject)

@@ -7,7 +7,8 @@ namespace Assets.modules.code_events.MoveTowards {
     private float time = 1.0f;
 
     protected override void run(float deltaTime, float elapsedTime) {
-      t.position = Vector3.Lerp(t.position, target.position, deltaTime / Mathf.Max(this.time - elapsedTime, 0));
+      var timeLeft = this.time - elapsedTime;
+      t.position = Vector3.Lerp(t.position, target.position, timeLeft > 0 ? deltaTime / timeLeft : 1);
     }
 
     public new void OnValidate() {

@@ -26,7 +26,7 @@ namespace Assets.modules.code_events.Events
 
     public override void onEvent() {
       foreach (GameObject itemToSpawn in toSpawn.random()) {
-        int countToSpawn = Random.Range(counToSpawnFrom, counToSpawnTo);
+        int countToSpawn = Random.Range(counToSpawnFrom, counToSpawnTo + 1);
         for (var i = 0; i < countToSpawn; i++) {
         var pos = position ? position.position : gameObject.transform.position;
         var go = Instantiate(itemToSpawn, pos, Quaternion.identity);

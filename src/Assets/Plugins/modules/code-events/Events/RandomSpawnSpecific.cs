@@ -23,7 +23,7 @@ namespace Assets.modules.code_events.Events {
     public override void onEvent() {
       foreach (var spec in objects.random()) {
         foreach (var obj in spec.toSpawn.random()) {
-          var countToSpawn = Random.Range(spec.counToSpawnFrom, spec.counToSpawnTo);
+          var countToSpawn = Random.Range(spec.counToSpawnFrom, spec.counToSpawnTo + 1);
           var pos = spec.position ? spec.position.position : gameObject.transform.position;
           for (var i = 0; i < countToSpawn; i++) {
             var go = Instantiate(obj, pos, Quaternion.identity);

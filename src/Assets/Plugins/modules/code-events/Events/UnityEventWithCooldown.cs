@@ -13,7 +13,7 @@ namespace Assets.modules.code_events.Events {
     [SerializeField]
     TimeScale timeScale = TimeScale.Unity;
 
-    float _savedTime;
+    float _savedTime = float.NegativeInfinity;
     
     public override void onEvent() {
       if (timeScale.now() >= _savedTime + cooldownSeconds) {
