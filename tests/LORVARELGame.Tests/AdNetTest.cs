@@ -174,6 +174,21 @@ namespace LORVARELGame.Tests {
     }
 
     [Fact]
+    public void videoThatCannotBePlayedShowsTheFollowUpImageToClose() {
+      File.WriteAllText(data("adnet/ads.json"), File.ReadAllText(data("adnet/ads.json")).Replace("\"static\"", "\"none\""));
+      File.WriteAllText(data("adnet/files/video.mp4"), "not a video");
+      var a = ads(config());
+      until(() => a.rewardedAdAvailable.value);
+      var rewarded = a.showRewarded("shop").get;
+      EngineHost.run(2);
+      Assert.Equal(file("interstitial.png"), ((Texture2D) iView.image.texture).bytes);
+      click(iView.exitButton);
+      EngineHost.run(1);
+      Assert.False(iView.gameObject.activeSelf);
+      Assert.True(rewarded.videoWatched.value.isSome);
+    }
+
+    [Fact]
     public void bannerShowsOpensItsClickUrlAndTheNextIsFetchedAfterIt() {
       var a = ads(config());
       until(() => a.showBanner("menu").isSome);
@@ -230,6 +245,17 @@ namespace LORVARELGame.Tests {
       download("interstitial.png");
       Assert.Equal(2, downloads("banner.png"));
       Assert.Equal(1, downloads("interstitial.png"));
+    }
+
+    [Fact]
+    public void videoThatCannotBeStoredIsNotReadyToPlay() {
+      var cache = FilesystemDataCache.persistent.strict.get.scoped(Guid.NewGuid().ToString("N")).value.get;
+      Directory.Delete((string) cache.root, true); // the system has cleared the cache's folder
+      var video = await(FileManagement.downloadVideo(
+        cache, new Url($"{server.baseUrl}/adnet/files/video.mp4"), new Url($"{server.baseUrl}/adnet/files/interstitial.png"),
+        _ => {}, Log.d
+      ).result);
+      Assert.True(video.isLeft);
     }
 
     [Fact]

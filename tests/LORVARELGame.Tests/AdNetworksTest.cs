@@ -144,6 +144,14 @@ namespace LORVARELGame.Tests {
     }
 
     [Fact]
+    public void unityAdsOnIOSGetsConsentThroughItsMetaData() {
+      Application.platform = RuntimePlatform.IPhonePlayer;
+      Assert.True(start(Ads.config().allWaterfalls("unityads")).networkInitialized(AdNetwork.UnityAds));
+      Assert.Equal("true", UnityEngine.Advertisements.Advertisement.metaData["gdpr"].values["consent"]);
+      Assert.Empty(AndroidDevice.callsTo("com.generated.unityads.MetaDataBinding", "setGDPRConsent"));
+    }
+
+    [Fact]
     public void networkNeedingConsentStaysOffWithoutIt() {
       var cfg = Ads.parse(Ads.config().allWaterfalls("ogury"));
       Assert.False(Ads.start(cfg, analytics, consent: ThingRestriction.RestrictedByUser).networkInitialized(AdNetwork.OGury));

@@ -66,14 +66,17 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
 
     static CryptoHash hashFor(Url url) => CryptoHash.calculate(url.url);
 
-    static void storeBytesToBlob(
+    // Returns whether the bytes were stored.
+    static bool storeBytesToBlob(
       FileCachedBlob blob, Url url, byte[] bytes
     ) {
       foreach (var e in blob.store(bytes).exception) {
         if (Log.d.isWarn()) Log.d.warn(
           LogEntry.fromException($"Can't store {url} to disk", e, true)
         );
+        return false;
       }
+      return true;
     }
 
     static Future<Either<LogEntry, PathStr>> checkFromCacheOrDownload(
@@ -92,9 +95,11 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
         var downloadF =
           UnityWebRequest.Get(url)
           .downloadToRamSimpleError(unity_web_request.AcceptedResponseCodes._20X);
-        return downloadF.mapT(bytes => {
-          storeBytesToBlob(blob, url, bytes);
-          return blob.path;
+        return downloadF.flatMapT(bytes => {
+          if (storeBytesToBlob(blob, url, bytes)) return blob.path.toRight<LogEntry>();
+          // Leave no partial file to be taken for a cached one.
+          blob.clear();
+          return (Either<LogEntry, PathStr>) LogEntry.simple($"Can't store {url} to disk");
         });
       }
     }

@@ -100,8 +100,15 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       )
     };
 
-    static void setGDPRConsent(bool consent) =>
-      MetaDataBinding.setGDPRConsent(AndroidActivity.appContext, consent);
+    static void setGDPRConsent(bool consent) {
+      if (Application.platform == RuntimePlatform.Android)
+        MetaDataBinding.setGDPRConsent(AndroidActivity.appContext, consent);
+      else {
+        var gdpr = new MetaData("gdpr");
+        gdpr.Set("consent", consent ? "true" : "false");
+        Advertisement.SetMetaData(gdpr);
+      }
+    }
 
     static class MetaDataBinding {
       public static void setGDPRConsent(Context context, bool consent) {

@@ -41,6 +41,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           GoogleMobileAds.Api.RewardBasedVideoAd.LORVARELChangesDesignedForFamilies();
           GoogleMobileAds.Android.Utils.LORVARELChangesDesignedForFamilies();
           
+            var rewardedLogged = false;
             DConsole.instance.onShow += dc => {
               var dcRegistrar = dc.registrarFor(NETWORK.ToString());
               dcRegistrar.register("Show config", () => cfg);
@@ -118,8 +119,10 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
               
               RewardBasedVideoAd rewarded = RewardBasedVideoAd.Instance;
               var adUnitId = cfg.rewardedId;
-              if (LORVARELGame.adNetworkLogging.value)
+              if (LORVARELGame.adNetworkLogging.value && !rewardedLogged) {
                 registerRewardedLogging(NETWORK, rewarded);
+                rewardedLogged = true;
+              }
               dcRegistrar.register("Load rewarded", () => rewarded.LoadAd(
                 createRequest(directedForChildren, "rewarded", userHasConsented, tagForChildrenUnderAge, maxAdContentRating).Build(), adUnitId, isDesignedForFamilies
               ));
@@ -160,12 +163,15 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
         },
         data => {
           var cacheResult = new Subject<waterfall_controller.IAdStatus<ShowInterstitialFn>>();
+          var lastAd = F.none<InterstitialAd>();
 
           return new InterstitialFns(
           waterfall_controller.AdWaterfallInit.a<ShowInterstitialFn>(
             NETWORK,
             () => {
+              foreach (var old in lastAd) old.Destroy();
               var newAd = new InterstitialAd(data.cfg.interstitialId);
+              lastAd = newAd.some();
               newAd.OnAdLoaded += (sender, args) => ASync.OnMainThread(
                 () => cacheResult.push(waterfall_controller.AdStatus<ShowInterstitialFn>.GotAd.a(
                   new ShowInterstitialFn(report => {

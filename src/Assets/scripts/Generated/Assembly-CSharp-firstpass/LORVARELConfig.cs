@@ -453,9 +453,9 @@ namespace com.beltelor.LORVARELGame.Configuration {
           AdWaterfallConfig.strictParser : AdWaterfallConfig.ignoreUnknownNetworksParser
       );
 
-      if (!adNetworkCarouselleOverride.value.IsEmpty) {
+      if (adNetworkCarouselleOverride.value.Any(a => a._2 == type)) {
         waterfallConfig = waterfallConfig.withNetworks(allNetworksFor(
-          type, adNetworkCarouselleOverride.value.Select(a => a._1).ToList()
+          type, adNetworkCarouselleOverride.value.Where(a => a._2 == type).Select(a => a._1).ToList()
         ));
       }
 

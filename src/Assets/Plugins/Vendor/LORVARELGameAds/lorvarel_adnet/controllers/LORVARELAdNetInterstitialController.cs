@@ -117,12 +117,18 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
               videoPlayer.errorReceived += (_, message) => {
                 Log.d.error("Video playback error received", F.t("message", message));
                 videoEndedAction();
+                // Failed before it was prepared: show what follows the video, so that it can be closed.
+                if (!videoPlayer.isPrepared) display();
               };
 
               videoPlayer.prepareCompleted += _ => {
                 videoPlayer.Play();
                 audioSource.Play();
                 view.image.texture = videoPlayer.texture;
+                display();
+              };
+
+              void display() =>
                 startDisplay(report, urlForClick, () => {
                     videoPlayer.Stop();
                     view.image.texture = null;
@@ -135,7 +141,6 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
                       p.complete(new VideoDisplayResult(false, adClosed));
                     }
                   });
-              };
 
               videoPlayer.Prepare();
             } catch (Exception e) {
@@ -190,7 +195,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
 
       return startDisplay(
         report, urlForClick, 
-        () => { view.image.texture = adTexture; },
+        () => { view.image.texture = null; },
         RxVal.a(CloseButtonState.Visible)
       );
     }

@@ -50,11 +50,11 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             registrar.registerToggle("top banner", topBannerActive);
             registerInterstitialDConsole(
               registrar, "interstitial",
-              () => new LoopMeInterstitial(cfg.interstitialAppKey, interstitialListener)
+              () => new LoopMeInterstitial(cfg.interstitialAppKey, new LoopMeAdListener())
             );
             registerInterstitialDConsole(
               registrar, "rewarded", 
-              () => new LoopMeInterstitial(cfg.rewardedAppKey, rewardedListener)
+              () => new LoopMeInterstitial(cfg.rewardedAppKey, new LoopMeAdListener())
             );
           };
 

@@ -19,6 +19,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
         private Option<Config> currentConfig = Option<Config>.None;
         private Option<Ad> currentAd = Option<Ad>.None;
         private IDisposable currentlyShownAdDisposable = F.emptyDisposable;
+        private int shows;
         public readonly BannerShowHideFns bannerShowHideFn;
 
         public LORVARELAdNetBannerController(LORVARELAdNetBannerAdView view) {
@@ -52,6 +53,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
             }
 
             var cfg = currentConfig.__unsafeGetValue;
+            var thisShow = ++shows;
 
             Action loadNext = null;
             loadNext = () => cfg.loader().onComplete(
@@ -62,6 +64,11 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
                             current.Add(F.t("message", error.message))
                         )
                 ), ad => {
+                    // Hidden (or shown again) while it was loading.
+                    if (thisShow != shows) {
+                        ad.texture.Dispose();
+                        return;
+                    }
                     foreach (Ad a in currentAd) {
                         a.texture.Dispose();
                     }
@@ -80,6 +87,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
         }
 
         void hide() {
+            shows++;
             setActive(false);
             popUpAnim.rewind(false);
 
