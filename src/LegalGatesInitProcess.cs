@@ -53,7 +53,7 @@ namespace Assets.modules.legal_gates {
 			GDPRConsentBinding gdprConsent, GDPRConsentBinding.GDPRConsent currentConsent
 			) {
 			var init = new GDPRConsentBinding.Init(gdprConsent, currentConsent);
-			init.consent.onComplete(_ => UnityEngine.Object.Destroy(gdprConsent));
+			init.consent.onComplete(_ => UnityEngine.Object.Destroy(gdprConsent.gameObject));
 			return init.consent;
 		}
 	}

@@ -41,7 +41,7 @@ namespace UnityEngine {
     float? resumeAt;
     Coroutine waitingFor;
     int resumeFrame;
-    public bool finished { get; private set; }
+    internal bool finished { get; private set; }
 
     internal Coroutine(MonoBehaviour owner, IEnumerator routine) {
       this.owner = owner;

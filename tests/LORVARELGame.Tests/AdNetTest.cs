@@ -224,6 +224,8 @@ namespace LORVARELGame.Tests {
       download("interstitial.png");
       var banner = cache.files.value.get.Single(f => File.ReadAllBytes(f).SequenceEqual(file("banner.png")));
       File.SetLastAccessTime(banner, DateTime.Now.AddDays(-8));
+      FileManagement.cleanupCache(cache, 30.days());
+      Assert.Equal(2, cache.files.value.get.Count());
       FileManagement.cleanupCache(cache, 7.days());
       Assert.Single(cache.files.value.get);
       download("banner.png");

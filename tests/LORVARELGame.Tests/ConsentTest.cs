@@ -103,9 +103,11 @@ namespace LORVARELGame.Tests {
     static Future<Unit> gdprGate(Act<GDPRConsentBinding> answer, RecordingAnalytics analytics) {
       var binding = UnityEngine.Object.Instantiate(Resources.Load<GDPRConsentBinding>("GDPRConsent"));
       var done = GDPRConsent.startGDPRGate(binding, analytics.some<LORVARELAnalytics>());
-      Assert.True(binding.gameObject.activeInHierarchy);
+      var dialog = binding.gameObject;
+      Assert.True(dialog.activeInHierarchy);
       answer(binding);
-      Assert.False(binding.gameObject.activeSelf);
+      Assert.False(dialog.activeSelf);
+      Assert.False(dialog); // gone, as the age gate's
       return done;
     }
 

@@ -9,6 +9,7 @@ namespace com.beltelor.LORVARELLib.Collection {
     readonly Dictionary<B, A> backward = new Dictionary<B, A>();
 
     public void Add(A a, B b) {
+      if (backward.ContainsKey(b)) throw new System.ArgumentException($"{b} is already mapped", nameof(b));
       forward.Add(a, b);
       backward.Add(b, a);
     }

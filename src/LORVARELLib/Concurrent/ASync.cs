@@ -30,6 +30,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
 
     /// Runs `action` at once on the main thread; from another thread (SDK callbacks), queues it for the next frame.
     public static void OnMainThread(Action action) {
+      if (mainThread == null) { var _ = behaviour; } // nothing has made the helper yet: make it, to run the queue
       if (Thread.CurrentThread == mainThread) action();
       else mainThreadActions.Enqueue(action);
     }

@@ -7,15 +7,20 @@ namespace com.beltelor.LORVARELLib.Concurrent {
   public class Coroutine : IDisposable {
     readonly MonoBehaviour behaviour;
     readonly UnityEngine.Coroutine coroutine;
-    bool stopped;
+    bool stopped, ended;
 
     public Coroutine(MonoBehaviour behaviour, IEnumerator enumerator) {
       this.behaviour = behaviour;
-      coroutine = behaviour.StartCoroutine(enumerator);
+      coroutine = behaviour.StartCoroutine(tracked(enumerator));
+    }
+
+    IEnumerator tracked(IEnumerator enumerator) {
+      while (enumerator.MoveNext()) yield return enumerator.Current;
+      ended = true;
     }
 
     /// Whether it ran to its end or was stopped.
-    public bool finished => stopped || coroutine.finished || !behaviour;
+    public bool finished => stopped || ended || !behaviour;
 
     public void stop() {
       if (stopped) return;

@@ -80,9 +80,10 @@ namespace com.beltelor.LORVARELLib.Configuration {
       castParser(n => n is long l ? ((float) l).some() : n is double d ? ((float) d).some() : Option<float>.None);
     public static readonly Parser<object, Url> urlParser = stringParser.map(s => new Url(s));
 
-    /// An URL whose parts may hold characters that must be escaped (spaces, non-ASCII): they are.
+    /// An URL whose parts may hold characters that must be escaped (spaces, non-ASCII): they are; its query stays one.
     public static readonly Parser<object, Url> uriEscapedUrlParser = stringParser.map(s => new Url(string.Join(
-      "/", s.Split('/').Select(part => Uri.EscapeDataString(Uri.UnescapeDataString(part)).Replace("%3A", ":"))
+      "/", s.Split('/').Select(part => Uri.EscapeDataString(Uri.UnescapeDataString(part))
+        .Replace("%3A", ":").Replace("%3F", "?").Replace("%3D", "=").Replace("%26", "&"))
     )));
 
     public static readonly Parser<object, IConfig> configParser = (path, n) =>

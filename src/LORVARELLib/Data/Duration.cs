@@ -7,9 +7,9 @@ namespace com.beltelor.LORVARELLib.Data {
 
     public static readonly Duration zero = new Duration(0);
 
-    public readonly int millis;
+    public readonly long millis;
 
-    public Duration(int millis) { this.millis = millis; }
+    public Duration(long millis) { this.millis = millis; }
 
     public static Duration fromSeconds(int seconds) => new Duration(seconds * 1000);
     public static Duration fromSeconds(float seconds) => new Duration((int) (seconds * 1000));
@@ -22,7 +22,7 @@ namespace com.beltelor.LORVARELLib.Data {
 
     public static Duration operator +(Duration d1, Duration d2) => new Duration(d1.millis + d2.millis);
     public static Duration operator -(Duration d1, Duration d2) => new Duration(d1.millis - d2.millis);
-    public static Duration operator *(Duration d, float multiplier) => new Duration((int) (d.millis * multiplier));
+    public static Duration operator *(Duration d, float multiplier) => new Duration((long) (d.millis * multiplier));
     public static bool operator <(Duration d1, Duration d2) => d1.millis < d2.millis;
     public static bool operator >(Duration d1, Duration d2) => d1.millis > d2.millis;
     public static bool operator <=(Duration d1, Duration d2) => d1.millis <= d2.millis;
@@ -33,14 +33,14 @@ namespace com.beltelor.LORVARELLib.Data {
     public int CompareTo(Duration other) => millis.CompareTo(other.millis);
     public bool Equals(Duration other) => millis == other.millis;
     public override bool Equals(object obj) => obj is Duration && Equals((Duration) obj);
-    public override int GetHashCode() => millis;
+    public override int GetHashCode() => millis.GetHashCode();
     public override string ToString() => $"{nameof(Duration)}({millis}ms)";
   }
 
   public static class DurationExts {
     public static Duration seconds(this int v) => new Duration(v * 1000);
     public static Duration seconds(this float v) => Duration.fromSeconds(v);
-    public static Duration days(this int v) => new Duration(v * 24 * 3600 * 1000);
-    public static Duration toDuration(this TimeSpan ts) => new Duration((int) ts.TotalMilliseconds);
+    public static Duration days(this int v) => new Duration(v * 24L * 3600 * 1000);
+    public static Duration toDuration(this TimeSpan ts) => new Duration((long) ts.TotalMilliseconds);
   }
 }

@@ -7,6 +7,6 @@ namespace com.beltelor.LORVARELLib.Extensions {
       DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).UtcDateTime;
 
     /// Whole seconds from `time` until now (positive for a time in the past).
-    public static long secondsFromNow(this DateTime time) => (long) (DateTime.Now - time).TotalSeconds;
+    public static long secondsFromNow(this DateTime time) => (long) (DateTime.UtcNow - time.ToUniversalTime()).TotalSeconds;
   }
 }

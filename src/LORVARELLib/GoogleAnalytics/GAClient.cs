@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using com.beltelor.LORVARELLib.Data.typeclasses;
 using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Concurrent.unity_web_request;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -53,7 +54,8 @@ namespace com.beltelor.GoogleAnalytics {
           foreach (var v in r.campaignContent) form.AddField("cc", v);
           foreach (var v in r.campaignId) form.AddField("ci", v);
         }
-        UnityWebRequest.Post(collectUrl, form).SendWebRequest();
+        var request = UnityWebRequest.Post(collectUrl, form);
+        request.toFuture(AcceptedResponseCodes._20X, _ => F.unit).onComplete(_ => request.Dispose());
       }
     }
 

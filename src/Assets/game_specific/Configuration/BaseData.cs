@@ -191,7 +191,7 @@ namespace com.beltelor.LORVARELGame.Configuration {
 					if (log.isInfo()) log.info($"Fetched config cached to {blob}");
 				}, e => {
 					var maybeIOE = F.opt(e as IOException);
-					if (maybeIOE.exists(_e => !_e.Message.Contains("Disk full.")) && log.isWarn())
+					if (!maybeIOE.exists(_e => _e.Message.Contains("Disk full.")) && log.isWarn())
 						log.warn($"Can't cache fetched config to {blob}: {e}");
 				}
 			);

@@ -28,9 +28,10 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
         $"sentry_key={keys.publicKey}, sentry_secret={keys.secretKey}"
       );
       http.SendAsync(request).ContinueWith(t => {
+        request.Dispose();
         // Not through the logger: a failed report must not be reported again.
         if (t.IsFaulted) UnityEngine.Debug.LogWarning($"Sentry report failed: {t.Exception?.InnerException?.Message}");
-        else if (!t.Result.IsSuccessStatusCode) UnityEngine.Debug.LogWarning($"Sentry report failed: HTTP {(int) t.Result.StatusCode}");
+        else using (t.Result) if (!t.Result.IsSuccessStatusCode) UnityEngine.Debug.LogWarning($"Sentry report failed: HTTP {(int) t.Result.StatusCode}");
       });
     }
   }
