@@ -11,8 +11,8 @@ namespace com.beltelor.LORVARELLib.Data {
 
     public Duration(long millis) { this.millis = millis; }
 
-    public static Duration fromSeconds(int seconds) => new Duration(seconds * 1000);
-    public static Duration fromSeconds(float seconds) => new Duration((int) (seconds * 1000));
+    public static Duration fromSeconds(int seconds) => new Duration(seconds * 1000L);
+    public static Duration fromSeconds(float seconds) => new Duration((long) (seconds * 1000));
 
     public float seconds => millis / 1000f;
     /// A number of milliseconds in a config.
@@ -38,7 +38,7 @@ namespace com.beltelor.LORVARELLib.Data {
   }
 
   public static class DurationExts {
-    public static Duration seconds(this int v) => new Duration(v * 1000);
+    public static Duration seconds(this int v) => new Duration(v * 1000L);
     public static Duration seconds(this float v) => Duration.fromSeconds(v);
     public static Duration days(this int v) => new Duration(v * 24L * 3600 * 1000);
     public static Duration toDuration(this TimeSpan ts) => new Duration((long) ts.TotalMilliseconds);
