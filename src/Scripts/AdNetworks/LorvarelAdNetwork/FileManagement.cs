@@ -66,7 +66,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
 
     static CryptoHash hashFor(Url url) => CryptoHash.calculate(url.url);
 
-    // Returns whether the bytes were stored.
+    // Returns whether the bytes were stored; leaves no partial file to be taken for a cached one.
     static bool storeBytesToBlob(
       FileCachedBlob blob, Url url, byte[] bytes
     ) {
@@ -74,6 +74,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
         if (Log.d.isWarn()) Log.d.warn(
           LogEntry.fromException($"Can't store {url} to disk", e, true)
         );
+        blob.clear();
         return false;
       }
       return true;
@@ -97,8 +98,6 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
           .downloadToRamSimpleError(unity_web_request.AcceptedResponseCodes._20X);
         return downloadF.flatMapT(bytes => {
           if (storeBytesToBlob(blob, url, bytes)) return blob.path.toRight<LogEntry>();
-          // Leave no partial file to be taken for a cached one.
-          blob.clear();
           return (Either<LogEntry, PathStr>) LogEntry.simple($"Can't store {url} to disk");
         });
       }
