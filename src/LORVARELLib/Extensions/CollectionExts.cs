@@ -29,7 +29,6 @@ namespace com.beltelor.LORVARELLib.Extensions {
 
     public static HashSet<A> toHashSet<A>(this IEnumerable<A> e) => new HashSet<A>(e);
 
-    /// The elements, one a line (or all on one), with their type names unless `fullClasses` is off.
     /// The greatest element, None when there is none.
     public static Option<A> max<A>(this IEnumerable<A> e, IComparer<A> comparer) {
       var result = Option<A>.None;
@@ -44,6 +43,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
     /// The value's own ToString (collections have their own form).
     public static string asDebugString(this object o) => o == null ? "null" : o.ToString();
 
+    /// The elements, one a line (or all on one), with their type names unless `fullClasses` is off.
     public static string asDebugString<A>(this IEnumerable<A> e, bool newlines = true, bool fullClasses = true) {
       var items = new List<string>();
       foreach (var a in e) items.Add(a?.ToString() ?? "null");
