@@ -40,7 +40,7 @@ namespace com.beltelor.LORVARELLib.Platform {
     }
   }
 
-  public static class RuntimePlatform2 {
+  public static class RuntimePlatforms {
     public static readonly RuntimePlatform[] all = (RuntimePlatform[]) Enum.GetValues(typeof(RuntimePlatform));
   }
 }

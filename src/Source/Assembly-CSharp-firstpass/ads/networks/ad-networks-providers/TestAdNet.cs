@@ -11,7 +11,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
     public static readonly AdNetworkProvider.IFactory factory = new AdNetworkProvider.Factory<Unit>(
       adNetwork: NETWORK,
-      supportedPlatforms: Log.d.isDebug() ? RuntimePlatform2.all : new RuntimePlatform[0],
+      supportedPlatforms: Log.d.isDebug() ? RuntimePlatforms.all : new RuntimePlatform[0],
       initializer: config => createData(F.unit),
       setupInterstitials: data => {
         var cacheResult = new Subject<CacheResult>();
