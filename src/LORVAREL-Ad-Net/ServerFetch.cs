@@ -99,7 +99,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
       public readonly Fn<Option<string>> getData;
 
       public static implicit operator Response(UnityWebRequest response) =>
-        new Response(header => response.GetResponseHeader(header).opt(), response.poppedData);
+        new Response(header => response.GetResponseHeader(header).opt(), response.downloadedText);
 
       public Response(Fn<string, Option<string>> getHeader, Fn<Option<string>> getData) {
         this.getHeader = getHeader;

@@ -73,7 +73,7 @@ namespace com.beltelor.LORVARELLib.Concurrent.unity_web_request {
     ) => req.toFutureSimple(acceptedResponseCodes, r => r.downloadHandler.data);
 
     /// The downloaded text, None when there was none.
-    public static Option<string> poppedData(this UnityWebRequest req) {
+    public static Option<string> downloadedText(this UnityWebRequest req) {
       var text = req.downloadHandler.text;
       return string.IsNullOrEmpty(text) ? Option<string>.None : text.some();
     }
