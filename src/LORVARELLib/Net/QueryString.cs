@@ -28,9 +28,9 @@ namespace com.beltelor.LORVARELLib.Net {
       (queryString ?? "").TrimStart('?').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries).Select(part => {
         var idx = part.IndexOf('=');
         Fn<string, string> unescape = s => Uri.UnescapeDataString(s.Replace('+', ' '));
-        return idx < 0 ? F(unescape(part), "") : F(unescape(part.Substring(0, idx)), unescape(part.Substring(idx + 1)));
+        return idx < 0 ? pair(unescape(part), "") : pair(unescape(part.Substring(0, idx)), unescape(part.Substring(idx + 1)));
       });
 
-    static Tpl<string, string> F(string a, string b) => new Tpl<string, string>(a, b);
+    static Tpl<string, string> pair(string a, string b) => new Tpl<string, string>(a, b);
   }
 }
