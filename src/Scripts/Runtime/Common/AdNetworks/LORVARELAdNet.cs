@@ -248,7 +248,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       ServerAPI.BannerAd ad, LORVARELAdNetBannerController controller
     ) {
       var maybeCache = bannersCache.strict;
-      foreach (var __ in maybeCache) cleanupCache(__, 7.days());
+      foreach (var cache in maybeCache) cleanupCache(cache, 7.days());
 
       return downloadStaticImage(maybeCache, ad.ad.image, log).future.mapT(texture => {
         var ctrlAd = Future.successful(Either<LogEntry, LORVARELAdNetBannerController.Ad>.Right(
@@ -271,7 +271,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       ServerAPI.InterstitialAd ad, Data data, LORVARELAdNetInterstitialController controller,
       SortedSet<ServerAPI.CreativeId> shown, Option<FilesystemDataCache> maybeCache
     ) {
-      foreach (var __ in maybeCache) cleanupCache(__, 7.days());
+      foreach (var cache in maybeCache) cleanupCache(cache, 7.days());
 
       return ad.ad.fold<Future<Either<LogEntry, ShowInterstitialFn>>>(
         staticAd => downloadStaticImage(maybeCache, staticAd.image, log).future.mapT(texture => {
