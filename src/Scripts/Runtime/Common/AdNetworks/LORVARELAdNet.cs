@@ -228,7 +228,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       }
     }, log).result.mapT(videoResult => mapper(report => {
       data.eager.adShowing.value = data.eager.soundOff.value = true;
-      var finished = controller.startDisplayVideo(
+      return controller.startDisplayVideo(
         report, new Uri(videoResult.video), videoResult.followUpImage.value, ad.clickUrl, allowSkipping: allowSkipping
       ).flatMap(playResult => {
         track(ad.trackingUrl.withAction(playResult.videoWatched 
@@ -241,7 +241,6 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           return playResult.videoWatched;
         });
       });
-      return finished;
     }));
 
     static Future<Either<LogEntry, BannerShowHideFns>> onBannerAdDescriptionReceived(
@@ -467,10 +466,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
     static FetchResult<B> fetchAd<A, B>(
       FetchResult<A> firstStage, State state, Fn<A, Future<Either<LogEntry, B>>> mapper
-    ) => fetchAd<A, B>(firstStage, state, a => {
-      var result = mapper(a);
-      return result.map(either => either.map(err => err, some));
-    });
+    ) => fetchAd<A, B>(firstStage, state, a => mapper(a).map(either => either.map(err => err, some)));
 
     static void pushAdStatusChange<A>(
       FetchResult<A> result, LORVARELLib.Reactive.IObserver<IAdStatus<A>> adStatusChanged, string errorPrefix
