@@ -212,9 +212,9 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             var lazyInit =
               shouldInitialize
                 ? timing.frameScope("forceInit").use(() => {
-                  var isInit = initialize();
-                  lazyData = F.lazyLift(isInit.data);
-                  return F.lazyLift(isInit);
+                  var initResult = initialize();
+                  lazyData = F.lazyLift(initResult.data);
+                  return F.lazyLift(initResult);
                 })
                 : timing.frameScope("creating lazy").use(() => {
                   var lazy = F.lazy(initialize);

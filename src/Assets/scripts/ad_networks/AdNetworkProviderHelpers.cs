@@ -50,7 +50,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     ) => new AdNetworkProvider.Factory<Data>.InitializerResult(data, signals);
 
     /// The waterfall's part for one network: a fetch runs `beginCaching` (and gives an ad at once when
-    /// `checkIfHasAdNow` says the SDK holds one); each cache result becomes the ad status `toAd` makes.
+    /// `checkIfHasAdNow` says the SDK holds one); each cache result becomes the ad status `toStatus` makes.
     static AdWaterfallInit<A> init<A>(
       AdNetwork network, Action beginCaching, LORVARELLib.Reactive.IObservable<CacheResult> cacheResults,
       Option<CheckIfHasAdNow> checkIfHasAdNow, A ad

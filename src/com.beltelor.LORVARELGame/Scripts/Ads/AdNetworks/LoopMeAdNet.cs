@@ -34,12 +34,12 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             initData.deps.targetingData.age.map(age => DateTime.Now.Year - age.value.toIntClamped());
           var gender = initData.deps.targetingData.gender;
 
-          var standardBanner = new LoopMeAdListener();
+          var bannerListener = new LoopMeAdListener();
           var interstitialListener = new LoopMeAdListener();
           var rewardedListener = new LoopMeAdListener();
 
           if (LORVARELGame.adNetworkLogging.value) {
-            setupDebugListeners(NETWORK, "banner", standardBanner);
+            setupDebugListeners(NETWORK, "banner", bannerListener);
             setupDebugListeners(NETWORK, "interstitial", interstitialListener);
             setupDebugListeners(NETWORK, "rewarded", rewardedListener);
           }
