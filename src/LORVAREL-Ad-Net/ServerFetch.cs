@@ -63,8 +63,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
           );
         }
         else {
-          var value = either.__unsafeGetRight;
-          return value;
+          return either.__unsafeGetRight;
         }
       }
     }

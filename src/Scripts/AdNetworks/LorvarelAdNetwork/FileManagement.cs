@@ -219,8 +219,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
 
       public override int GetHashCode() {
         unchecked {
-          var hashCode = result.GetHashCode();
-          return hashCode;
+          return result.GetHashCode();
         }
       }
 
@@ -282,8 +281,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
 
       public override int GetHashCode() {
         unchecked {
-          var hashCode = future.GetHashCode();
-          return hashCode;
+          return future.GetHashCode();
         }
       }
 
@@ -311,8 +309,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
 
     public override int GetHashCode() {
       unchecked {
-        var hashCode = result.GetHashCode();
-        return hashCode;
+        return result.GetHashCode();
       }
     }
 
