@@ -11,7 +11,7 @@ namespace com.beltelor.LORVARELGame.FallbackAds {
     readonly PathStr runtimeResourcesAdsDirectory;
 
     public FallbackAdPaths(string name) {
-      editorResourcesAssetPath = BuildPaths.GENERATED_RESOURCES_DIR / (string) PathStr.a($"{name}.asset");
+      editorResourcesAssetPath = BuildPaths.GENERATED_RESOURCES_DIR / PathStr.a($"{name}.asset");
       editorResourcesAdsDirectory = BuildPaths.GENERATED_RESOURCES_DIR / name;
       runtimeResourcesAdsDirectory = PathStr.a(name);
       runtimeResourcesAssetPath = runtimeResourcesAdsDirectory;
