@@ -35,8 +35,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
       .flatMap(a => a.scoped(scope).value);
 
     internal static Option<FilesystemDataCache> scope(string scope) {
-      var one = scopeFrom(FilesystemDataCache.persistent.strict, scope);
-      return one || scopeFrom(FilesystemDataCache.temporary.strict, scope);
+      var persistent = scopeFrom(FilesystemDataCache.persistent.strict, scope);
+      return persistent || scopeFrom(FilesystemDataCache.temporary.strict, scope);
     }
 
     public static void cleanupCache(FilesystemDataCache cache, Duration allowedAge) {
