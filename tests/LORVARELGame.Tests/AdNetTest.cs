@@ -28,7 +28,6 @@ using UnityEngine;
 using Xunit;
 
 namespace LORVARELGame.Tests {
-  /// Records the analytics events it is given.
   /// The stand-in server on loopback with a copy of stubs/server/data, a fresh persistent data path, the ad views
   /// loaded from the resources as the start loads them, and the ads built as the loader builds them.
   public abstract class AdsFixture : IDisposable {
