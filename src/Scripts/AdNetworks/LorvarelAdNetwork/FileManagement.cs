@@ -35,8 +35,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
       .flatMap(a => a.scoped(scope).value);
 
     internal static Option<FilesystemDataCache> scope(string scope) {
-      var one = scopeFrom(FilesystemDataCache.persistent.strict, scope);
-      return one || scopeFrom(FilesystemDataCache.temporary.strict, scope);
+      var persistent = scopeFrom(FilesystemDataCache.persistent.strict, scope);
+      return persistent || scopeFrom(FilesystemDataCache.temporary.strict, scope);
     }
 
     public static void cleanupCache(FilesystemDataCache cache, Duration allowedAge) {
@@ -219,8 +219,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
 
       public override int GetHashCode() {
         unchecked {
-          var hashCode = result.GetHashCode();
-          return hashCode;
+          return result.GetHashCode();
         }
       }
 
@@ -282,8 +281,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
 
       public override int GetHashCode() {
         unchecked {
-          var hashCode = future.GetHashCode();
-          return hashCode;
+          return future.GetHashCode();
         }
       }
 
@@ -311,8 +309,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
 
     public override int GetHashCode() {
       unchecked {
-        var hashCode = result.GetHashCode();
-        return hashCode;
+        return result.GetHashCode();
       }
     }
 
