@@ -44,10 +44,8 @@ namespace UnityEngine {
     public static T Instantiate<T>(T original) where T : Object => Cloning.instantiate(original, null);
     public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloning.instantiate(original, parent);
 
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
-      var clone = Cloning.instantiate(original, null, (Action<Transform>) (t => { t.position = position; t.rotation = rotation; }));
-      return clone;
-    }
+    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
+      Cloning.instantiate(original, null, t => { t.position = position; t.rotation = rotation; });
   }
 
   [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
