@@ -25,7 +25,7 @@ namespace UnityEngine {
       return true;
     }
 
-    static int be(byte[] d, int at, int count) {
+    static int bigEndian(byte[] d, int at, int count) {
       var v = 0;
       for (var i = 0; i < count; i++) v = v << 8 | d[at + i];
       return v;
@@ -35,17 +35,17 @@ namespace UnityEngine {
       w = h = 0;
       byte[] sig = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
       if (d.Length < 24 || !new ArraySegment<byte>(d, 0, 8).AsSpan().SequenceEqual(sig)) return false;
-      w = be(d, 16, 4); h = be(d, 20, 4);
+      w = bigEndian(d, 16, 4); h = bigEndian(d, 20, 4);
       return w > 0 && h > 0;
     }
 
     static bool jpegSize(byte[] d, out int w, out int h) {
       w = h = 0;
       if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) return false;
-      for (var i = 2; i + 9 < d.Length && d[i] == 0xFF; i += 2 + be(d, i + 2, 2)) {
+      for (var i = 2; i + 9 < d.Length && d[i] == 0xFF; i += 2 + bigEndian(d, i + 2, 2)) {
         var marker = d[i + 1];
         if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC) {
-          h = be(d, i + 5, 2); w = be(d, i + 7, 2);
+          h = bigEndian(d, i + 5, 2); w = bigEndian(d, i + 7, 2);
           return w > 0 && h > 0;
         }
       }

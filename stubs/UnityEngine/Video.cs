@@ -67,8 +67,8 @@ namespace UnityEngine.Video {
         var i = Encoding.ASCII.GetString(bytes).IndexOf("mvhd", StringComparison.Ordinal);
         if (i < 0 || i + 32 > bytes.Length) { error = $"No movie header in {url}"; return false; }
         var v1 = bytes[i + 4] == 1;
-        var timescale = be(bytes, i + (v1 ? 24 : 16), 4);
-        var duration = be(bytes, i + (v1 ? 28 : 20), v1 ? 8 : 4);
+        var timescale = bigEndian(bytes, i + (v1 ? 24 : 16), 4);
+        var duration = bigEndian(bytes, i + (v1 ? 28 : 20), v1 ? 8 : 4);
         if (timescale == 0) { error = $"Bad movie header in {url}"; return false; }
         seconds = (double) duration / timescale;
         error = null;
@@ -77,7 +77,7 @@ namespace UnityEngine.Video {
       catch (Exception e) { error = e.Message; return false; }
     }
 
-    static ulong be(byte[] d, int at, int count) {
+    static ulong bigEndian(byte[] d, int at, int count) {
       ulong v = 0;
       for (var i = 0; i < count; i++) v = v << 8 | d[at + i];
       return v;
