@@ -18,7 +18,6 @@ namespace UnityEngine.Networking {
     public string networkError;
     public byte[] body = new byte[0];
     public readonly Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-    readonly System.Threading.CancellationTokenSource cancel = new System.Threading.CancellationTokenSource();
 
     public void start(string url, string method, byte[] data, IDictionary<string, string> requestHeaders) {
       task = Task.Run(async () => {
@@ -34,7 +33,7 @@ namespace UnityEngine.Networking {
                 msg.Content.Headers.Remove(h.Key);
                 msg.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
               }
-          using (var resp = await client.SendAsync(msg, cancel.Token)) {
+          using (var resp = await client.SendAsync(msg)) {
             foreach (var h in resp.Headers.Concat(resp.Content.Headers)) headers[h.Key] = string.Join(", ", h.Value);
             body = await resp.Content.ReadAsByteArrayAsync();
             status = (long) resp.StatusCode;
@@ -45,7 +44,6 @@ namespace UnityEngine.Networking {
     }
 
     public bool isDone => task != null && task.IsCompleted;
-    public void abort() => cancel.Cancel();
   }
 
   public class DownloadHandler {
@@ -69,7 +67,6 @@ namespace UnityEngine.Networking {
     public const string kHttpVerbGET = "GET", kHttpVerbPOST = "POST";
 
     readonly HttpExchange exchange = new HttpExchange();
-    readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>();
     public string url { get; set; }
     public string method { get; set; }
     public DownloadHandler downloadHandler { get; set; }
@@ -91,15 +88,12 @@ namespace UnityEngine.Networking {
         uploadHandler = new UploadHandler(Encoding.UTF8.GetBytes(postData == null ? "" : Uri.EscapeDataString(postData)))
       };
 
-    public void SetRequestHeader(string name, string value) => requestHeaders[name] = value;
-
     public AsyncOperation SendWebRequest() {
-      exchange.start(url, method, uploadHandler?.data, requestHeaders);
+      exchange.start(url, method, uploadHandler?.data, null);
       return new AsyncOperation(() => isDone);
     }
 
     public AsyncOperation Send() => SendWebRequest();
-    public void Abort() => exchange.abort();
 
     public bool isDone => exchange.isDone;
     public bool isNetworkError => isDone && exchange.networkError != null;
@@ -107,7 +101,6 @@ namespace UnityEngine.Networking {
     public long responseCode => exchange.status;
     public string error => exchange.networkError ?? (isHttpError ? $"HTTP/1.1 {responseCode}" : null);
     public string GetResponseHeader(string name) => exchange.headers.TryGetValue(name, out var v) ? v : null;
-    public Dictionary<string, string> GetResponseHeaders() => new Dictionary<string, string>(exchange.headers);
     public void Dispose() {}
   }
 }
@@ -116,7 +109,6 @@ namespace UnityEngine {
   public class WWWForm {
     readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
     public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value));
-    public void AddField(string fieldName, int value) => AddField(fieldName, value.ToString());
     public byte[] data => Encoding.UTF8.GetBytes(string.Join("&",
       fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value ?? ""))
     ));
