@@ -104,9 +104,6 @@ namespace UnityEngine {
       if (method == null) throw new Exception($"No such proxy method: {GetType().Name}.{methodName}");
       return method.Invoke(this, args) as AndroidJavaObject;
     }
-
-    public virtual AndroidJavaObject Invoke(string methodName, AndroidJavaObject[] javaArgs) =>
-      Invoke(methodName, javaArgs.Cast<object>().ToArray());
   }
 }
 

@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-  public class Renderer : Component {
-    public bool enabled = true;
-  }
+  public class Renderer : Component {}
 
   public class Camera : Behaviour {
     public float farClipPlane = 1000;
-    public float orthographicSize = 5;
 
     /// The first enabled camera tagged "MainCamera".
     public static Camera main =>
@@ -38,13 +35,11 @@ namespace UnityEngine {
     void set(string name, AnimatorControllerParameterType type, float v) => values[name] = Tuple.Create(type, v);
 
     public void SetBool(string name, bool value) => set(name, AnimatorControllerParameterType.Bool, value ? 1 : 0);
-    public bool GetBool(string name) => get(name) != 0;
     public void SetFloat(string name, float value) => set(name, AnimatorControllerParameterType.Float, value);
     public float GetFloat(string name) => get(name);
     public void SetInteger(string name, int value) => set(name, AnimatorControllerParameterType.Int, value);
     public int GetInteger(string name) => (int) get(name);
     public void SetTrigger(string name) => set(name, AnimatorControllerParameterType.Trigger, 1);
-    public void ResetTrigger(string name) => set(name, AnimatorControllerParameterType.Trigger, 0);
     public void Rebind() {}
   }
 
@@ -82,7 +77,6 @@ namespace UnityEngine.Events {
   public class UnityEvent {
     readonly List<Action> listeners = new List<Action>();
     public void AddListener(Action call) => listeners.Add(call);
-    public void RemoveListener(Action call) => listeners.Remove(call);
     public void Invoke() { foreach (var l in listeners.ToList()) l(); }
   }
 }

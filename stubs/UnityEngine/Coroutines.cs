@@ -10,29 +10,11 @@ namespace UnityEngine {
     public WaitForSeconds(float seconds) { this.seconds = seconds; }
   }
 
-  public class WaitForFixedUpdate : YieldInstruction {}
-
   public abstract class CustomYieldInstruction : IEnumerator {
     public abstract bool keepWaiting { get; }
     public object Current => null;
     public bool MoveNext() => keepWaiting;
     public virtual void Reset() {}
-  }
-
-  public class WaitForSecondsRealtime : CustomYieldInstruction {
-    public float waitTime { get; set; }
-    float? until;
-
-    public WaitForSecondsRealtime(float time) { waitTime = time; }
-
-    public override bool keepWaiting { get {
-      if (until == null) until = Time.realtimeSinceStartup + waitTime;
-      if (Time.realtimeSinceStartup < until) return true;
-      until = null;
-      return false;
-    } }
-
-    public override void Reset() => until = null;
   }
 
   public sealed class Coroutine : YieldInstruction {

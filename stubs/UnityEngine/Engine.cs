@@ -30,7 +30,6 @@ namespace UnityEngine {
     /// The URLs opened (in the browser on a device), in order.
     public static readonly System.Collections.Generic.List<string> openedURLs = new System.Collections.Generic.List<string>();
     public static void OpenURL(string url) => openedURLs.Add(url);
-    public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
     /// A temp folder that a test can set.
     public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "LORVARELGame");

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 namespace UnityEngine {
   public static class Input {
     static readonly Dictionary<int, int> downOnFrame = new Dictionary<int, int>();
-    static readonly HashSet<int> held = new HashSet<int>();
 
     public static Vector3 mousePosition { get; set; }
 
@@ -12,13 +11,9 @@ namespace UnityEngine {
     public static void pressMouse(int button, Vector2 position) {
       mousePosition = position;
       downOnFrame[button] = Time.frameCount + 1;
-      held.Add(button);
     }
 
-    public static void releaseMouse(int button) => held.Remove(button);
-
     public static bool GetMouseButtonDown(int button) => downOnFrame.TryGetValue(button, out var f) && f == Time.frameCount;
-    public static bool GetMouseButton(int button) => held.Contains(button);
 
     static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
     /// The host holds a key down or lets it go, as a player would.

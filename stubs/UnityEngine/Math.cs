@@ -13,8 +13,6 @@ namespace UnityEngine {
     public float magnitude => (float) Math.Sqrt(sqrMagnitude);
     public Vector2 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
-    public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-    public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
@@ -46,7 +44,6 @@ namespace UnityEngine {
     public Vector3 normalized { get { var m = magnitude; return m > 1e-5f ? this / m : zero; } }
 
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
-    public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
     public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta) {
       var diff = target - current;
@@ -148,8 +145,6 @@ namespace UnityEngine {
     public Color(float r, float g, float b, float a = 1) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
     public static Color white => new Color(1, 1, 1);
-    public static Color black => new Color(0, 0, 0);
-    public static Color clear => new Color(0, 0, 0, 0);
 
     public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
     public override bool Equals(object obj) => obj is Color && Equals((Color) obj);
@@ -174,16 +169,11 @@ namespace UnityEngine {
     public static float SmoothStep(float from, float to, float t) { t = Clamp01(t); t = t * t * (3 - 2 * t); return from + (to - from) * t; }
     public static float Floor(float v) => (float) Math.Floor(v);
     public static int CeilToInt(float v) => (int) Math.Ceiling(v);
-    public static float Abs(float v) => Math.Abs(v);
-    public static float Min(float a, float b) => Math.Min(a, b);
-    public static float Max(float a, float b) => Math.Max(a, b);
-    public static int RoundToInt(float v) => (int) Math.Round(v);
     public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
   }
 
   public static class Random {
     static System.Random rng = new System.Random();
-    public static void InitState(int seed) => rng = new System.Random(seed);
     public static float value => (float) rng.NextDouble();
     public static float Range(float min, float max) => min + (max - min) * value;
     /// `max` is exclusive, as in Unity.

@@ -14,7 +14,6 @@ namespace UnityEngine {
       get => this is Component c && c.gameObject != null ? c.gameObject.name : _name;
       set { if (this is Component c && c.gameObject != null) c.gameObject.name = value; else _name = value; }
     }
-    public HideFlags hideFlags;
     static int lastInstanceId;
     [NonSerialized] readonly int instanceId = ++lastInstanceId;
     public int GetInstanceID() => instanceId;
@@ -30,7 +29,6 @@ namespace UnityEngine {
     public override string ToString() => $"{name} ({GetType().Name})";
 
     public static void Destroy(Object obj) => DestroyImmediate(obj);
-    public static void Destroy(Object obj, float t) => DestroyImmediate(obj);
 
     public static void DestroyImmediate(Object obj) {
       if (!obj) return;
@@ -42,21 +40,16 @@ namespace UnityEngine {
     public static void DontDestroyOnLoad(Object target) {}
 
     public static T Instantiate<T>(T original) where T : Object => Cloning.instantiate(original, null);
-    public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloning.instantiate(original, parent);
 
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
       Cloning.instantiate(original, null, t => { t.position = position; t.rotation = rotation; });
   }
-
-  [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
 
   public class GameObject : Object {
     [NonSerialized] internal readonly List<Component> components = new List<Component>();
     [NonSerialized] internal bool _activeSelf = true;
     /// A prefab loaded from Resources: kept inactive itself, its copies start active.
     [NonSerialized] internal bool prefabAsset;
-
-    public GameObject() : this("New Game Object") {}
 
     public GameObject(string name, params Type[] components) {
       this.name = name;
@@ -97,7 +90,6 @@ namespace UnityEngine {
     public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
     public T GetComponent<T>() => (T) (object) GetComponent(typeof(T));
     public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-    public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
     public bool CompareTag(string t) => tag == t;
 
@@ -116,12 +108,10 @@ namespace UnityEngine {
     [NonSerialized] internal GameObject _gameObject;
     public GameObject gameObject { get => _gameObject; internal set => _gameObject = value; }
     public Transform transform => gameObject.transform;
-    public string tag { get => gameObject.tag; set => gameObject.tag = value; }
 
     public Component GetComponent(Type type) => gameObject.GetComponent(type);
     public T GetComponent<T>() => gameObject.GetComponent<T>();
     public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-    public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
       transform.selfAndDescendants().Where(t => includeInactive || t.gameObject.activeInHierarchy)
         .SelectMany(t => t.gameObject.GetComponents<T>()).ToArray();
@@ -278,7 +268,6 @@ namespace UnityEngine {
     public Transform parent { get => _parent; set => SetParent(value); }
     public int childCount => children.Count;
     public Transform GetChild(int index) => children[index];
-    public Transform root => _parent ? _parent.root : this;
 
     public void SetParent(Transform p) => SetParent(p, true);
 

@@ -19,7 +19,6 @@ namespace UnityEngine {
     public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size / 2; }
     public Vector3 min => center - extents;
     public Vector3 max => center + extents;
-    public Vector3 size => extents * 2;
   }
 
   public static class Physics2D {
@@ -55,7 +54,5 @@ namespace UnityEngine {
     public readonly Collider2D collider;
     public Collision2D(Collider2D collider) { this.collider = collider; }
     public GameObject gameObject => collider.gameObject;
-    public Transform transform => collider.transform;
-    public Rigidbody2D rigidbody => collider.GetComponent<Rigidbody2D>();
   }
 }

@@ -36,13 +36,10 @@ namespace UnityEngine {
 
     public static void SetString(string key, string value) => set(key, value);
     public static void SetInt(string key, int value) => set(key, value);
-    public static void SetFloat(string key, float value) => set(key, value);
 
     public static string GetString(string key, string defaultValue = "") =>
       store.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue;
     public static int GetInt(string key, int defaultValue = 0) =>
       store.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out var i) ? i : defaultValue;
-    public static float GetFloat(string key, float defaultValue = 0) =>
-      store.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue;
   }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine {
 
   public class ResourceRequest {
     public readonly Object asset;
-    public bool isDone => true;
     public ResourceRequest(Object asset) { this.asset = asset; }
   }
 
