@@ -47,9 +47,7 @@ namespace UnityEngine {
     public static float timeScale { get; set; } = 1;
     public static int frameCount { get; internal set; }
   }
-}
 
-namespace UnityEngine {
   public static class AudioListener {
     /// The volume of all sound, 0 to 1.
     public static float volume { get; set; } = 1;

@@ -179,9 +179,7 @@ namespace UnityEngine {
     /// `max` is exclusive, as in Unity.
     public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
   }
-}
 
-namespace UnityEngine {
   public struct Vector2Int : IEquatable<Vector2Int> {
     public int x, y;
     public Vector2Int(int x, int y) { this.x = x; this.y = y; }

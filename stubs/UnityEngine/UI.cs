@@ -44,9 +44,7 @@ namespace UnityEngine.UI {
     public Color color = Color.white;
     public float fillAmount = 1;
   }
-}
 
-namespace UnityEngine.UI {
   /// The base of the UI pieces that draw: a colour over its RectTransform.
   public class Graphic : Behaviour {
     public virtual Color color { get; set; } = Color.white;
