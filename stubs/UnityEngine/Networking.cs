@@ -57,9 +57,9 @@ namespace UnityEngine.Networking {
     public UploadHandler(byte[] data) { this.data = data; }
   }
 
-  public class AsyncOperation {
+  public class UnityWebRequestAsyncOperation {
     readonly Func<bool> done;
-    internal AsyncOperation(Func<bool> done) { this.done = done; }
+    internal UnityWebRequestAsyncOperation(Func<bool> done) { this.done = done; }
     public bool isDone => done();
   }
 
@@ -88,12 +88,12 @@ namespace UnityEngine.Networking {
         uploadHandler = new UploadHandler(Encoding.UTF8.GetBytes(postData == null ? "" : Uri.EscapeDataString(postData)))
       };
 
-    public AsyncOperation SendWebRequest() {
+    public UnityWebRequestAsyncOperation SendWebRequest() {
       exchange.start(url, method, uploadHandler?.data, null);
-      return new AsyncOperation(() => isDone);
+      return new UnityWebRequestAsyncOperation(() => isDone);
     }
 
-    public AsyncOperation Send() => SendWebRequest();
+    public UnityWebRequestAsyncOperation Send() => SendWebRequest();
 
     public bool isDone => exchange.isDone;
     public bool isNetworkError => isDone && exchange.networkError != null;
