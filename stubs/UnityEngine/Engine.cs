@@ -30,7 +30,6 @@ namespace UnityEngine {
     /// The URLs opened (in the browser on a device), in order.
     public static readonly System.Collections.Generic.List<string> openedURLs = new System.Collections.Generic.List<string>();
     public static void OpenURL(string url) => openedURLs.Add(url);
-    public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
 
     /// A temp folder that a test can set.
     public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "LORVARELGame");
@@ -48,9 +47,7 @@ namespace UnityEngine {
     public static float timeScale { get; set; } = 1;
     public static int frameCount { get; internal set; }
   }
-}
 
-namespace UnityEngine {
   public static class AudioListener {
     /// The volume of all sound, 0 to 1.
     public static float volume { get; set; } = 1;
