@@ -39,14 +39,14 @@ namespace Assets.modules.code_events.Triggers {
     }
 
     IEnumerator run() {
-      if (invokeBeforeDelay) bbq();
+      if (invokeBeforeDelay) invokeEvents();
       
       int index = 0;
 
       while (true) {
         yield return cachedIntervals[index];
         index++;
-        bbq();
+        invokeEvents();
 
         if (index >= cachedIntervals.Length) {
           index = 0;
@@ -59,7 +59,7 @@ namespace Assets.modules.code_events.Triggers {
       }
     }
 
-    void bbq() {
+    void invokeEvents() {
       codeEvent.invoke();
       unityEvent.Invoke();
     }
