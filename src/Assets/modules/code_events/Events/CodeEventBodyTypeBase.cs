@@ -1,12 +1,11 @@
 using AdvancedInspector;
 using UnityEngine;
-using BodyType2 = UnityEngine.RigidbodyType2D;
 
 namespace Assets.modules.code_events.Events {
   [AddComponentMenu("")]
   public abstract class CodeEventBodyTypeBase : CodeEvent {
     [SerializeField]
-    protected BodyType2 type;
+    protected RigidbodyType2D type;
 
     protected abstract void changeBody();
 
