@@ -13,13 +13,13 @@ namespace Assets.modules.code_events.EventsGameObject {
     [SerializeField, Help(HelpType.Info, "If set force will be applie in direction\nIf not set, force will be applied away from this object")]
     private UnityOptionVector2 forceDirection;
     public override void onEvent(GameObject go) {
-      var rigidbodyX = go.GetComponent<Rigidbody2D>();
-      if (rigidbodyX) {
+      var body = go.GetComponent<Rigidbody2D>();
+      if (body) {
         var direction = forceDirection.isSome
           ? forceDirection.__unsafeGetValue
           : (Vector2) (go.transform.position - transform.position);
-        rigidbodyX.velocity = Vector2.zero;
-        rigidbodyX.AddForce(direction.normalized * randomForceToApply.random, forceMode);
+        body.velocity = Vector2.zero;
+        body.AddForce(direction.normalized * randomForceToApply.random, forceMode);
       }
     }
   }

@@ -32,34 +32,34 @@ namespace Assets.modules.code_events.EventsGameObject {
     public override void onEvent(GameObject obj) {
       var count = UnityEngine.Random.Range(this.counToSpawnFrom, this.counToSpawnTo + 1);
       for (var i = 0; i < count; i++) {
-        var original = UnityEngine.Object.Instantiate(toSpawn, targetPosition(obj), Quaternion.identity);
+        var spawned = UnityEngine.Object.Instantiate(toSpawn, targetPosition(obj), Quaternion.identity);
         if (inObject)
-          original.transform.parent = gameObject.transform;
+          spawned.transform.parent = gameObject.transform;
         if (parentCollidingObject)
-          original.transform.parent = obj.transform;
+          spawned.transform.parent = obj.transform;
         if (scaleSpawnedObject)
-          original.transform.localScale = new Vector3(scaleTo, scaleTo, scaleTo);
+          spawned.transform.localScale = new Vector3(scaleTo, scaleTo, scaleTo);
         if (inheritRotation)
-          original.transform.rotation = transform.rotation;
+          spawned.transform.rotation = transform.rotation;
       }
     }
 
     private Vector3 targetPosition(GameObject obj) {
       if (inCollidingObject) {
-        var colliderX = obj.GetComponent<Collider2D>();
-        if (colliderX) {
-          return randomColliderBounds(colliderX);
+        var collider = obj.GetComponent<Collider2D>();
+        if (collider) {
+          return randomColliderBounds(collider);
         }
       }
       return position ? position.position : gameObject.transform.position;
     }
 
     private static Vector3 randomColliderBounds(Collider2D col) {
-      var randomCoords = col.bounds;
+      var bounds = col.bounds;
       return new Vector3(
-        UnityEngine.Random.Range(randomCoords.min.x, randomCoords.max.x),
-        UnityEngine.Random.Range(randomCoords.min.y, randomCoords.max.y),
-        UnityEngine.Random.Range(randomCoords.min.z, randomCoords.max.z));
+        UnityEngine.Random.Range(bounds.min.x, bounds.max.x),
+        UnityEngine.Random.Range(bounds.min.y, bounds.max.y),
+        UnityEngine.Random.Range(bounds.min.z, bounds.max.z));
     }
 
     private bool scaleObject() {
