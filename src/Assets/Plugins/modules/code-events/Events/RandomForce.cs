@@ -7,7 +7,7 @@ namespace Assets.modules.code_events.Events {
     [SerializeField, Help(HelpType.Info, "If not set, will use this game object Rigidbody2D to apply force.")]
     Rigidbody2D forceToApply;
 
-    protected override void applyFore() {
+    protected override void applyForce() {
       if (forceToApply)
         forceToApply.AddForce(randomForceToBody());
       else

@@ -9,8 +9,8 @@ namespace Assets.modules.code_events.Events {
     [SerializeField]
     Vector2 to;
 
-    protected abstract void applyFore();
-    public override void onEvent() { applyFore(); }
+    protected abstract void applyForce();
+    public override void onEvent() { applyForce(); }
     protected Vector2 randomForceToBody() => new Vector2(Random.Range(from.x, to.x), Random.Range(from.y, to.y));
   }
 }

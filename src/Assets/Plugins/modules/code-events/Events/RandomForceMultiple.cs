@@ -8,7 +8,7 @@ namespace Assets.modules.code_events.Events
     [SerializeField, NotNull]
     Rigidbody2D[] forceToApply;
 
-    protected override void applyFore() {
+    protected override void applyForce() {
       foreach(Rigidbody2D body in forceToApply)
         body.AddForce(randomForceToBody());
     }
