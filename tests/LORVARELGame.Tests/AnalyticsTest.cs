@@ -63,7 +63,7 @@ namespace LORVARELGame.Tests {
           new GAClient(server.baseUrl + "/collect", new[] { "UA-1" }, "client-1", "tower-game", "1.0"),
           F.some<IFirebaseAnalytics>(backends), F.some<IFlurryAgent>(backends), crunchyParams(route),
           LORVARELAnalyticsSettings.instance
-        ), log, keepAlive, F.none<FacebokAnalytics>()
+        ), log, keepAlive, F.none<FacebookAnalytics>()
       );
 
     static void waitUntil(Func<bool> done) => Host.waitFor(done, 10, 0.01f);

@@ -73,7 +73,7 @@ namespace com.beltelor.LORVARELGame.Init {
           analyticsSettings
         ),
         log, LORVARELGameAnalytics.DEFAULT_KEEP_ALIVE.some(),
-        android ? new FacebookCoreAndroid().activateApp() : F.none<FacebokAnalytics>()
+        android ? new FacebookCoreAndroid().activateApp() : F.none<FacebookAnalytics>()
       );
       log.info("analytics stack built");
 

@@ -8,9 +8,9 @@ using Unit = com.beltelor.LORVARELLib.Functional.Unit;
 namespace com.beltelor.LORVARELGame.Analytics {
   public class LORVARELAnalyticsFacebookReporter 
     : LORVARELAnalyticsPipelineStage<IFacebookEvent, Unit> {
-    readonly FacebokAnalytics fbAnalytics;
+    readonly FacebookAnalytics fbAnalytics;
 
-    public LORVARELAnalyticsFacebookReporter(FacebokAnalytics fbAnalytics) {
+    public LORVARELAnalyticsFacebookReporter(FacebookAnalytics fbAnalytics) {
       this.fbAnalytics = fbAnalytics;
     }
 

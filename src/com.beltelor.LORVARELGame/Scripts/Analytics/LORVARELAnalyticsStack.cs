@@ -15,7 +15,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
 
     public LORVARELAnalyticsStack(
       LORVARELAnalyticsDependencies deps, ILog log, 
-      Option<Duration> useKeepAlive, Option<FacebokAnalytics> fbAnalytics,
+      Option<Duration> useKeepAlive, Option<FacebookAnalytics> fbAnalytics,
       ITimeContext timeContext = null
     ) {
       timeContext = timeContext.orDefault();

@@ -13,11 +13,11 @@ namespace com.beltelor.LORVARELGame.FacebookCore {
     readonly AndroidJavaClass sdk = Droid.jc("com.facebook.FacebookSdk");
 
     /// Tells Facebook the app was opened; its events then go through an app events logger.
-    public Option<FacebokAnalytics> activateApp() {
+    public Option<FacebookAnalytics> activateApp() {
       Droid.jc(AppEventsLogger.CLASS).CallStatic(
         nameof(activateApp), AndroidActivity.current.java.Call<AndroidJavaObject>("getApplication")
       );
-      return F.some<FacebokAnalytics>(new AppEventsLogger(AndroidActivity.appContext));
+      return F.some<FacebookAnalytics>(new AppEventsLogger(AndroidActivity.appContext));
     }
 
     public void setIsDebugEnabled(bool enabled) => sdk.CallStatic(nameof(setIsDebugEnabled), enabled);
@@ -27,7 +27,7 @@ namespace com.beltelor.LORVARELGame.FacebookCore {
   }
 
   /// Facebook's app events logger (com.facebook.appevents.AppEventsLogger).
-  public class AppEventsLogger : Binding, FacebokAnalytics {
+  public class AppEventsLogger : Binding, FacebookAnalytics {
     public const string CLASS = "com.facebook.appevents.AppEventsLogger";
 
     public AppEventsLogger(Context context) : base(Droid.jc(CLASS).csjo("newLogger", context.java)) { }
