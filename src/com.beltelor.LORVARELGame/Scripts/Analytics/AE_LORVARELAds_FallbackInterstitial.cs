@@ -11,11 +11,11 @@ using com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics;
 namespace com.beltelor.LORVARELGame.Analytics {
 	public class AE_LORVARELAds_FallbackInterstitial : ICrunchyEvent, IAnalyticsEvent, IFirebaseEvent, INamedAnalyticsEvent {
 		readonly Kind kind;
-		readonly string bundleIndentifier;
+		readonly string bundleIdentifier;
 
-		public AE_LORVARELAds_FallbackInterstitial(Kind kind, string bundleIndentifier) {
+		public AE_LORVARELAds_FallbackInterstitial(Kind kind, string bundleIdentifier) {
 			this.kind = kind;
-			this.bundleIndentifier = bundleIndentifier;
+			this.bundleIdentifier = bundleIdentifier;
 		}
 
 		public string eventName => "fallback_interstitial";
@@ -27,7 +27,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
 					"kind", kind.s(Kind_.str)
 				),
 				F.kv(
-					"app-id", bundleIndentifier
+					"app-id", bundleIdentifier
 				)
 				)
 			);
@@ -38,7 +38,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
 				.addAnd("kind", kind.s(Kind_.str).firebaseParam(
 					FirebaseEvent.Trim.SubstringTo100chars
 				))
-				.addAnd("bundle_identifier", bundleIndentifier.firebaseParam());
+				.addAnd("bundle_identifier", bundleIdentifier.firebaseParam());
 
 		public static class Kind_ {
 			public static readonly Str<Kind> str = new Str.LambdaStr<Kind>(k => {

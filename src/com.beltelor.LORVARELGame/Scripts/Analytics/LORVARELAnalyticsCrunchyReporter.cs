@@ -18,8 +18,8 @@ namespace com.beltelor.LORVARELGame.Analytics {
 
 
     public LazyVal<Future<bool>> report(ICrunchyEvent evt) {
-      var cruncyData = evt.crunchy;
-      var request = CrunchyRequest.build(crunchyParams, cruncyData);
+      var crunchyData = evt.crunchy;
+      var request = CrunchyRequest.build(crunchyParams, crunchyData);
       var www = request.send();
       if (log.isDebug()) log.debug($"[{nameof(LORVARELAnalyticsCrunchyReporter)}]: {request}");
       return F.lazy(() => {
