@@ -23,10 +23,10 @@ namespace com.beltelor.LORVARELGame.Analytics {
     public readonly Option<LORVARELAnalyticsPipelineStage<IFacebookEvent>> maybeFacebook;
 
     public LORVARELAnalyticsReport report(IAnalyticsEvent data) {
-      if (data is IConvertableToGA gee)
-        ga.report(gee);
-      if (data is IFirebaseEvent fae && maybeFirebase.valueOut(out var fireReporter))
-        fireReporter.report(fae);
+      if (data is IConvertableToGA gaEvent)
+        ga.report(gaEvent);
+      if (data is IFirebaseEvent firebaseEvent && maybeFirebase.valueOut(out var fireReporter))
+        fireReporter.report(firebaseEvent);
       if (data is IFlurryEvent flurry && maybeFlurry.valueOut(out var flurryReporter))
         flurryReporter.report(flurry);
       if (data is IFacebookEvent facebook && maybeFacebook.valueOut(out var fbReporter))
