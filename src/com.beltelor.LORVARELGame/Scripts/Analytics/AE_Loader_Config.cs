@@ -19,7 +19,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
 		public CrunchyData crunchy {
 			get { return new CrunchyData( 
 				"config",
-				(IDictionary<string, string>) new Dictionary<string, string> {{
+				new Dictionary<string, string> {{
 	                "kind", kind.s(Kind_.str)}, {
 					"name", name
 				}

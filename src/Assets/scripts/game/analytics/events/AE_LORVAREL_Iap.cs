@@ -31,7 +31,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
     public IDictionary<string, OneOf<string, long, double>> firebaseParams() {
       return FirebaseEvent.createEmptyParams()
         .addAnd("sku", FirebaseEvent.param(sku, FirebaseEvent.Trim.KeepRightSide))
-        .addOptAnd("errorNo", error.map(err => FirebaseEvent.param((long) err.errorNo)))
+        .addOptAnd("errorNo", error.map(err => FirebaseEvent.param(err.errorNo)))
         .addOptAnd("error", error.map(err => FirebaseEvent.param(err.errorMsg, FirebaseEvent.Trim.KeepLeftSide)));
     }
 
