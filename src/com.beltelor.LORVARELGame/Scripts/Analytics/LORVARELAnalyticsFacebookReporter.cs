@@ -15,8 +15,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
     }
 
     public Unit report(IFacebookEvent evt) {
-      var fbe = evt.facebookData;
-      switch (fbe) {
+      switch (evt.facebookData) {
         case FacebookData data:
           fbAnalytics.logEvent(data.name, data.valueToSum, data.parameters);
           break;

@@ -37,8 +37,7 @@ namespace com.beltelor.LORVARELGame.Analytics {
 
       var headers = form.headers;
       headers["X-Crunchy-Auth"] = Str.s(authKey);
-      var formData = form.data;
-      return new WWW(Str.s(url), formData, headers);
+      return new WWW(Str.s(url), form.data, headers);
     }
 
     public static CrunchyRequest build(CrunchyParams p, CrunchyData data) {
