@@ -8,15 +8,14 @@ using Unit = com.beltelor.LORVARELLib.Functional.Unit;
 namespace com.beltelor.LORVARELGame.Analytics {
   public class LORVARELAnalyticsFacebookReporter 
     : LORVARELAnalyticsPipelineStage<IFacebookEvent, Unit> {
-    readonly FacebokAnalytics fbAnalytics;
+    readonly FacebookAnalytics fbAnalytics;
 
-    public LORVARELAnalyticsFacebookReporter(FacebokAnalytics fbAnalytics) {
+    public LORVARELAnalyticsFacebookReporter(FacebookAnalytics fbAnalytics) {
       this.fbAnalytics = fbAnalytics;
     }
 
     public Unit report(IFacebookEvent evt) {
-      var fbe = evt.facebookData;
-      switch (fbe) {
+      switch (evt.facebookData) {
         case FacebookData data:
           fbAnalytics.logEvent(data.name, data.valueToSum, data.parameters);
           break;
