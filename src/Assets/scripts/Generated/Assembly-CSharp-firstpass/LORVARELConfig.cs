@@ -95,11 +95,11 @@ namespace com.beltelor.LORVARELGame.Configuration {
         }
       );
       var admobFn = adNetCfg.andThen(cfg => {
-        var bannerId = isTestMode ? bew("1033173712", "4411468910") : cfg.getString("interstitial-id");
-        var interstitialId = isTestMode ? bew("6300978111", "2934735716") : cfg.getString("banner-id");
-        var rewardedId = isTestMode ? bew("5224354917", "1712485313") : cfg.getString("rewarded-id");
+        var interstitialId = isTestMode ? admobTestAdUnitId("1033173712", "4411468910") : cfg.getString("interstitial-id");
+        var bannerId = isTestMode ? admobTestAdUnitId("6300978111", "2934735716") : cfg.getString("banner-id");
+        var rewardedId = isTestMode ? admobTestAdUnitId("5224354917", "1712485313") : cfg.getString("rewarded-id");
         return new AdmobCfg(
-          bannerId, interstitialId, rewardedId,
+          interstitialId, bannerId, rewardedId,
           cfg.get("max-ad-content-rating", Config.opt(maxAdContentRatingParser)),
           cfg.getBool("tag-for-under-age-of-consent"),
           cfg.getBool("is-designed-for-families"),
@@ -552,7 +552,7 @@ namespace com.beltelor.LORVARELGame.Configuration {
       $"clientAndConfigSubversionsMatch: {clientAndConfigSubversionsMatch}" +
       $")";
 
-    internal static string bew(string android, string ios) =>
+    internal static string admobTestAdUnitId(string android, string ios) =>
       $"ca-app-pub-3940256099942544/{(Application.platform == RuntimePlatform.Android ? android : ios)}";
   }
 }
