@@ -61,12 +61,12 @@ namespace com.beltelor.LORVARELGame.Data {
 				var iconUrl = cfg.get("icon", Config.uriEscapedUrlParser);
 				var description = cfg.getString("description");
 				var tagLine = cfg.getString("tag-line");
-				var bundleIdentifierUrl = cfg.getString("pkg");
+				var bundleIdentifier = cfg.getString("pkg");
 				var gameUrl = cfg.get("url", Config.urlParser);
 
 				return new XPromoGridButtonSettings(
 					cfg.getList("promo-pics", PromoImageUrls.parser(baseUrl)).ToImmutableArray(), 
-					iconUrl, description, name, tagLine, bundleIdentifierUrl, gameUrl,
+					iconUrl, description, name, tagLine, bundleIdentifier, gameUrl,
 					cfg.get("country-whitelist", optionImmutableListStringParser),
 					cfg.get("app-whitelist", optionImmutableListStringParser),
 					cfg.get("tracking-url-icon-view", optionUrlParser), 
