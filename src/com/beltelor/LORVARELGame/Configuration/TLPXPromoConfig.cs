@@ -18,7 +18,7 @@ namespace com.beltelor.LORVARELGame.Configuration {
 
   public struct TLPXPromoConfig {
     public const string VERSION = "2";
-    public static readonly CfgVer version = new CfgVer("2");
+    public static readonly CfgVer version = new CfgVer(VERSION);
 
     public readonly ImmutableArray<XPromoGridButtonSettings> apps; 
     public readonly TLPXPromoSharedConfig shared;
