@@ -21,9 +21,9 @@ namespace com.beltelor.LORVARELGame.Configuration {
       ConfigJsonWithURL cfgJson, Config.Parser<object, A> parser, ITiming timing
     ) {
       timing.openScope("json_to_IConfig");
-      var try1 = Config.parseJson(cfgJson.json);
+      var parsedJson = Config.parseJson(cfgJson.json);
       timing.closeScope();
-      return try1.mapLeft<ApplyError>(err => new ConfigParsingError(err)).flatMapRight(cfg => {
+      return parsedJson.mapLeft<ApplyError>(err => new ConfigParsingError(err)).flatMapRight(cfg => {
         timing.openScope("IConfig_to_A");
         var afterParse = cfg.eitherAs(parser);
         timing.closeScope();
