@@ -13,9 +13,9 @@ namespace com.beltelor.LORVARELGame.Configuration {
     LORVARELConfigsWithURLAndCfgVerCacheOps() {}
 
     public string cacheFileNameFor(CfgVer cfgVer, Option<CfgSubVer> subVersion) {
-      var str = Option.getOrElse(GeneratedBuildInfo.gameVariantName, "");
+      var gameVariant = Option.getOrElse(GeneratedBuildInfo.gameVariantName, "");
       var subVerStr = subVersion.fold("", (a) => $"_{a.value}");
-      return $"{cfgVer.value}{subVerStr}_{GeneratedBuildInfo.productShortName}_{str}.json";
+      return $"{cfgVer.value}{subVerStr}_{GeneratedBuildInfo.productShortName}_{gameVariant}.json";
     }
 
     public override ISerializedRW<ConfigJsonWithURLAndCfgVer> serializedRW =>
@@ -28,8 +28,8 @@ namespace com.beltelor.LORVARELGame.Configuration {
     LORVARELConfigsWithURLOps() { }
 
     public string cacheFileNameFor(string name, CfgVer version) {
-      var str = Option.getOrElse(GeneratedBuildInfo.gameVariantName, "");
-      return $"{name}_{GeneratedBuildInfo.productShortName}_{str}_{version.value}.json";
+      var gameVariant = Option.getOrElse(GeneratedBuildInfo.gameVariantName, "");
+      return $"{name}_{GeneratedBuildInfo.productShortName}_{gameVariant}_{version.value}.json";
     }
 
     public override ISerializedRW<ConfigJsonWithURL> serializedRW => ConfigJsonWithURL.serializedRW;
