@@ -171,7 +171,7 @@ namespace com.beltelor.LORVARELGame.Configuration {
 		public readonly Url      main;
 		public readonly Url      thumbnail;
     
-		public PromoImageUrls(Url @main, Url thumbnail) {
+		public PromoImageUrls(Url main, Url thumbnail) {
 			this.main      = main;
 			this.thumbnail = thumbnail;
 		}
