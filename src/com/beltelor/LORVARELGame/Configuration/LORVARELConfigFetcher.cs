@@ -115,8 +115,8 @@ namespace com.beltelor.LORVARELGame.Configuration {
         );
 
       return fetchConfig(
-        fetchTimeout, urls.urls, urls.checkServerHeaders, fetchUrlMapper, (cfg, fetchUrls, ipGeocoding) =>
-          new ConfigJsonWithURLAndCfgVer(new ConfigJsonWithURL(cfg, fetchUrls), cfgVer, ipGeocoding),
+        fetchTimeout, urls.urls, urls.checkServerHeaders, fetchUrlMapper, (cfg, fetchUrl, ipGeocoding) =>
+          new ConfigJsonWithURLAndCfgVer(new ConfigJsonWithURL(cfg, fetchUrl), cfgVer, ipGeocoding),
         log
       );
     }
@@ -128,9 +128,9 @@ namespace com.beltelor.LORVARELGame.Configuration {
       ILog log
     ) {
       var result = urls.Select(url => {
-        var fetchUrls = fetchUrlMapper(url);
+        var fetchUrl = fetchUrlMapper(url);
         return (
-          ConfigFetcher.fetch(fetchUrls)
+          ConfigFetcher.fetch(fetchUrl)
           .withTimeout(fetchTimeout)
           .mapVal(e => checkServerHeaders 
             ? ConfigFetcher.checkingServerHeader(e, "X-Organization", "Sample Studio")
@@ -142,7 +142,7 @@ namespace com.beltelor.LORVARELGame.Configuration {
                 new GeocodeResult(ipGeocodeRes)
               )
             );
-            return resultMapper(wwwWithHeaders.www.text, fetchUrls, ipGeocoding);
+            return resultMapper(wwwWithHeaders.www.text, fetchUrl, ipGeocoding);
           })
         );
       });
