@@ -223,7 +223,7 @@ namespace com.beltelor.LORVARELGame {
         var registrar = dc.registrarFor(nameof(LORVARELGame));
         registrar.register("App Version", () => appVersion);
         registrar.register("Unity Version", () => Application.unityVersion);
-        registrar.register("LORVARELConfig Version", () => 45);
+        registrar.register("LORVARELConfig Version", () => LORVARELConfig.version);
         registrar.register("Analytics ID", () => LORVARELGameAnalytics.clientId);
         registrar.register("Config geocoding result", () => configuration.value.flatMap(c => c.deviceGeocoding));
         registrar.register($"GA whitelist", () =>
