@@ -229,14 +229,14 @@ namespace com.beltelor.LORVARELGame.Init {
                 timeContext = timeContext.orDefault();
                 if (Parts.tlpgame_config) {
                     var self = this;
-                    bool ffc() => self.immediateCfgsData.Any(b => b.future.value.isNone);
+                    bool stillFetching() => self.immediateCfgsData.Any(b => b.future.value.isNone);
                     var max = self
                         .immediateCfgsData.map(cfg => configFetchMaxTime(cfg.cached))
                         .max(Duration.comparable);
                     if (max.isNone) yield break;
                     var waitTime = max.get;
                     var waitForSecondsRealtime = new WaitForSecondsRealtimeReusable(0.2f);
-                    while (ffc() && timeContext.passedSinceStartup - startRealtime <= waitTime) {
+                    while (stillFetching() && timeContext.passedSinceStartup - startRealtime <= waitTime) {
                         yield return waitForSecondsRealtime;
                     }
 
