@@ -295,7 +295,7 @@ namespace com.beltelor.LORVARELGame.Init {
                 return result;
             }
             
-            /// <param name="log">Timing should be muted if log level is higher than debug, otherwise will be noisy with all the logs.</param>    
+            /// <param name="timing">Timing should be muted if log level is higher than debug, otherwise will be noisy with all the logs.</param>    
             public ParseConfigsStageResult<GameCommonCfg, GameCfg> parseConfigs<GameCommonCfg, GameCfg>(
                 Config.Parser<object, GameCommonCfg> gameCommonCfgParser, GameCommonCfg defaultGameCommonCfg,
                 Config.Parser<object, GameCfg> gameCfgParser, GameCfg defaultGameCfg,
