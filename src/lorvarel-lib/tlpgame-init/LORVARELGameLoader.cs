@@ -358,9 +358,8 @@ namespace com.beltelor.LORVARELGame.Init {
                 bool firstTry = true;
 
                 return DelayedInitSubsystem.a(() => {
-                    var netFtr = future;
                     var cachedValOpt = cacheOpt.flatMap(blob => cacheOps.read(blob, log));
-                    return readCacheInit(netFtr, cachedValOpt);
+                    return readCacheInit(future, cachedValOpt);
                 }, inT => {
                     timing.openScope(configName);
                     var result = parseAndCacheConfig(inT._2, extract, parser(inT._2), cacheOpt, cacheOps, log, timing);
