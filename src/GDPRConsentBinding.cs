@@ -58,9 +58,9 @@ namespace Assets.modules.legal_gates {
 				var analyticsChecked = currentConsent.analyticsChecked;
 				var adTargetingChecked = currentConsent.adTargetingChecked;
 				void update() {
-					var bothChecked = analyticsChecked || adTargetingChecked;
-					backing.acceptCheckedActive.SetActive(bothChecked);
-					backing.acceptCheckedInactive.SetActive(!bothChecked);
+					var anyChecked = analyticsChecked || adTargetingChecked;
+					backing.acceptCheckedActive.SetActive(anyChecked);
+					backing.acceptCheckedInactive.SetActive(!anyChecked);
 					backing.analyticsCheckBoxActive.SetActive(analyticsChecked);
 					backing.analyticsCheckBoxInactive.SetActive(!analyticsChecked);
 					backing.adTargetingCheckBoxActive.SetActive(adTargetingChecked);
