@@ -35,15 +35,15 @@ namespace com.beltelor.LORVARELGame.Services {
           "reset",
           () => countryCodeOverride.value = F.none<string>()
         );
-        void byEuroCode(string code) => r.register(
+        void byCountryCode(string code) => r.register(
           code, () => countryCodeOverride.value = code.some()
         );
         
-        byEuroCode("us");
-        byEuroCode("in");
-        byEuroCode("br");
-        byEuroCode("uk");
-        byEuroCode("ru");
+        byCountryCode("us");
+        byCountryCode("in");
+        byCountryCode("br");
+        byCountryCode("uk");
+        byCountryCode("ru");
 
         r.register("current", () => countryCodeOverride.value);
       };
