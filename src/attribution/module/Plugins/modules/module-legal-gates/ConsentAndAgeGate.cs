@@ -63,8 +63,8 @@ namespace Assets.modules.legal_gates {
 				var currentElementIdx = elements.Count - 1;
 				for (var year = splitAfter + 1; year <= currentYear; year++) elements.Add(year.some());
 
-				foreach (var year in dateOfBirthOpt) {
-					currentElementIdx = year.Year - startYear + (year.Year > splitAfter ? 1 : 0);
+				foreach (var dateOfBirth in dateOfBirthOpt) {
+					currentElementIdx = dateOfBirth.Year - startYear + (dateOfBirth.Year > splitAfter ? 1 : 0);
 				}
 
 				int cycle(int elementIdx) {
