@@ -58,13 +58,13 @@ namespace com.beltelor.LORVARELGame.user_consent {
         canConsentRx,
         cons => RxVal.cached(true)
       );
-      analyticsDataCollectionAllowed = ext(analyticsConsent).map(a => a.allowed());
-      adTargetingDataCollectionAllowed = ext(adTargetingConsent);
+      analyticsDataCollectionAllowed = restrictionFor(analyticsConsent).map(a => a.allowed());
+      adTargetingDataCollectionAllowed = restrictionFor(adTargetingConsent);
 
       asGDPR = F.some(this);
     }
 
-    IRxVal<ThingRestriction> ext(IRxVal<GDPRConsentState> gdprConsentState) => eligibleToConsentGDPR.zip(
+    IRxVal<ThingRestriction> restrictionFor(IRxVal<GDPRConsentState> gdprConsentState) => eligibleToConsentGDPR.zip(
       gdprConsentState, (isAble, consentState) => {
         if (!isAble) return ThingRestriction.RestrictedByAge;
         return consentState == GDPRConsentState.Accepted
