@@ -229,14 +229,14 @@ namespace com.beltelor.LORVARELGame.Init {
                 timeContext = timeContext.orDefault();
                 if (Parts.tlpgame_config) {
                     var self = this;
-                    bool ffc() => self.immediateCfgsData.Any(b => b.future.value.isNone);
+                    bool stillFetching() => self.immediateCfgsData.Any(b => b.future.value.isNone);
                     var max = self
                         .immediateCfgsData.map(cfg => configFetchMaxTime(cfg.cached))
                         .max(Duration.comparable);
                     if (max.isNone) yield break;
                     var waitTime = max.get;
                     var waitForSecondsRealtime = new WaitForSecondsRealtimeReusable(0.2f);
-                    while (ffc() && timeContext.passedSinceStartup - startRealtime <= waitTime) {
+                    while (stillFetching() && timeContext.passedSinceStartup - startRealtime <= waitTime) {
                         yield return waitForSecondsRealtime;
                     }
 
@@ -295,7 +295,7 @@ namespace com.beltelor.LORVARELGame.Init {
                 return result;
             }
             
-            /// <param name="log">Timing should be muted if log level is higher than debug, otherwise will be noisy with all the logs.</param>    
+            /// <param name="timing">Timing should be muted if log level is higher than debug, otherwise will be noisy with all the logs.</param>    
             public ParseConfigsStageResult<GameCommonCfg, GameCfg> parseConfigs<GameCommonCfg, GameCfg>(
                 Config.Parser<object, GameCommonCfg> gameCommonCfgParser, GameCommonCfg defaultGameCommonCfg,
                 Config.Parser<object, GameCfg> gameCfgParser, GameCfg defaultGameCfg,
@@ -358,9 +358,8 @@ namespace com.beltelor.LORVARELGame.Init {
                 bool firstTry = true;
 
                 return DelayedInitSubsystem.a(() => {
-                    var netFtr = future;
                     var cachedValOpt = cacheOpt.flatMap(blob => cacheOps.read(blob, log));
-                    return readCacheInit(netFtr, cachedValOpt);
+                    return readCacheInit(future, cachedValOpt);
                 }, inT => {
                     timing.openScope(configName);
                     var result = parseAndCacheConfig(inT._2, extract, parser(inT._2), cacheOpt, cacheOps, log, timing);
