@@ -214,11 +214,11 @@ namespace com.beltelor.LORVARELGame.tlpiab.subscriptions {
         string purchaseSku,
         string purchaseToken
       ) {
-        string cantBeEmpty(string name) => $"{name} can't be empty";
+        string Eyy(string name) => $"{name} can't be empty";
 
-        if (appSku.isNullOrEmpty()) return cantBeEmpty(nameof(appSku));
-        if (purchaseSku.isNullOrEmpty()) return cantBeEmpty(nameof(purchaseSku));
-        if (purchaseToken.isNullOrEmpty()) return cantBeEmpty(nameof(purchaseToken));
+        if (appSku.isNullOrEmpty()) return Eyy(nameof(appSku));
+        if (purchaseSku.isNullOrEmpty()) return Eyy(nameof(purchaseSku));
+        if (purchaseToken.isNullOrEmpty()) return Eyy(nameof(purchaseToken));
 
         return new AndroidSubscriptionToken(appSku, purchaseSku, purchaseToken);
       }
