@@ -25,9 +25,9 @@ namespace com.beltelor.LORVARELGame.Analytics {
       return F.lazy(() => {
         var wwwFuture = www.toFuture().value;
 
-        return wwwFuture.map(option => {
-          var either = option.rightValue.flatMap(v => v.rightValue);
-          return either.exists(a => a.text == "OK");
+        return wwwFuture.map(outcome => {
+          var answer = outcome.rightValue.flatMap(v => v.rightValue);
+          return answer.exists(a => a.text == "OK");
         });
       });
     }
