@@ -154,7 +154,7 @@ namespace com.beltelor.LORVARELGame.Init {
                 waitForBackgroundFetchForCaching, urls.urls, urls.checkServerHeaders,
                 url => new ConfigFetcher.UrlWithContext(
                     new Uri((string) url), ImmutableArray<Tpl<string, string>>.Empty, ImmutableArray<Tpl<string, string>>.Empty
-                ), (_, fetchUrls, __) => new ConfigJsonWithURL(_, fetchUrls), log
+                ), (json, fetchUrl, _) => new ConfigJsonWithURL(json, fetchUrl), log
             ));
             var xpromoCacheBlob = cacheOpt.map(
                 c => c.blobFor(
