@@ -33,9 +33,7 @@ namespace com.beltelor.LORVARELLib.Data.typeclasses {
     public static string s<A>(A v) where A : IStr => v.asString();
     public static string s<A>(A a, Str<A> str) => str.asString(a);
   }
-}
 
-namespace com.beltelor.LORVARELLib.Data.typeclasses {
   public static class StrExts {
     public static string s(this string v) => v;
     public static string s(this bool v) => Str.s(v);
