@@ -43,7 +43,7 @@ namespace com.beltelor.LORVARELLib.Extensions {
     /// The value's own ToString (collections have their own form).
     public static string asDebugString(this object o) => o == null ? "null" : o.ToString();
 
-    /// The elements, one a line (or all on one), with their type names unless `fullClasses` is off.
+    /// The elements, one a line (or all on one), after the collection's type name unless `fullClasses` is off.
     public static string asDebugString<A>(this IEnumerable<A> e, bool newlines = true, bool fullClasses = true) {
       var items = new List<string>();
       foreach (var a in e) items.Add(a?.ToString() ?? "null");
