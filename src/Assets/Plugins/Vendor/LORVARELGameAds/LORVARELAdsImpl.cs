@@ -260,7 +260,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds {
         }
         multipleRegisterDConsole(
           providers, p => p.offerwall.isSome, 
-          p => registerOffwall(p.offerwall.@get.strict, p.network.ToString())
+          p => registerOffwall(p.offerwall.get.strict, p.network.ToString())
         );
 
         foreach (var ctrl in controllers.interstitial) dcAdNetworkWaterfall(

@@ -233,7 +233,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
                             if (active) {
                               view.exitButton.transform.localScale = Vector3.zero;
                               scaleUpTween(view.exitButton.transform, 0.3f)
-                                .@managed(TweenTime.DeltaTime, view.interstitialShowFor.seconds)
+                                .managed(TweenTime.DeltaTime, view.interstitialShowFor.seconds)
                                 .play(true);
                             }
                           });
@@ -244,7 +244,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
         var animation = getRandomAnimation();
 
         animation.start(view.interstitialAppearIn.seconds)
-          .@managed(TweenTime.DeltaTime, 0)
+          .managed(TweenTime.DeltaTime, 0)
           .addOnStartCallback(_ => view.interstitialBackground.gameObject.SetActive(true))
           .addOnEndCallback(a => {
             downloadButtonEnabled = true;
@@ -271,7 +271,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
           closeButtonEnabled.value = false;
           downloadButtonEnabled = false;
           animation.end(view.interstitialCloseIn.seconds)
-            .@managed(TweenTime.DeltaTime, 0)
+            .managed(TweenTime.DeltaTime, 0)
             .addOnEndCallback(_ => {
               tracker.Dispose();
               cleanup();
@@ -309,7 +309,7 @@ namespace com.beltelor.LORVARELGame.LORVARELGameAds.lorvarel_adnet.controllers {
     private TweenTimelineElement fadeTween(float from, float to, float duration, Ease ease) =>
       TweenTimeline.parallel(
         Tweener.tweenFloat(from, to, ease, duration, view.interstitialBackground.setAlpha),
-        Tweener.tweenColorAlpha(view.image, @from, to, ease, duration)
+        Tweener.tweenColorAlpha(view.image, from, to, ease, duration)
       ).build();
 
     private TimedSequence dropInInterstitial
