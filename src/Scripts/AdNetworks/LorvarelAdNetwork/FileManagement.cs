@@ -45,8 +45,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks.lorvarel_ad_net {
           var now = DateTime.Now;
           foreach (var file in files) {
             try {
-              var lastModified = File.GetLastAccessTime(file);
-              var age = (now - lastModified).toDuration();
+              var lastAccessed = File.GetLastAccessTime(file);
+              var age = (now - lastAccessed).toDuration();
               if (age > allowedAge) File.Delete(file);
             }
             catch (Exception e) {
