@@ -151,11 +151,11 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
     static Subject<CacheResult> createCacheResultSubject(
       RegisterOnAdLoaded registerOnAdLoaded,
-      RegisterOnAdError onAdError
+      RegisterOnAdError registerOnAdError
     ) {
       var result = new Subject<CacheResult>();
       registerOnAdLoaded(() => result.push(CacheResult.Ad));
-      onAdError((errorCode, _) => result.push(errorCode == NO_FILL ? CacheResult.NoFill : CacheResult.Fail));
+      registerOnAdError((errorCode, _) => result.push(errorCode == NO_FILL ? CacheResult.NoFill : CacheResult.Fail));
       return result;
     }
 
