@@ -50,7 +50,7 @@ namespace com.beltelor.LORVARELGame.FallbackAds.controllers {
     FallbackBannerAdsController(
       LORVARELAdNetBannerAdView view, NonEmpty<ImmutableList<FallbackAd>> ads
     ) {
-      var lastShownAdIdx = Utils.createLastShownAdIndexPreference($"{nameof(FallbackBannerAdsController)}");
+      var lastShownAdIdx = Utils.createLastShownAdIndexPreference(nameof(FallbackBannerAdsController));
       controller = new LORVARELAdNetBannerController(view);
       controller.setAds(new LORVARELAdNetBannerController.Ad.Loader(() => {
         var ad = Utils.nextAd(ads, lastShownAdIdx);

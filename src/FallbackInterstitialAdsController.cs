@@ -43,7 +43,7 @@ namespace com.beltelor.LORVARELGame.FallbackAds.controllers {
     FallbackInterstitialAdsController(
       LORVARELAdNetInterstitialController underlying, LORVARELAnalytics analytics, NonEmpty<ImmutableList<FallbackAd>> interstitials
     ) {
-      var lastShownAdIdx = Utils.createLastShownAdIndexPreference($"{nameof(FallbackInterstitialAdsController)}");
+      var lastShownAdIdx = Utils.createLastShownAdIndexPreference(nameof(FallbackInterstitialAdsController));
       interstitialFn = report => {
         if (!_isDisplaying) {
           _isDisplaying = true;
